@@ -1,0 +1,17 @@
+namespace Mist
+{
+  using Microsoft.Xna.Framework;
+  using static Microsoft.Xna.Framework.MathHelper;
+
+  using FullNetwork;
+
+  public class DockLayout : Layout
+  {
+    /// <summary>
+    /// Leaves children where they are; this layout does not position or size anything.
+    /// </summary>
+    public override void ApplyToChildren(Widget widget, GraphicsArea area)
+    {
+    }
+  }
+}

@@ -1,0 +1,7 @@
+namespace Mist
+{
+    [Dependency(typeof(Assets))]
+    public class Loaded : EngineComponent
+    {
+    }
+}

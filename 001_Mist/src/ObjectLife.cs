@@ -1,0 +1,30 @@
+using System.Linq;
+
+namespace Mist
+{
+  public interface ILifespan
+  {
+    //Can call from any thread - alive means "not destructed"
+    bool IsAlive { get; }
+  }
+  
+  public static class ObjectLife
+  {
+    /// <summary>
+    /// Any non-null object that is not an ILifespan counts as alive.
+    /// </summary>
+    public static bool IsAlive(object obj)
+    {
+      if (obj == null)
+        return false;
+
+      var destructed = obj as ILifespan;
+      return destructed == null || destructed.IsAlive;
+    }
+
+    public static bool IsAlive(ILifespan lifespan)
+    {
+      return lifespan != null && lifespan.IsAlive;
+    }
+  }
+}
