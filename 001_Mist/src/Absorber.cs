@@ -5,16 +5,6 @@ namespace Mist
   using System.Threading;
   using Microsoft.Xna.Framework;
 
-  /// <summary>The absorber mode.</summary>
-  public enum AbsorberMode
-  {
-    /// <summary>The high.</summary>
-    High,
-
-    /// <summary>The low.</summary>
-    Low
-  }
-
   /// <summary>The absorber details.</summary>
   public class AbsorbInteractionDetails
   {

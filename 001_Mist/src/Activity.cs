@@ -35,7 +35,7 @@ namespace Mist
 
     public override void Serialize(SerialStream serializer)
     {
-      if(serializer.Mode == StreamMode.Read)
+      if(serializer.Mode == SerialMode.Reading)
       {
         // On read, the context stack must have an ActivityContext on top; the engine, mode and
         // starting space are copied from it.

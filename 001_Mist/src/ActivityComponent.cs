@@ -7,7 +7,7 @@ namespace Mist
 
     public override void Serialize(SerialStream serializer)
     {
-      if (serializer.Mode == StreamMode.Read)
+      if (serializer.Mode == SerialMode.Reading)
       {
         // On read, the activity being deserialized is on top of the context stack and becomes this
         // component's owner.

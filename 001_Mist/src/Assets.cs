@@ -203,7 +203,7 @@ namespace Mist
         /// Runs the action on the calling thread, so each group below completes before the next
         /// begins.
         /// </summary>
-        private void RunAssetTask(Action action)
+        private void RunAssetTask(System.Action action)
         {
             action();
         }
@@ -581,7 +581,7 @@ namespace Mist
                     fileStream.Success = true;
                     // A null result from deserialization is reported as FailedDeserialize, while
                     // the stream is still marked as successful.
-                    return new StreamedAsset<T>() { Value = read, Result = read != null ? StreamedResult.Success : StreamedResult.FailedDeserialize };
+                    return new StreamedAsset<T>() { Value = read, Result = read != null ? StreamedResult.Success : StreamedResult.FailedSerailization };
                 }
             }
             catch (FileNotFoundException)
@@ -779,7 +779,7 @@ namespace Mist
             AddResourceInterface<T>();
         }
 
-        public void AddDirectDataType<ResourceType>(String extension, String friendlyName, ReloadFn reload) where ResourceType : DirectDataResource
+        public void AddDirectDataType<ResourceType>(String extension, String friendlyName, ReloadFn reload = null) where ResourceType : DirectDataResource
         {
             ResourceLoadFn loading = (ResourceIdentifier identifier, Assets assets, IHandle<Resource> previous) =>
             {
@@ -809,7 +809,7 @@ namespace Mist
             AddResourceType<ResourceType>(extension, friendlyName, loading, reload, true);
         }
 
-        public void AddCloneableDataType<CreatedType>(String extension, String friendlyName, ReloadFn reload) where CreatedType : class, ISerialized, IFromDataResource<CreatedType>
+        public void AddCloneableDataType<CreatedType>(String extension, String friendlyName, ReloadFn reload = null) where CreatedType : class, ISerialized, IFromDataResource<CreatedType>
         {
             ResourceLoadFn loading = (ResourceIdentifier identifier, Assets assets, IHandle<Resource> previous) =>
             {
@@ -829,7 +829,7 @@ namespace Mist
 
                         // The legacy load code assumed you can pass it a default value which it grabs and sticks a json into, overriding whatever your initial value was
                         // But this behavior prevents us from actually having value reloaded weirdly enough, because there is no reference to it, so it just creates a new one...
-                        SerialNode dataTree = reader.ToTreeOrNull(); // if the file cannot be loaded... for some reason (file io locked), we can skip this because its a noop
+                        SerialNode dataTree = SerialStream.ToTreeOrNull(reader); // if the file cannot be loaded... for some reason (file io locked), we can skip this because its a noop
                         if(dataTree == null)
                         {
                             // When the file cannot be read, the last good data tree is kept; this
@@ -948,7 +948,7 @@ namespace Mist
         }
 
         // @ Resource Identifiers are 'scoped' so that I can load "character" from inside character and it will load Character\\Character because that is how it was saved
-        internal IHandle<ResourceType> LoadResource<ResourceType>(string serializedAssetName, IHandle<ResourceType> defaultValue) where ResourceType : Resource
+        internal IHandle<ResourceType> LoadResource<ResourceType>(string serializedAssetName, IHandle<ResourceType> defaultValue = null) where ResourceType : Resource
         {
             ResourceIdentifier resource = null;
 

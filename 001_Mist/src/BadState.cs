@@ -18,7 +18,7 @@ namespace Mist
     /// </summary>
     public static bool ShouldRecover { get {
       
-        if( RecoverMode == RecoveryMode.AlwaysRecover )
+        if( RecoverMode == RecoveryMode.RecoverAlways )
           return true;
 
         if(RecoverMode == RecoveryMode.RecoverOutOfDebugger && !System.Diagnostics.Debugger.IsAttached )

@@ -25,7 +25,7 @@ namespace Mist
 		void MainThreadGenerateChunk(PixelChunk chunk)
 		{
 			// Pickups are not spawned while editing in design mode.
-			if(Activity.RunMode == DoodadRunModes.Design)
+			if(Activity.RunMode == ActivityMode.Editor)
 			{
 				return;
 			}

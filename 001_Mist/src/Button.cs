@@ -65,7 +65,7 @@ namespace Mist
             if (Enabled)
             {
                 var buttonClickEvent = new ButtonClickEvent(e);
-                SendEvent(Button.Events.ButtonClicked, buttonClickEvent);
+                SendEvent(this, Button.Events.ButtonClicked, buttonClickEvent);
 
                 Space.Get<SoundSpace>().PlayNon3D(ClickSound);
             }

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
-using FNA;
 
 namespace Mist
 {

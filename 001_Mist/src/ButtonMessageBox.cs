@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
-using FNA;
 
 namespace Mist
 {
@@ -39,7 +38,7 @@ namespace Mist
                 buttonEvent.Text = Owner.Get<TextArea>().Text;
             }
 
-            Space.SendEvent(Events.ButtonPressed, buttonEvent);
+            Space.SendEvent(this, Events.ButtonPressed, buttonEvent);
             // The event is sent before the space is destroyed so listeners connected to this space
             // still receive it.
             Space.Destroy();

@@ -19,7 +19,7 @@ namespace Mist
 		void OnMouseTriggered(ViewportMouseEvent e)
 		{
 			// Each click creates a new browser and replaces the reference to the previous one.
-			Chrome = new ChromiumWebBrowserWithCursor(Url, null, (string)null, true);
+			Chrome = new ChromiumWebBrowserWithCursor(Url, null, null, true);
 		}
 	}
 }

@@ -348,7 +348,7 @@ namespace Mist
       {
         // A saved pixel is removed only when the inventory accepted it fully (AddItem returned 0
         // left over); otherwise it stays in the grid.
-        if (Inventory.Handle.AddItem(pixel.Archetype, 1) == 0)
+        if (Inventory.Handle.AddItem(pixel.Archetype, 1, false) == 0)
         {
           var client = NetworkClient.GetConnectedClientFromNetworkedLevel(Space);
           if (client != null)

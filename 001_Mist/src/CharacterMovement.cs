@@ -496,7 +496,7 @@ namespace Mist
 			
 			// Sent before the inputs are cleared, so listeners such as animations still see this
 			// frame's input and foot status.
-			this.SendEvent(CharacterMovement.Events.Update, e); // let animations bind
+			this.SendEvent(this, CharacterMovement.Events.Update, e); // let animations bind
 
 			if (!body.Active)
 			{

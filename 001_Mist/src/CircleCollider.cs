@@ -47,7 +47,7 @@ namespace Mist
       const float precision = 0.02f;
       Microsoft.Xna.Framework.Vector3 previousPoint = Microsoft.Xna.Framework.Vector3.Zero;
       // The step is 0.02 × π/2, about 0.0314 rad, so about 200 segments make up the circle.
-      for (var i = 0.0f; i <= MathUtilities.TwoPi; i += precision * MathUtilities.HalfPi)
+      for (var i = 0.0f; i <= Microsoft.Xna.Framework.MathHelper.TwoPi; i += precision * Microsoft.Xna.Framework.MathHelper.PiOver2)
       {
         var x = (float)System.Math.Cos(i) * Radius;
         var y = (float)System.Math.Sin(i) * Radius;

@@ -1,7 +1,6 @@
 namespace Mist
 {
   using Mist;
-  using FullNetwork;
   using Microsoft.Xna.Framework;
   using System.Collections.Generic;
 
@@ -231,7 +230,7 @@ namespace Mist
       {
         var clickable = pair.Key;
         var rayInfo = pair.Value;
-        if (clickable.IsAlive() == false)
+        if (clickable.IsAlive == false)
           continue;
 
         var doodad = clickable.Doodad;
@@ -374,7 +373,7 @@ namespace Mist
         var clickable = pair.Key;
         var rayInfo = pair.Value;
 
-        if (clickable.IsAlive() == false)
+        if (clickable.IsAlive == false)
           continue;
 
         // Send mouse enter if we didn't previously hover
@@ -395,7 +394,7 @@ namespace Mist
         var rayInfo = pair.Value;
         // Dead elements get no exit event, and since the table is replaced below, they are
         // forgotten after this.
-        if (clickable.IsAlive() == false)
+        if (clickable.IsAlive == false)
           continue;
 
         if (mouseOverThisFrame.ContainsKey(clickable))

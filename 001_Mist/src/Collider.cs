@@ -1,4 +1,3 @@
-using Arch;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 

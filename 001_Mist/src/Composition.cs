@@ -3,13 +3,6 @@ using System.Collections.Generic;
 
 namespace Mist
 {
-    [Flags]
-    public enum CompositionFlags
-    {
-        None = 0,
-        NotSaved = (1 << 0)
-    }
-
     /// <summary>
     /// An object built from components. Lookups go through a shared Composer that is rebuilt every
     /// time a component is added or removed.

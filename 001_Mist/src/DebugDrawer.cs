@@ -52,7 +52,7 @@ namespace Mist
       TransformParameter = DebugDrawEffect.Parameters["Transform"];
     }
 
-    public void DrawLineSegment(Vector3 p1, Vector3 p2, Color color, float duration)
+    public void DrawLineSegment(Vector3 p1, Vector3 p2, Color color, float duration = 0)
     {
       var newLine = new DebugLine();
       newLine.P1 = p1;

@@ -3,7 +3,6 @@ namespace Mist
   using Microsoft.Xna.Framework;
   using static Microsoft.Xna.Framework.MathHelper;
 
-  using FullNetwork;
 
   public class DockLayout : Layout
   {

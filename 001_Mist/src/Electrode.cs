@@ -33,7 +33,7 @@ namespace Mist
         public override void Initialize()
         {
             base.Initialize();
-            if (Activity.RunMode == RunMode.Edit)
+            if (Activity.RunMode == ActivityMode.Editor)
             {
                 return;
             }

@@ -368,7 +368,7 @@ namespace Mist
     public History DrawHistory = new History(60);
     public History UpdateHistory = new History(60);
 
-    public event Action OnUpdate;
+    public event System.Action OnUpdate;
 
     Stopwatch UpdateTime = new Stopwatch();
     Stopwatch DrawTime = new Stopwatch();

@@ -177,7 +177,7 @@ namespace Mist
                 return AddSlashes(primitiveSerializer.ConvertToStringBoxed(primitive));
         }
 
-        public static T PrimitiveFromString<T>(Type type, string value, T defaultValue, object context)
+        public static T PrimitiveFromString<T>(Type type, string value, T defaultValue = default(T), object context = null)
         {
             var primitiveSerializer = PrimitiveTypes[type];
             var existingPrimitive = primitiveSerializer as Primitive<T>;
@@ -404,6 +404,13 @@ namespace Mist
                     }
                     return defaultValue;
                 }
+            });
+
+            // Not cached: each read makes a link that resolves from the doodad being read.
+            AddPrimitiveType(new Primitive<DoodadLink>()
+            {
+                ConvertToString = (val) => val.Path,
+                ConvertFromString = (value, defaultValue, context) => new DoodadLink(context as Doodad, value)
             });
 
             AddPrimitiveType(new Primitive<Color>()

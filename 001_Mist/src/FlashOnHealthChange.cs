@@ -46,7 +46,7 @@ namespace Mist
 
             ConnectToSelf<HealthEvent>(Health.Events.Changed, OnHealthChanged);
             ConnectToSelf<HealthEvent>(Health.Events.Death, OnDeath);
-            ConnectTo<SpaceUpdateEvent>(Space, Space.Events.Update, OnSpaceUpdate, life: null);
+            ConnectTo<SpaceUpdateEvent>(Space, Space.Events.Update, OnSpaceUpdate, target: null);
 
             // A transparent DefaultColor, which is also the serialized default, means use whatever
             // colour the sprite has at initialize.

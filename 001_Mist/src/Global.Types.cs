@@ -177,21 +177,6 @@ namespace Mist
 	}
 
 	/// <summary>
-	/// Type of directive of a tree of conditions inside a tag tester, used for dynamic tag testing.
-	/// </summary>
-	enum TagType
-	{
-		Nothing,
-		Anything,
-		Default,
-		And,
-		Or,
-		Not,
-		Identifier,
-		Regex,
-	}
-
-	/// <summary>
 	/// Structure for Pixel Location.  Basically made for Lua so you can get access to this info.
 	/// </summary>
 	public struct PixelLocation

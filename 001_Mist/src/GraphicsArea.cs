@@ -120,6 +120,14 @@ namespace Mist
       return Transform.Handle.WorldPosition + new Vector2(signX * half.X, signY * half.Y);
     }
 
+    // Moves one corner to a world position while the opposite corner stays where it is.
+    void SetCorner(Vector2 corner, int signX, int signY)
+    {
+      var opposite = GetCorner(-signX, -signY);
+      Dimensions = new Vector2(signX * (corner.X - opposite.X), signY * (corner.Y - opposite.Y));
+      Transform.Handle.WorldPosition = (corner + opposite) / 2;
+    }
+
     public override void RefreshHandles(RefreshInfo info)
     {
       base.RefreshHandles(info);

@@ -121,7 +121,7 @@ namespace Mist
            return;
 
          // Do not play sound if in the editor
-         if (Activity.RunMode == RunMode.Editor)
+         if (Activity.RunMode == ActivityMode.Editor)
          {
             return;
          }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using FNA;
 using Microsoft.Xna.Framework;
 
 namespace Mist
@@ -155,7 +154,7 @@ namespace Mist
                 // assign CallOnBlack in its handler and still have it invoked here.
                 blackFade.Add(new ActionCall(() =>
                 {
-                    Space.SendEvent(LevelTransition.Events.FullyBlack, new EmptyEvent());
+                    Space.SendEvent(this, LevelTransition.Events.FullyBlack, new EmptyEvent());
                     var loadDone = CallUserAction();
                     // Without a returned space, waitForChunks has no space and completes on its
                     // first run.

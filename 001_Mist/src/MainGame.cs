@@ -80,11 +80,11 @@ namespace Mist
             DebugEx.OnDoNotify += (name, message, mode) =>
             {
                 Console.WriteLine(name + ": " + message);
-                if (mode == NotifyMode.DebugCrash)
+                if (mode == NotifyMode.Critical)
                 {
                     System.Windows.Forms.MessageBox.Show(message);
                 }
-                if (mode == NotifyMode.DebugCrash || mode == NotifyMode.ShowToUsers || (mode == NotifyMode.ShowToDevelopers && AssetDirectories.IsDeveloper))
+                if (mode == NotifyMode.Critical || mode == NotifyMode.ShowToUsers || (mode == NotifyMode.ShowToDevelopers && AssetDirectories.IsDeveloper))
                 {
                     Popup.Create(owningActivity, name + ": " + message, false);
                 }

@@ -10,7 +10,7 @@ namespace Mist
 
         public override void Serialize(SerialStream serializer)
         {
-            if (serializer.Mode == SerialStream.SerializationType.Read)
+            if (serializer.Mode == SerialMode.Reading)
             {
                 MetaDataSerializationContext context = (MetaDataSerializationContext)serializer.ContextStack.Peek();
                 Resource = context.Resource;

@@ -14,7 +14,7 @@ namespace Mist
     /// </summary>
     public static class NetExtensions
     {
-        public static void SendSafeMessage(this NetServer server, NetOutgoingMessage msg, Client client, NetDeliveryMethod method, Int32 sequenceChannel)
+        public static void SendSafeMessage(this NetServer server, NetOutgoingMessage msg, Client client, NetDeliveryMethod method, Int32 sequenceChannel = 0)
         {
             // A client without a live connection is skipped silently instead of passing a null
             // connection to the server.
@@ -24,7 +24,7 @@ namespace Mist
             server.SendMessage(msg, client.Connection, method, sequenceChannel);
         }
 
-        public static void SendSafeMessage(this NetServer server, NetOutgoingMessage msg, System.Collections.Generic.ICollection<Client> clients, NetDeliveryMethod method, Int32 sequenceChannel)
+        public static void SendSafeMessage(this NetServer server, NetOutgoingMessage msg, System.Collections.Generic.ICollection<Client> clients, NetDeliveryMethod method, Int32 sequenceChannel = 0)
         {
             // An empty recipient list returns early so no send is attempted with no connections.
             if (clients.Count == 0)

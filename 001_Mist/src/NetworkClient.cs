@@ -89,7 +89,7 @@ namespace Mist
 		{
 			base.Initialize();
 
-			if (Activity.RunMode == RunMode.Build)
+			if (Activity.RunMode == ActivityMode.Editor)
 				return;
 
 			this.SampleTimer.Start();
@@ -149,7 +149,7 @@ namespace Mist
 		public override void Destroy()
 		{
 			base.Destroy();
-			if (this.Activity.RunMode == RunMode.Build)
+			if (this.Activity.RunMode == ActivityMode.Editor)
 				return;
 
 			if (Connection != null)
@@ -511,14 +511,14 @@ namespace Mist
 						Doodad proxyDoodad;
 						if (this.ProxyDoodads.TryGetValue(magicNumber, out proxyDoodad))
 						{
-							var type = Factory.GetTypeFromAlias(componentName);
-							if (type != null)
+							var componentType = Factory.GetTypeFromAlias(componentName);
+							if (componentType != null)
 							{
-								var component = proxyDoodad.Get(type);
+								var component = proxyDoodad.Get(componentType);
 								if (component != null)
 								{
-									var field = type.GetField(propertyName);
-									var property = type.GetProperty(propertyName);
+									var field = componentType.GetField(propertyName);
+									var property = componentType.GetProperty(propertyName);
 									if (property != null || field != null)
 									{
 										try
@@ -756,9 +756,9 @@ namespace Mist
 			// Tell the server about our chunk so they can synchronize it (to other clients, and to save it maybe)
 			var msg = this.Peer.CreateMessage();
 			if (leaving)
-				msg.Write((byte)NetworkMessageType.ClientLeavingNetworkChunk);
+				msg.Write((byte)NetworkMessageType.LeaveChunk);
 			else
-				msg.Write((byte)NetworkMessageType.AddNetworkChunk);
+				msg.Write((byte)NetworkMessageType.UploadChunk);
 			msg.Write(serverShouldSaveChunk);
 			msg.WriteNetworkChunk(this.StringPool, spaceContentName, chunkIndex);
 			msg.WriteCompressedString(chunkData);

@@ -1,4 +1,3 @@
-using FluidSimulation;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -206,7 +205,7 @@ namespace Mist
                         {
                             senderClient.Player = doodad;
                         }
-                        if (creationType == NetworkCreationType.LocallyOwnedObject || creationType == NetworkCreationType.LocallyOwnedPlayer)
+                        if (creationType == NetworkCreationType.LocallyOwned || creationType == NetworkCreationType.LocallyOwnedPlayer)
                         {
                             doodad.LocalOwnerClient = senderClient;
                             senderClient.LocallyOwnedDoodads.Add(doodad);
@@ -308,7 +307,7 @@ namespace Mist
                         var chunk = space.GetChunk(networkChunk);
 
                         var result = Server.CreateMessage();
-                        result.Write((byte)NetworkMessageType.SendChunk);
+                        result.Write((byte)NetworkMessageType.ReplyChunk);
                         result.Write(chunk.HasData);
                         result.Write(networkChunk.FullChunkName);
 
@@ -508,7 +507,7 @@ namespace Mist
 
             foreach (var doodad in space.Doodads)
             {
-                if ((doodad.Ownership != NetworkCreationType.LocallyOwnedObject && doodad.Ownership != NetworkCreationType.LocallyOwnedPlayer) ||
+                if ((doodad.Ownership != NetworkCreationType.LocallyOwned && doodad.Ownership != NetworkCreationType.LocallyOwnedPlayer) ||
                     doodad.LocalOwnerClient != player.LocalOwnerClient)
                 {
                     if (doodad.IsWithinRange(space, pos, (float)radius))

@@ -28,7 +28,7 @@ namespace Mist {
                 WorldTextInternal = value;
 
                 // Update the text area if running in editor
-                if (TextArea != null && Activity.RunMode == RunMode.Editor)
+                if (TextArea != null && Activity.RunMode == ActivityMode.Editor)
                     TextArea.Text = value;
             }
         }
@@ -40,7 +40,7 @@ namespace Mist {
             TextArea = textArea;
 
             // Outside the editor the text area is hidden, so world text shows only while editing.
-            if (Activity.RunMode == RunMode.Editor) {
+            if (Activity.RunMode == ActivityMode.Editor) {
                 textArea.Text = WorldText;
             }
             else {

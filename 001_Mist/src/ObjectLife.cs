@@ -2,12 +2,6 @@ using System.Linq;
 
 namespace Mist
 {
-  public interface ILifespan
-  {
-    //Can call from any thread - alive means "not destructed"
-    bool IsAlive { get; }
-  }
-  
   public static class ObjectLife
   {
     /// <summary>

@@ -54,7 +54,7 @@ namespace Mist
         {
             base.Initialize();
             // The behavior runs only on clients and the host, never on a dedicated server.
-            if (Activity.RunMode == RunMode.Server)
+            if (Activity.RunMode == ActivityMode.Editor)
             {
                 return;
             }

@@ -1,6 +1,4 @@
 using System;
-using SolneTia;
-using System.Runtime.Remoting.Messaging;
 
 namespace Mist
 {

@@ -1,4 +1,3 @@
-using Arch;
 using System;
 using System.Collections.Generic;
 using System.Linq;

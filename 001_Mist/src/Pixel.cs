@@ -400,7 +400,7 @@ namespace Mist
 
 			// On read, the archetype and grid come from the context pushed by the loader. They
 			// must be set before PreInitialize, which reads PixelMeta through the archetype.
-			if (serializer.Mode == Serializer.SerialMode.Read)
+			if (serializer.Mode == SerialMode.Reading)
 			{
 				var context = (PixelContext)serializer.ContextStack.Peek();
 				Archetype = context.Archetype;
@@ -428,7 +428,7 @@ namespace Mist
 		public void InternalDestroy()
 		{
 			// The grain leaves the grid before the base teardown runs.
-			ParentGrid.RemovePixelThreaded(this);
+			ParentGrid.RemovePixelThreaded(this, 0);
 			base.Destroy();
 		}
 	}

@@ -208,7 +208,7 @@ namespace Mist
       {
         foreach (var component in pixel.Components)
         {
-          result += component.GetPerformanceCost();
+          result += ((PixelComponent)component).GetPerformanceCost();
         }
         // Each pixel adds a flat 0.5 on top of its components' costs, so even a pixel with no
         // components is counted.
@@ -512,7 +512,7 @@ namespace Mist
 
     public void Serialize(SerialStream serializer)
     {
-      if (serializer.Mode == StreamMode.Read)
+      if (serializer.Mode == SerialMode.Reading)
       {
         // Loading
         var loadContext  = (PixelChunkContext)serializer.ContextStack.Peek();

@@ -57,7 +57,7 @@ namespace Mist
 		public override void Serialize(SerialStream serializer)
 		{
 			// On read, the owning Pixel is expected to be on top of the context stack.
-			if (serializer.Mode == Serializer.SerialMode.Read)
+			if (serializer.Mode == SerialMode.Reading)
 				Owner = (Pixel)serializer.ContextStack.Peek();
 
 			base.Serialize(serializer);

@@ -18,7 +18,7 @@ namespace Mist
         /// </summary>
         public override void OnColorEffect(ColorEvent e)
         {
-            if (e.Grid.Activity.RunMode == RunMode.Edit)
+            if (e.Grid.Activity.RunMode == ActivityMode.Editor)
             {
                 ApplyColorEffect(e, 1f);
             }

@@ -112,8 +112,8 @@ namespace Mist
 		private Aabb2D GetChunkAabb( PixelChunk chunk )
 		{
 			Aabb2D aabb;
-			aabb.Min = chunk.Index * PixelChunk.Width * Scale;
-			aabb.Max = aabb.Min + new Vector2( PixelChunk.Width, PixelChunk.Height ) * Scale;
+			aabb.Min = chunk.Index * PixelChunk.Size * Scale;
+			aabb.Max = aabb.Min + new Vector2( PixelChunk.Size, PixelChunk.Size ) * Scale;
 			return aabb;
 		}
 
@@ -400,7 +400,7 @@ namespace Mist
 					// NextInt32 is assumed non-negative here, since the result indexes the pixel
 					// array directly. Each pass sends one random cell to the client: a live pixel
 					// is created remotely, and an empty cell is destroyed remotely.
-					var indexRandom = Rand.NextInt32() % ( PixelChunk.Width * PixelChunk.Height );
+					var indexRandom = Rand.NextInt32() % ( PixelChunk.Size * PixelChunk.Size );
 					var pixel = chunk.PixelArray2D[ indexRandom ];
 					if ( pixel != null )
 					{
@@ -656,7 +656,7 @@ namespace Mist
 					if ( mode != PixelQueryMode.MustBeEmpty )
 						callback( target, pixel );
 				}
-				else if ( mode != PixelQueryMode.MustBeOccupied )
+				else if ( mode != PixelQueryMode.MustFindPixel )
 				{
 					callback( target, null );
 				}
@@ -679,7 +679,7 @@ namespace Mist
 			// The cast truncates toward zero, so any negative coordinate is stepped down one chunk
 			// below. An exact negative multiple of the chunk size also gets stepped, unlike the
 			// pixel mapping in ComputeLocationIndicesFromPosition.
-			var chunkIndex = new IntVec2( ( int )( ( realWorldPosition.X / Scale ) / PixelChunk.Width ), ( int )( ( realWorldPosition.Y / Scale ) / PixelChunk.Height ) );
+			var chunkIndex = new IntVec2( ( int )( ( realWorldPosition.X / Scale ) / PixelChunk.Size ), ( int )( ( realWorldPosition.Y / Scale ) / PixelChunk.Size ) );
 			if ( realWorldPosition.X < 0 ) --chunkIndex.X;
 			if ( realWorldPosition.Y < 0 ) --chunkIndex.Y;
 			return chunkIndex;
@@ -869,7 +869,7 @@ namespace Mist
 				{
 					Thread.CurrentThread.Priority = ThreadPriority.Lowest;
 					
-					Action job = () =>
+					System.Action job = () =>
 					{
 						if ( client != null )
 						{
@@ -970,7 +970,7 @@ namespace Mist
 				{
 					Thread.CurrentThread.Priority = ThreadPriority.Lowest;
 
-					Action job = () =>
+					System.Action job = () =>
 					{
 						PixelChunk chunk = null;
 						if ( client != null )
@@ -991,7 +991,7 @@ namespace Mist
 						if ( chunk == null )
 						{
 							var loadResult = data.Assets.LoadStreamed<PixelChunk>( data.Library, data.FileName, null, data.Space, data.Context, data.RunMode );
-							if ( loadResult.Result == StreamedResult.Ok )
+							if ( loadResult.Result == StreamedResult.Success )
 							{
 								chunk = loadResult.Value;
 							}
@@ -1102,25 +1102,25 @@ namespace Mist
 		{
 			location.WorldPosition = positionWorld;
 			// ChunkIndex divides both axes by Width, so this mapping assumes square chunks.
-			location.ChunkIndex = positionWorld / PixelChunk.Width;
+			location.ChunkIndex = positionWorld / PixelChunk.Size;
 			// InnerIndex is row-major within the chunk: row * Width + column. C# % keeps the sign
 			// of the dividend, so a negative coordinate yields a negative remainder here,
 			// corrected below.
-			location.InnerIndex = ( positionWorld.Y % PixelChunk.Height ) * PixelChunk.Width + positionWorld.X % PixelChunk.Width;
+			location.InnerIndex = ( positionWorld.Y % PixelChunk.Size ) * PixelChunk.Size + positionWorld.X % PixelChunk.Size;
 			// For negative X not on a chunk edge, integer division truncates toward zero, so step
 			// the chunk index down one and add Width to bring the column into 0..Width-1. Example
 			// with Width 64: X = -1 gives chunk 0 then -1, column -1 then 63.
-			if ( positionWorld.X < 0 && positionWorld.X % PixelChunk.Width != 0 )
+			if ( positionWorld.X < 0 && positionWorld.X % PixelChunk.Size != 0 )
 			{
 				location.ChunkIndex.X--;
-				location.InnerIndex += PixelChunk.Width;
+				location.InnerIndex += PixelChunk.Size;
 			}
 			// Same correction for Y. Adding Width * Height moves the row term up by Height rows,
 			// so with Height 64 a Y of -1 lands on row 63 of chunk -1.
-			if ( positionWorld.Y < 0 && positionWorld.Y % PixelChunk.Height != 0 )
+			if ( positionWorld.Y < 0 && positionWorld.Y % PixelChunk.Size != 0 )
 			{
 				location.ChunkIndex.Y--;
-				location.InnerIndex += PixelChunk.Width * PixelChunk.Height;
+				location.InnerIndex += PixelChunk.Size * PixelChunk.Size;
 			}
 			location.Chunk = null;
 		}

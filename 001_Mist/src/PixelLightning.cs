@@ -139,7 +139,7 @@ namespace Mist
                             // A different pixel counts as the strike: its interactions run
                             // directly here, and the impact sampler is used only when there are
                             // none.
-                            var interactions = Grid.GetInteractions(Grid.Rand, pixel, otherPixel);
+                            var interactions = Grid.GetInteractions(Grid.Rand, pixel, otherPixel, null);
 
                             if(interactions.Count > 0)
                             {

@@ -165,7 +165,7 @@ namespace Mist
 
                         // Resets NaN or infinite movement, for example from a zero mass, so it
                         // does not spread through later updates.
-                        if (!motion.AccumulatedMovement.IsValid())
+                        if (float.IsNaN(motion.AccumulatedMovement.X) || float.IsNaN(motion.AccumulatedMovement.Y) || float.IsInfinity(motion.AccumulatedMovement.X) || float.IsInfinity(motion.AccumulatedMovement.Y))
                         {
                             motion.AccumulatedMovement = Vector2.Zero;
                             motion.Velocity = Vector2.Zero;

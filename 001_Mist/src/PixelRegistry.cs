@@ -67,7 +67,7 @@ namespace Mist
             {
                 foreach (Type pixelUpdatableType in assembly.GetTypes())
                 {
-                    if (pixelUpdatableType.InheritsFrom(typeof(PixelComponent)))
+                    if (pixelUpdatableType.IsA(typeof(PixelComponent)))
                     {
                         BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
                         var method = pixelUpdatableType.GetMethod("PixelUpdate", flags);

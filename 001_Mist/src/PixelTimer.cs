@@ -101,7 +101,7 @@ namespace Mist
               context.CheckedMainThreadActions.Add(() =>
               {
                 // The pixel may already be gone by the time main-thread actions run.
-                if (pixel.IsAlive())
+                if (pixel.IsAlive)
                 {
                   pixel.Destroy();
                 }

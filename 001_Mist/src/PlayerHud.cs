@@ -349,7 +349,7 @@ namespace Mist
 
             LastInventoryCount = inventory.Slots.Count;
 
-            Item item = inventory.SelectedItemOrNull;
+            InventorySlot item = inventory.SelectedItemOrNull;
 
             TextArea currentItemText = CurrentHudSpace.FindDoodadByName( "CurrentItemText" ).Get<TextArea>();
             currentItemText.Text = string.Empty;

@@ -375,7 +375,7 @@ namespace Mist
         {
             // All input is ignored while input is off, the space is paused or the activity is not
             // running normally.
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 ProcessCursor();
                 ProcessMovement();
@@ -424,28 +424,28 @@ namespace Mist
         /// </summary>
         void OnMouseTriggered ( RawMouseEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 this.CursorInputMode    = CursorInput.Mouse;
             }
         }
         void OnMouseReleased ( RawMouseEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 this.CursorInputMode    = CursorInput.Mouse;
             }
         }
         void OnMouseMoved ( RawMouseEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 this.CursorInputMode    = CursorInput.Mouse;
             }
         }
         void OnMouseScrolled ( RawMouseEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 // Adds the raw wheel delta; wrapping into range happens when the inventory reads
                 // the index.
@@ -548,7 +548,7 @@ namespace Mist
                     camera.Visible = !camera.Visible;
                 return;
             }
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 if ( e.Key >= Keys.D0 && e.Key <= Keys.D9 )
                 {
@@ -615,7 +615,7 @@ namespace Mist
         }
         void OnGamePadTriggered( RawGamePadEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 switch ( e.Button )
                 {
@@ -647,7 +647,7 @@ namespace Mist
         /// </summary>
         void OnKeyReleased( RawKeyboardEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 switch ( e.Key )
                 {
@@ -661,7 +661,7 @@ namespace Mist
         }
         void OnGamePadReleased ( RawGamePadEvent e )
         {
-            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == RunMode.Normal )
+            if ( this.AllowInput == true && this.Space.Paused == false && this.Activity.RunMode == ActivityMode.Game )
             {
                 switch ( e.Button )
                 {

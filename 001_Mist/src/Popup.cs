@@ -2,7 +2,6 @@ namespace Mist
 {
   using Microsoft.Xna.Framework;
   using static Microsoft.Xna.Framework.MathHelper;
-  using FullNetwork;
   using System;
 
   [AutoSerialize]

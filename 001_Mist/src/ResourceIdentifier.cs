@@ -32,7 +32,7 @@ namespace Mist
     /// <summary>
     /// The load goes to the manager, and defaultValue is passed along with it.
     /// </summary>
-    public IHandle<ResourceType> Load<ResourceType>(IHandle<ResourceType> defaultValue) where ResourceType : Resource
+    public IHandle<ResourceType> Load<ResourceType>(IHandle<ResourceType> defaultValue = null) where ResourceType : Resource
     {
       return Manager.LoadResource<ResourceType>(this, defaultValue);
     }

@@ -117,7 +117,7 @@ namespace Mist
             }
         }
 
-        public static void Serialize<T>(T value, Stream output, SerialFlags mode, object context)
+        public static void Serialize<T>(T value, Stream output, SerialFlags mode = SerialFlags.None, object context = null)
         {
             SerialStream serial = null;
 
@@ -179,7 +179,7 @@ namespace Mist
             treeNode.End();
             return result;
         }
-        public static T Deserialize<T>(StreamReader input, T defaultValue, object context)
+        public static T Deserialize<T>(StreamReader input, T defaultValue = default(T), object context = null)
         {
             var tree = ToTreeOrNull(input);
             // Unreadable input yields default(T), not the caller's defaultValue.
@@ -197,7 +197,7 @@ namespace Mist
             return Deserialize(new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(input))), defaultValue, context);
         }
 
-        public void Member<T>(string name, ref T member, T defaultValue)
+        public void Member<T>(string name, ref T member, T defaultValue = default(T))
         {
             member = Property(name, member, defaultValue);
         }
@@ -207,7 +207,7 @@ namespace Mist
             throw new Exception("This function should only be called when 'Mode' is set to 'Writing'");
         }
 
-        public virtual T ReadValue<T>(T defaultValue)
+        public virtual T ReadValue<T>(T defaultValue = default(T))
         {
             throw new Exception("This function should only be called when 'Mode' is set to 'Reading'");
         }

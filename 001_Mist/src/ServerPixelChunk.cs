@@ -15,7 +15,7 @@ namespace Mist
 
         public void Serialize(SerialStream serializer)
         {
-            if (serializer.Mode == SerialMode.Deserialize)
+            if (serializer.Mode == SerialMode.Reading)
             {
                 var colors = serializer.ReadValue<int>(0);
 

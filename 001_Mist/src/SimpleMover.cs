@@ -22,7 +22,7 @@ namespace Mist
             base.Initialize();
             // Driven by the space's update, so movement follows that update and its scaled frame
             // time.
-            ConnectTo<SpaceUpdateEvent>(Space, Space.Events.Update, OnSpaceUpdate, life: null);
+            ConnectTo<SpaceUpdateEvent>(Space, Space.Events.Update, OnSpaceUpdate, target: null);
         }
 
         public override void RefreshHandles(RefreshInfo info)

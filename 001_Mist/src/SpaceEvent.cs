@@ -1,4 +1,3 @@
-using Arch;
 
 namespace Mist
 {

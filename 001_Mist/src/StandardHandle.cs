@@ -19,7 +19,7 @@ namespace Mist
         /// </summary>
         static Dictionary<Type, Type> InterfaceHandleTypes = new Dictionary<Type, Type>();
 
-        public static Type GetInterfaceHandleType(Type valueType)
+        public static Type GetInterfaceHandleType(this Type valueType)
         {
             // Locked because these static caches may be reached from more than one thread.
             lock (InterfaceHandleTypes)

@@ -11,7 +11,7 @@ namespace Mist
   public static class StringExtensions
   {
     //Static extensions for string
-    public static byte[] Zip(string str)
+    public static byte[] Zip(this string str)
     {
       var bytes = Encoding.UTF8.GetBytes(str);
       using (var msi = new MemoryStream(bytes))
@@ -26,7 +26,7 @@ namespace Mist
     }
 
     //Static extensions for string
-    public static string Unzip(byte[] bytes)
+    public static string Unzip(this byte[] bytes)
     {
       using (var msi = new MemoryStream(bytes))
       using (var mso = new MemoryStream())
@@ -42,7 +42,7 @@ namespace Mist
     /// A space goes only before a capital that follows a non-capital. "maxHP" gives "max HP" and
     /// "PlayerHealth" gives "Player Health".
     /// </summary>
-    public static string AddSpacesToUpperCamelCase(string input)
+    public static string AddSpacesToUpperCamelCase(this string input)
     {
       var sb = new StringBuilder(input.Length * 2);
 
@@ -88,6 +88,12 @@ namespace Mist
       // An empty matchAgainst returns index. If str ends partway through matchAgainst, the result
       // is str.Length.
       return matchIndex;
+    }
+
+    //Splits a command line at whitespace into its arguments
+    public static IEnumerable<string> SplitCommandLine(this string commandLine)
+    {
+      return commandLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
     }
   }
 }

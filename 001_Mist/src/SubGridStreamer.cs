@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 
 
-using Mist.PixelLogic;
 
 namespace Mist
 {

@@ -19,7 +19,7 @@ namespace Mist
       Factory.AddCollectionType<Tags, string>("Tags");
       // From a string, "a, b c" gives {a, b, c} with empty pieces dropped. Converting to a string
       // always throws.
-      Factory.AddPrimitiveType<Tags>(new Primitive<Tags>()
+      Factory.AddPrimitiveType(new Primitive<Tags>()
       {
         AllowCaching = true,
         ConvertToString = (val) =>

@@ -1,4 +1,3 @@
-using Arch;
 using System;
 
 namespace Mist

@@ -1,6 +1,5 @@
 namespace Mist
 {
-  using FullNetwork;
   using Microsoft.Xna.Framework;
   using static Microsoft.Xna.Framework.MathHelper;
 

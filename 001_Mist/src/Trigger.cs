@@ -77,7 +77,7 @@ namespace Mist
 
     [Property(Category = "PixelCondition")]
     [AutoSerialize]
-    public PixelCondition TestPixelCondition = PixelCondition.None;
+    public PixelCondition TestPixelCondition = PixelCondition.NotTested;
 
     [Property(Category = "PixelCondition")]
     [AutoSerialize]
@@ -329,7 +329,7 @@ namespace Mist
       base.Initialize();
 
       // In the editor only the sprite preview is kept current; no gameplay handlers are connected.
-      if (Activity.RunMode == RunMode.Edit)
+      if (Activity.RunMode == ActivityMode.Editor)
       {
         ConnectTo<EngineUpdateEvent>(Engine, Mist.Engine.Events.Update, OnEditorEngineUpdate);
 
@@ -886,7 +886,7 @@ namespace Mist
 
       if (NumberOfRuns == 0) return;
       
-      if (TestPixelCondition != PixelCondition.None)
+      if (TestPixelCondition != PixelCondition.NotTested)
       {
         if (!DoTestPixelCondition()) return;
       }
@@ -936,7 +936,7 @@ namespace Mist
     /// </summary>
     public static bool TestCondition(TriggerCondition condition, object a, object b)
     {
-      if (condition == TriggerCondition.Equals)
+      if (condition == TriggerCondition.Equal)
       {
         return object.Equals(a, b);
       }

@@ -30,7 +30,7 @@ namespace Mist
     public override void Initialize()
     {
       base.Initialize();
-      if (Activity.RunMode == RunMode.EditTime)
+      if (Activity.RunMode == ActivityMode.Editor)
         return;
 
       // The coroutine only runs at play time; in the editor the component is left inert.
@@ -50,7 +50,7 @@ namespace Mist
         Pixel pixel = grid.GetPixelAtPosition(worldPixelPosition);
         if (pixel != null)
         {
-          Archetype archetype = pixel.Archetype.Value;
+          CloneableResource<Pixel> archetype = pixel.Archetype.Value;
           if (archetype.Meta.Get<FoodMeta>() != null)
           {
             return pixel;
@@ -85,7 +85,7 @@ namespace Mist
             Pixel pixel = grid.GetPixelAtPosition(worldPixelPosition);
             if (pixel != null)
             {
-              Archetype archetype = pixel.Archetype.Value;
+              CloneableResource<Pixel> archetype = pixel.Archetype.Value;
               MetaData meta = archetype.Meta;
               // Both food and plain diggable pixels are removed; anything else is left in place.
               if (meta.Get<FoodMeta>() != null || meta.Get<DiggableMeta>() != null)

@@ -39,7 +39,7 @@ namespace Mist
 			foreach (var doodad in doodads)
 			{
 				// Invisible doodads are left out together with all their children.
-				if ((doodad.Flags & ObjectFlags.Invisible) != 0)
+				if ((doodad.Flags & CompositionFlags.Hidden) != 0)
 					continue;
 
 				var node = new TreeNode();

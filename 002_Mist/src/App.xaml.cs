@@ -28,7 +28,7 @@ namespace Mist
     static public void DoEvents()
     {
       if(Current != null)
-        Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
+        Current.Dispatcher.Invoke(DispatcherPriority.Background, new System.Action(delegate { }));
     }
 
     /// <summary>

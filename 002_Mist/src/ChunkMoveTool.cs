@@ -67,7 +67,7 @@ namespace Mist
             // Renaming chunk files while other threads stream them could mix old and new data.
             if (grid.QueuedToLoadChunkIndices.Count != 0 || grid.QueuedToUnloadChunkIndices.Count != 0)
             {
-                DebugEx.DoNotify("ChunkMoveTool", "Cannot move chunks whilst chunks are being loaded or unloaded on other threads (please wait a few seconds and try again)", NotifyMode.ShowAndLog);
+                DebugEx.DoNotify("ChunkMoveTool", "Cannot move chunks whilst chunks are being loaded or unloaded on other threads (please wait a few seconds and try again)", NotifyMode.ShowToUsers);
                 return;
             }
 

@@ -73,7 +73,8 @@ namespace Mist
       if(key != Key.None)
       {
         var shortcut = new RoutedCommand();
-        var gesture = new KeyGesture(key, command.ShortcutModifiers);
+        var mods = command.ShortcutModifiers;
+        var gesture = new KeyGesture(key, (mods.HasFlag(KeyModifiers.Control) ? ModifierKeys.Control : 0) | (mods.HasFlag(KeyModifiers.Shift) ? ModifierKeys.Shift : 0) | (mods.HasFlag(KeyModifiers.Alt) ? ModifierKeys.Alt : 0));
         shortcut.InputGestures.Add(gesture);
         // The shortcut runs the command by name, so it runs whatever is registered under that name
         // when the key is pressed.

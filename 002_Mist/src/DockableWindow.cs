@@ -1,9 +1,6 @@
-using Mist.Editor;
 using System.Windows.Controls;
 using System.Windows;
 using AvalonDock;
-using PixelSand;
-using PixelSand.Util;
 
 namespace Mist
 {

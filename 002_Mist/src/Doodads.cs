@@ -1,5 +1,4 @@
 using System;
-using Mist.Serialization;
 
 namespace Mist
 {

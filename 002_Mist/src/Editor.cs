@@ -864,7 +864,7 @@ namespace Mist
 
 			var fileData = unusedAssets.ToString();
 			var filePath = Path.Combine(AssetDirectories.UserEditorDirectory, "UnusedAssetReport.txt");
-			DebugEx.DoNotify("Editor", "Unused asset report saved to '" + filePath + "'", NotifyMode.Info);
+			DebugEx.DoNotify("Editor", "Unused asset report saved to '" + filePath + "'", NotifyMode.ShowToUsers);
 			SafeFileStream.WriteAllText(filePath, fileData);
 		}
 
@@ -894,7 +894,7 @@ namespace Mist
 			var mainActivityResource = Engine.Get<Assets>().LoadRequiredResource<CloneableResource<Activity>>(@"Game\Main.activity");
 			var testActivityContext = new ActivityContext();
 			testActivityContext.Engine = Engine;
-			testActivityContext.RunMode = ActivityMode.Testing;
+			testActivityContext.RunMode = ActivityMode.Game;
 			testActivityContext.RecommendedStartingSpace = EditingSpace.Archetype;
 			TestingActivity = mainActivityResource.Value.CreateInstance(testActivityContext);
 			

@@ -1,5 +1,3 @@
-using Editor;
-using FNA;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

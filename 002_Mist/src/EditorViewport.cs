@@ -186,7 +186,7 @@ namespace Mist
       System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height, 4 * width, System.Drawing.Imaging.PixelFormat.Format32bppRgb, colors);
       // Drawing has to happen on the form's UI thread, and Invoke blocks this worker until the
       // draw is done.
-      WindowsForm.Invoke(new Action(() =>
+      WindowsForm.Invoke(new System.Action(() =>
       {
         using (var graphics = WindowsForm.CreateGraphics())
         {
@@ -253,7 +253,7 @@ namespace Mist
       CameraDoodad = GetOrCreateCamera(space);
       Camera = CameraDoodad.Get<ICamera>();
       CameraViewport = CameraDoodad.Get<CameraViewport>();
-      CameraViewport.OnlyRunInMode = ActivityMode.Always;
+      CameraViewport.OnlyRunInMode = ActivityMode.Editor;
       (CameraViewport).TargetWindow = this.Window;
     }
 

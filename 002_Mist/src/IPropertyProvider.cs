@@ -27,18 +27,6 @@ namespace Mist
 
 
 	/// <summary>
-	/// A value editor control that reports user edits through OnPropertyEdited.
-	/// </summary>
-	public interface ITypeEditor
-	{
-		void SetValue(object value);
-		bool IsEditing { get; }
-		bool IsLarge { get; }
-		event PropertyEditedFn OnPropertyEdited;
-		FrameworkElement Content { get; }
-	}
-
-	/// <summary>
 	/// A root node together with all of its nodes in one flat list.
 	/// </summary>
 	public struct PropertyTree

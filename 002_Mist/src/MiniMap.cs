@@ -1,6 +1,3 @@
-using Mist.Editor;
-using PixelSand;
-using PixelSand.Engine;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -31,7 +28,7 @@ namespace Mist
       Form.MouseDown += OnMouseMove;
       Form.MouseMove += OnMouseMove;
 
-      ConnectTo<Events.EngineUpdateEvent>(editorDock.Engine.EventManager,
+      ConnectTo<EngineUpdateEvent>(editorDock.Engine.EventManager,
                                           Editor.Events.EditorUpdate,
                                           OnEditorUpdate);
     }
@@ -111,7 +108,7 @@ namespace Mist
 
     List<Label> Labels = new List<Label>();
 
-    void OnEditorUpdate(Events.EngineUpdateEvent e)
+    void OnEditorUpdate(EngineUpdateEvent e)
     {
       var editor = EditorDock.Editor;
 

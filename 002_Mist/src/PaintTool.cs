@@ -164,7 +164,7 @@ namespace Mist
             {
                 // Replace also has to destroy the existing pixel, so it shares the overwrite
                 // create mode.
-                PixelCreateMode createMode = PaintMode == PaintingMode.Overwrite || PaintMode == PaintingMode.Replace ? PixelCreateMode.DestroyAndCreate : PixelCreateMode.FailIfAlreadyCreated;
+                PixelCreateMode createMode = PaintMode == PaintingMode.Overwrite || PaintMode == PaintingMode.Replace ? PixelCreateMode.AlwaysOverwrite : PixelCreateMode.DoNotOverwrite;
                 for (int y = -brushRadius; y <= brushRadius; y++)
                 {
                     for (int x = -brushRadius; x <= brushRadius; x++)

@@ -48,7 +48,7 @@ namespace Mist
                 {
                     // Created with the destroy-and-create mode so the restore succeeds even if the
                     // cell has since been refilled.
-                    grid.AttemptCreatePixelAtPosition(info.Destroyed, info.Position, PixelCreateMode.DestroyAndCreate);
+                    grid.AttemptCreatePixelAtPosition(info.Destroyed, info.Position, PixelCreateMode.AlwaysOverwrite);
                 }
             }
         }
@@ -65,7 +65,7 @@ namespace Mist
                 }
                 if (info.Created != null)
                 {
-                    grid.AttemptCreatePixelAtPosition(info.Created, info.Position, PixelCreateMode.DestroyAndCreate);
+                    grid.AttemptCreatePixelAtPosition(info.Created, info.Position, PixelCreateMode.AlwaysOverwrite);
                 }
             }
         }

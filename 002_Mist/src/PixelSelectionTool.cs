@@ -141,7 +141,7 @@ namespace Mist
             foreach (PixelGroupPoint point in PastedGroup)
             {
                 Pixel old = grid.GetPixelAtPosition(point.WorldPosition);
-                Pixel p = grid.AttemptCreatePixelAtPosition(point.PixelType, point.WorldPosition);
+                Pixel p = grid.AttemptCreatePixelAtPosition(point.PixelType, point.WorldPosition, PixelCreateMode.AlwaysOverwrite);
                 if (p != null)
                 {
                     PixelUndoInfo paintInfo = new PixelUndoInfo()
@@ -249,7 +249,7 @@ namespace Mist
 
             // The serialized group is put on the clipboard as ASCII text, and Paste reads it back
             // as UTF-8.
-            Clipboard.SetText(Encoding.ASCII.GetString(stream.ToArray()));
+            System.Windows.Clipboard.SetText(Encoding.ASCII.GetString(stream.ToArray()));
 
             return true;
         }
@@ -257,10 +257,10 @@ namespace Mist
         public override bool Paste()
         {
             // Returns true even with nothing to paste, so the key counts as handled.
-            if (Clipboard.ContainsText() == false)
+            if (System.Windows.Clipboard.ContainsText() == false)
                 return true;
 
-            string text = Clipboard.GetText();
+            string text = System.Windows.Clipboard.GetText();
             StreamReader reader = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(text)));
             PastedGroup = SerialStream.Deserialize(reader, (PixelGroup)null);
 

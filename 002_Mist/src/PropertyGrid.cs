@@ -1,5 +1,4 @@
 using AvalonDock;
-using Editor;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +23,7 @@ namespace Mist
 
 		public void SetSelection(object value, IPropertyProvider propertyProvider = null)
 		{
-			UpdateSelection(propertyProvider, value != null ? value.AsEnumerable() : NoObjects());
+			UpdateSelection(propertyProvider, value != null ? value.ToEnumerable() : NoObjects());
 		}
 		public void SetSelection(IEnumerable<object> values, IPropertyProvider propertyProvider = null)
 		{

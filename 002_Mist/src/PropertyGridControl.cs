@@ -32,7 +32,7 @@ namespace Mist
 			{
 				foreach(var type in assembly.GetTypes())
 				{
-					if(type.InheritsFrom(typeof(ITypeEditor)))
+					if(type.IsA(typeof(ITypeEditor)))
 					{
 						foreach(DefaultEditorForTypeAttribute attrib in type.GetCustomAttributes(typeof(DefaultEditorForTypeAttribute), true))
 							DefaultEditors.Add(attrib.Type, type);

@@ -1,7 +1,5 @@
 using System;
 using Mist;
-using Mist.Serialization;
-using Mist.PropertyGrid;
 using System.IO;
 using System.Reflection;
 

@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Mist;
-using Mist.PropertyGrid;
 
 namespace Mist
 {
@@ -12,7 +11,4 @@ namespace Mist
   /// Delegate types shared across the editor.
   /// </summary>
   public delegate void MessageFn(string message);
-
-  public delegate void CommandFn();
-  public delegate void CommandArgumentFn<T>(T obj);
 }

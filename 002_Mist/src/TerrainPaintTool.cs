@@ -36,7 +36,7 @@ namespace Mist
                 IntVec2 pixelPos = new IntVec2((int)(lastMousePos.X / grid.Scale), (int)(lastMousePos.Y / grid.Scale));
                 if (e.LeftButton)
                 {
-                    PixelCreateMode createMode = Overwrite ? PixelCreateMode.DestroyAndCreate : PixelCreateMode.FailIfAlreadyCreated;
+                    PixelCreateMode createMode = Overwrite ? PixelCreateMode.AlwaysOverwrite : PixelCreateMode.DoNotOverwrite;
                     // When the cursor is already at or below PaintToYValue, the loop body never
                     // runs and nothing is painted.
                     for (int y = pixelPos.Y; y > PaintToYValue; --y)

@@ -5,7 +5,6 @@ using System.Xml;
 using System.IO;
 
 using AvalonDock;
-using AvalonDock.Layout;
 
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;

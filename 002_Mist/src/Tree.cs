@@ -242,7 +242,7 @@ namespace Mist
                 var tie = new TreeItemEvent();
                 // The command receives a null node when nothing is selected.
                 tie.Node = (TreeNode)this.Form.View.SelectedItem;
-                ContextMenuCommands[index](tie);
+                ContextMenuCommands[index].Invoke(tie);
             };
         }
     }

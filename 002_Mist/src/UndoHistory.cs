@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Mist;
-using Mist.PropertyGrid;
 
 namespace Mist
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Net.Sockets;
-using Microsoft.Xna.Framework;
-using Steamworks;
 
 namespace Lidgren.Network
 {

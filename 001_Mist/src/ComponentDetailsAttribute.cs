@@ -1,0 +1,13 @@
+using System;
+
+namespace Mist
+{
+  /// <summary>
+  /// The category a component class is listed under.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public class ComponentDetailsAttribute : System.Attribute
+  {
+    public string Category;
+  }
+}

@@ -1,0 +1,22 @@
+namespace Mist
+{
+  /// <summary>
+  /// FastRandom's sequence held in a struct: the same seed gives the same values, with no
+  /// allocation and no shared state (e.g. one per pixel and frame).
+  /// </summary>
+  public struct FastRandomValue
+  {
+    uint State;
+
+    public FastRandomValue(int seed)
+    {
+      State = (uint)seed;
+    }
+
+    float NextSingle() => FastRandom.ToSingle(FastRandom.Mix(State += 0x9E3779B9));
+
+    public float Range(float min, float max) => min + (max - min) * NextSingle();
+    public int RangeMaxIncluded(int min, int max) => min + (int)(NextSingle() * (max - min + 1));
+    public float Variance(float value, float variance) => value + Range(-variance, variance);
+  }
+}

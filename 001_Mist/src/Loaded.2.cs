@@ -1,7 +1,0 @@
-namespace Mist
-{
-    [Dependency(typeof(Assets))]
-    public class Loaded : EngineComponent
-    {
-    }
-}

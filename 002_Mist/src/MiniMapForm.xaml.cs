@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Mist
+{
+  public partial class MiniMapForm : UserControl
+  {
+    public MiniMapForm()
+    {
+      InitializeComponent();
+    }
+  }
+}

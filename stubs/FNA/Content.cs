@@ -1,0 +1,41 @@
+// Stands in for the XNA 4.0 API (FNA): content loading of fonts and effects from .xnb placeholders.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Microsoft.Xna.Framework.Content
+{
+  public class ContentLoadException : Exception
+  {
+    public ContentLoadException(string message, Exception innerException) : base(message, innerException) { }
+  }
+
+  public class ContentManager
+  {
+    readonly Dictionary<string, object> loaded = new Dictionary<string, object>();
+
+    internal ContentManager() { }
+
+    public string RootDirectory { get; set; } = "";
+
+    // The file <RootDirectory>/<name>.xnb must exist; its content is not read.
+    public T Load<T>(string assetName)
+    {
+      object asset;
+      if (loaded.TryGetValue(assetName, out asset))
+        return (T)asset;
+      var path = Path.Combine(RootDirectory, assetName + ".xnb");
+      if (!File.Exists(path))
+        throw new ContentLoadException("The content file was not found.", new FileNotFoundException("The content file was not found.", path));
+      if (typeof(T) == typeof(Effect))
+        asset = new Effect(null);
+      else
+        asset = new SpriteFont();
+      loaded[assetName] = asset;
+      return (T)asset;
+    }
+
+    public void Unload() { loaded.Clear(); }
+  }
+}

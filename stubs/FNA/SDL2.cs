@@ -1,0 +1,32 @@
+// Stands in for the SDL2 bindings that come with FNA: the window handle is its own native handle.
+using System;
+
+namespace SDL2
+{
+  public static class SDL
+  {
+    public enum SDL_bool { SDL_FALSE, SDL_TRUE }
+
+    public struct INTERNAL_windows_wminfo
+    {
+      public IntPtr window;
+    }
+
+    public struct INTERNAL_SysWMDriverUnion
+    {
+      public INTERNAL_windows_wminfo win;
+    }
+
+    public struct SDL_SysWMinfo
+    {
+      public INTERNAL_SysWMDriverUnion info;
+    }
+
+    // The game window is a Windows Forms form, so the handle given is already the native window.
+    public static SDL_bool SDL_GetWindowWMInfo(IntPtr window, ref SDL_SysWMinfo info)
+    {
+      info.info.win.window = window;
+      return SDL_bool.SDL_TRUE;
+    }
+  }
+}

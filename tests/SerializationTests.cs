@@ -1,0 +1,23 @@
+using Mist;
+using Xunit;
+
+namespace Mist.Tests
+{
+  public class SerializationTests
+  {
+    static SerializationTests() { Factory.RegisterAll(); }
+
+    [Fact]
+    public void TextFormatRoundTripsAnObject()
+    {
+      var meta = new LevelMeta { Name = "Cave", DialogText = "Dark in here", Hidden = true, ServerShouldSaveChunks = false };
+      var text = SerialStream.SerializeString(meta, SerialFlags.None, null);
+      var read = SerialStream.DeserializeString<LevelMeta>(text, null, null);
+      Assert.Equal("Cave", read.Name);
+      Assert.Equal("Dark in here", read.DialogText);
+      Assert.True(read.Hidden);
+      Assert.False(read.ServerShouldSaveChunks);
+      Assert.Equal(text, SerialStream.SerializeString(read, SerialFlags.None, null));
+    }
+  }
+}
