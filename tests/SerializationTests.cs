@@ -3,10 +3,9 @@ using Xunit;
 
 namespace Mist.Tests
 {
+  [Collection("Game")]
   public class SerializationTests
   {
-    static SerializationTests() { Factory.RegisterAll(); }
-
     [Fact]
     public void TextFormatRoundTripsAnObject()
     {
