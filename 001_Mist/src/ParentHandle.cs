@@ -1,99 +1,47 @@
 namespace Mist
 {
     /// <summary>
-    /// Caches the first component of RequestedType found on the parent doodad and reports when it
-    /// is found or lost. Like ComponentHandle it is a struct: keep it in a field and call it there.
+    /// A ComponentHandle whose remote composition is the parent doodad. Like ComponentHandle it is a
+    /// struct: keep it in a field and call it there.
     /// </summary>
     public struct ParentHandle<RequestedType> where RequestedType : class
     {
-        public RequestedType Handle { get; private set; }
+        private ComponentHandle<RequestedType> Inner;
 
-        /// <summary>
-        /// A subscriber added after the handle is already set is called at once.
-        /// </summary>
+        public RequestedType Handle { get { return Inner.Handle; } }
+
         public event HandleDelegate<RequestedType> OnFound
         {
-            add
-            {
-                OnFoundInternal += value;
-
-                if (Handle != null)
-                {
-                    value(Handle);
-                }
-            }
-
-            remove
-            {
-                OnFoundInternal -= value;
-            }
+            add { Inner.OnFound += value; }
+            remove { Inner.OnFound -= value; }
         }
 
-        public event HandleDelegate<RequestedType> OnLost;
-
-        private event HandleDelegate<RequestedType> OnFoundInternal;
+        public event HandleDelegate<RequestedType> OnLost
+        {
+            add { Inner.OnLost += value; }
+            remove { Inner.OnLost -= value; }
+        }
 
         /// <summary>
         /// The parent is searched when the holder is added, and again whenever the parent doodad
-        /// gains a component (Doodad passes those on to its children as ParentComponent).
+        /// gains or loses a component (Doodad passes those on to its children as ParentComponent).
         /// </summary>
         public void RefreshParent(RefreshInfo info, Doodad self)
         {
-            if (info.Action == RefreshAction.Added)
+            if (info.Context == RefreshContext.ParentComponent)
             {
-                if (info.Context == RefreshContext.ParentComponent)
-                {
-                    CheckAndStoreValue(info.Composition.Get<RequestedType>());
-                }
-                else if (info.Context == RefreshContext.You && self.Parent != null)
-                {
-                    CheckAndStoreValue(self.Parent.Get<RequestedType>());
-                }
+                info.Context = RefreshContext.Remote;
+                Inner.RefreshRemote(info, self.Parent);
             }
-            else if (info.Action == RefreshAction.Removed)
+            else if (info.Context == RefreshContext.You && self.Parent != null)
             {
-                // As in ComponentHandle, any removal in these contexts clears the handle.
-                if (info.Context == RefreshContext.ParentComponent || info.Context == RefreshContext.You)
-                {
-                    ClearValue();
-                }
+                Inner.RefreshRemote(info, self.Parent);
             }
         }
 
-        private void ClearValue()
-        {
-            if (Handle != null)
-            {
-                if (OnLost != null)
-                {
-                    OnLost(Handle);
-                }
-
-                Handle = null;
-            }
-        }
-
-        private void CheckAndStoreValue(RequestedType value)
-        {
-            if (value != null && Handle == null)
-            {
-                Handle = value;
-
-                if (OnFoundInternal != null)
-                {
-                    OnFoundInternal(Handle);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Drops the value and all subscribers without raising OnLost.
-        /// </summary>
         public void Destroy()
         {
-            Handle = null;
-            OnFoundInternal = null;
-            OnLost = null;
+            Inner.Destroy();
         }
     }
 }
