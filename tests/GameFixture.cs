@@ -13,7 +13,7 @@ namespace Mist.Tests
 {
   /// <summary>
   /// The game as Program.Main starts it, stepped frame by frame by the tests, with its user folder
-  /// in a temporary HOME. Run() is not used: OnExiting ends the process.
+  /// in a temporary folder. Run() is not used: OnExiting ends the process.
   /// </summary>
   public class TestGame : MistGame
   {
@@ -78,8 +78,10 @@ namespace Mist.Tests
 
     public GameFixture()
     {
-      Directory.CreateDirectory(Home);
-      Environment.SetEnvironmentVariable("HOME", Home);
+      // Mono reads HOME once at its start, so the user folder is pointed at the temporary one here.
+      var user = Path.Combine(Home, "PixelSand");
+      Directory.CreateDirectory(user);
+      typeof(AssetDirectories).GetField("InternalUserDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, user);
       Game = new TestGame();
       Game.Start();
       Game.Frames(2);
