@@ -25,6 +25,10 @@ namespace Mist.Tests
     public void Start()
     {
       DeviceManager.ApplyChanges();
+      // Input is read only while the window has focus (MistGame.IsActive).
+      Form.Show();
+      Form.Activate();
+      Application.DoEvents();
       Initialize();
     }
 
@@ -51,7 +55,8 @@ namespace Mist.Tests
       Raise(Form, "OnKeyDown", new KeyEventArgs((System.Windows.Forms.Keys)key));
       Frames(frames);
       Raise(Form, "OnKeyUp", new KeyEventArgs((System.Windows.Forms.Keys)key));
-      Frames(1);
+      // The release is seen one frame later; the next frame starts with the key up.
+      Frames(2);
     }
 
     /// <summary>Moves the mouse to a window position and clicks the button there.</summary>
@@ -63,6 +68,63 @@ namespace Mist.Tests
       Frames(1);
       Raise(Form, "OnMouseUp", new MouseEventArgs(button, 1, x, y, 0));
       Frames(1);
+    }
+
+    /// <summary>Clicks the middle of the part of a doodad that its space's camera shows.</summary>
+    public void Click(Doodad target, MouseButtons button = MouseButtons.Left)
+    {
+      var camera = target.Space.FindDoodadByName("Camera");
+      var area = camera.Get<CameraViewport>().LetterboxedRenderArea;
+      float scale = area.Height / camera.Get<CameraOrthographic2D>().Size;
+      var p = (target.Get<Transform2D>().WorldPosition - camera.Get<Transform2D>().WorldPosition) * scale;
+      var half = (target.Get<GraphicsArea>()?.HalfDimensions.X ?? 0) * scale;
+      float x = (Math.Max(p.X - half, -area.Width / 2f) + Math.Min(p.X + half, area.Width / 2f)) / 2;
+      Click(area.X + area.Width / 2 + (int)x, area.Y + area.Height / 2 - (int)p.Y, button);
+    }
+
+    public void Hold(XnaKeys key, bool down)
+    {
+      Raise(Form, down ? "OnKeyDown" : "OnKeyUp", new KeyEventArgs((System.Windows.Forms.Keys)key));
+    }
+
+    /// <summary>Runs frames until the condition holds, at most the given count.</summary>
+    public bool Until(Func<bool> condition, int frames = 600)
+    {
+      for (int i = 0; i < frames && !condition(); ++i)
+        Frames(1);
+      return condition();
+    }
+
+    /// <summary>
+    /// Loads a level the way MainGame does once its fade is black, and returns it once the chunks
+    /// that its first frames queue have streamed in on the thread pool.
+    /// </summary>
+    public Space Load(string level)
+    {
+      typeof(MainGame).GetMethod("LoadLevelInstant", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MainGame, new object[] { Engine.Get<Assets>().LoadRequiredResource<CloneableResource<Space>>(level) });
+      var grid = MainGame.CurrentLevelSpace.Get<PixelGrid>();
+      if (grid != null)
+        WaitForChunks(grid, 1);
+      Frames(1);
+      return MainGame.CurrentLevelSpace;
+    }
+
+    /// <summary>Runs frames until at least the given number of chunks is in memory and none waits to load.</summary>
+    public void WaitForChunks(PixelGrid grid, int count)
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      do
+      {
+        Frames(1);
+        System.Threading.Thread.Sleep(5);
+      }
+      while (watch.ElapsedMilliseconds < 30000 && (grid.InMemoryChunks.Count < count || grid.QueuedToLoadChunkIndices.Count > 0));
+    }
+
+    /// <summary>The newest space of the main activity made from the given archetype: the HUD, the pause menu, a message box.</summary>
+    public Space Overlay(IHandle<CloneableResource<Space>> archetype)
+    {
+      return MainGame.Activity.Spaces.Last(s => s.Archetype == archetype);
     }
 
     public MainGame MainGame

@@ -19,6 +19,10 @@ namespace Mist
         /// when enumerating.
         /// </summary>
         public List<IHandle<CloneableResource<Pixel>>> Pixels;
+        static PixelGroup()
+        {
+            Factory.AddCollectionType<List<IHandle<CloneableResource<Pixel>>>, IHandle<CloneableResource<Pixel>>>("ElementList");
+        }
         public void Serialize(SerialStream serializer)
         {
             serializer.Member("Dimensions", ref Dimensions, IntVec2.Zero);

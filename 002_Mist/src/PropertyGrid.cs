@@ -126,6 +126,8 @@ namespace Mist
 		{
 			foreach (var n in parent.Children)
 			{
+				if (n.Kind == NodeKind.Method)
+					continue;
 				object value = n.Getter(owner);
 
 				n.CurrentValue = value;
