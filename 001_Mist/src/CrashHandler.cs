@@ -383,6 +383,8 @@ namespace Mist
 				{
 				}
 				
+				try
+				{
 				using (var client = new WebClient())  
 				{  
 					var reqparm = new NameValueCollection();  
@@ -395,6 +397,10 @@ namespace Mist
 					byte[] responsebytes = client.UploadValues(Url, reqparm);
 				    string result = Encoding.Default.GetString(responsebytes);
 
+				}
+				}
+				catch
+				{
 				}
 			};
 

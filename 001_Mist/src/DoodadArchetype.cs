@@ -25,6 +25,10 @@ namespace Mist
 
       foreach (var component in Doodad.Components)
         LocallySavedDatabase.SerializeProperties(component, serializer);
+
+      if (serializer.Mode == SerialMode.Reading)
+        foreach (var component in Doodad.Components)
+          component.LocalPropertiesOverridden();
     }
   }
 }

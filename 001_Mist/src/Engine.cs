@@ -81,6 +81,7 @@ namespace Mist
 		public Engine()
 		{
 			Instance = this;
+			ThreadedEvents.QueueThreadedDelegate(DebugEx.EarlyNotices.ExecuteAllPending);
 			MainThreadId = Thread.CurrentThread.ManagedThreadId;
 			IsRunning = true;
 		}

@@ -44,12 +44,12 @@ namespace Mist
     /// </summary>
     internal static float ToSingle(uint x) => (x >> 8) * (1.0f / 16777216.0f);
 
-    public int NextInt32() => (int)Mix(State += Step);
+    public int NextInt32() => (int)(Mix(State += Step) >> 1);
     public float NextSingle() => ToSingle(Mix(State += Step));
     public bool Chance(float probability) => NextSingle() < probability;
-    public bool CoinFlip() => NextInt32() < 0;
+    public bool CoinFlip() => (int)Mix(State += Step) < 0;
 
-    public int RangeMaxExcluded(int min, int max) => min + (int)(((ulong)(uint)NextInt32() * (uint)(max - min)) >> 32);
+    public int RangeMaxExcluded(int min, int max) => min + (int)(((ulong)Mix(State += Step) * (uint)(max - min)) >> 32);
     public int RangeMaxIncluded(int min, int max) => RangeMaxExcluded(min, max + 1);
     public float Range(float min, float max) => min + (max - min) * NextSingle();
 

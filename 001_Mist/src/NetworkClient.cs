@@ -685,6 +685,7 @@ namespace Mist
 			{
 				this.Connection.Disconnect("Disconnecting...");
 				this.Connection = null;
+				this.Connected = false;
 			}
 
 			this.UpdateIcon();

@@ -298,7 +298,7 @@ namespace Mist
             }
 
             // Passes the impulse magnitude as the collision strength.
-            info.Context.AddAnyInteractions(info.Pixel, other, restitutionFactor);
+            info.Context.AddAnyInteractions(info.Pixel, other, Math.Abs(restitutionFactor));
         }
 
         public override void Serialize(SerialStream serializer)
