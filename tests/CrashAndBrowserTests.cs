@@ -123,6 +123,49 @@ namespace Mist.Tests
       Assert.Contains("Exception: Index was outside the bounds of the array.", game.StandardOutput.ReadToEnd());
     }
 
+    [Fact]
+    public void AnUnhandledExceptionAtTheStartIsReportedAndEndsTheProgram()
+    {
+      // The game's folder as links, without its engine file: MistGame.Initialize throws outside any bad state.
+      var copy = Path.Combine(GameFixture.Home, "noengine");
+      Process.Start("cp", "-rs " + AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + " " + copy).WaitForExit();
+      File.Delete(Path.Combine(copy, "Assets", "Core", "Default.engine"));
+      var proxy = new TcpListener(IPAddress.Loopback, 0);
+      proxy.Start();
+      var info = new ProcessStartInfo("mono", "Mist.exe") { WorkingDirectory = copy, UseShellExecute = false };
+      info.EnvironmentVariables["HOME"] = Path.Combine(copy, "home");
+      info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port;
+      var game = Process.Start(info);
+      var request = new StringBuilder();
+      try
+      {
+        var accept = proxy.AcceptTcpClientAsync();
+        Assert.True(accept.Wait(60000), "no report was sent");
+        using (var client = accept.Result)
+        {
+          var stream = client.GetStream();
+          stream.ReadTimeout = 5000;
+          var buffer = new byte[65536];
+          int read;
+          while (!request.ToString().Contains("&Assemblies=") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
+            request.Append(Encoding.ASCII.GetString(buffer, 0, read));
+        }
+        // The upload fails without an answer; the handler then ends the program with Environment.Exit(-1).
+        Assert.True(game.WaitForExit(30000));
+        Assert.Equal(255, game.ExitCode);
+      }
+      finally
+      {
+        if (!game.HasExited)
+          game.Kill();
+        proxy.Stop();
+      }
+      var text = request.ToString();
+      Assert.StartsWith("POST http://crash.example/crash.php", text);
+      foreach (var field in new[] { "&Message=Value+cannot+be+null.", "&Machine=", "&CommandLine=", "&Stack=", "MistGame.Initialize", "&Assemblies=" })
+        Assert.Contains(field, text);
+    }
+
     /// <summary>Builds a MistGame as a Steam build in its own domain, so the shared game keeps its engine.</summary>
     public class SteamStart : MarshalByRefObject
     {

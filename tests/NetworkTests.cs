@@ -224,6 +224,26 @@ namespace Mist.Tests
     }
 
     [Fact]
+    public void TheNetworkedLevelDrawsItsSprayCursorWithoutABadState()
+    {
+      Exception bad = null;
+      BadStateFn record = (e, first, clues) => bad = bad ?? e;
+      BadState.OnBadState += record;
+      try
+      {
+        Game.Load(Networked);
+        Game.Frames(2);
+        Game.Engine.Draw();
+      }
+      finally
+      {
+        BadState.OnBadState -= record;
+        Game.Load("Game\\Menu.space");
+      }
+      Assert.True(bad == null, bad?.ToString());
+    }
+
+    [Fact]
     public void ConnectingWhereNothingListensEndsDisconnectedAndTheGameGoesOn()
     {
       var menu = Game.Load("Game\\Menu.space");

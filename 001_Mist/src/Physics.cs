@@ -126,7 +126,9 @@ namespace Mist
             RemoveColliders.Add(new KeyValuePair<Collider, Collider>(collider1, collider2));
 
             args.EventType = Collider.Events.CollisionEnded;
-            ToSendList.Add(args);
+            // Like the started event, the ended event is sent once per pair.
+            if (!RemoveColliders.Contains(new KeyValuePair<Collider, Collider>(collider2, collider1)))
+              ToSendList.Add(args);
           }
         }
       }

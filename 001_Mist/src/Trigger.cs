@@ -930,7 +930,7 @@ namespace Mist
     }
 
     /// <summary>
-    /// Equals and NotEqual use object.Equals. Enum values above TriggerConditionReversed are mapped
+    /// Equals and NotEqual use object.Equals. Enum values from TriggerConditionReversed on are mapped
     /// to the base comparison with a and b swapped. When a is not IComparable, both operands are
     /// compared as strings.
     /// </summary>
@@ -945,10 +945,10 @@ namespace Mist
         return (object.Equals(a, b) == false);
       }
 
-      // For example, value 201 becomes condition 1 evaluated as (b, a).
-      if ((int)condition > TriggerConditionReversed)
+      // For example, value 201 becomes condition 101 evaluated as (b, a).
+      if ((int)condition >= TriggerConditionReversed)
       {
-        condition = (TriggerCondition)((int)condition - TriggerConditionReversed);
+        condition = (TriggerCondition)((int)condition - 100);
 
         var tmp = a;
         a = b;

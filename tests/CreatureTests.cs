@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Xunit;
+using XnaKeys = Microsoft.Xna.Framework.Input.Keys;
+
+namespace Mist.Tests
+{
+  [Collection("Game")]
+  public class CreatureTests
+  {
+    readonly TestGame Game;
+    public CreatureTests(GameFixture fixture) { Game = fixture.Game; }
+
+    static int Count(Space level, string pixel)
+    {
+      return level.Get<PixelGrid>().InMemoryChunks.Values.Sum(c => c.PixelArray2D.Count(p => p != null && p.Archetype == PixelAssets.Get(pixel)));
+    }
+
+    static Vector2 At(Space level, string name) { return level.FindDoodadByName(name).Get<Transform2D>().WorldPosition; }
+
+    [Fact]
+    public void CreaturesEatFollowObeyHoverJumpAndSprayInChapter2Section3()
+    {
+      var level = Game.Load("Game\\Chapter2Section3.space");
+      var player = level.FindDoodadByName("Player").Get<Transform2D>();
+      var wolf = level.FindDoodadByName("Wolf").Get<Transform2D>();
+      var hound = level.FindDoodadByName("Hound");
+      var houndStart = At(level, "Hound");
+      // Far from the player the wolf digs up the bones; once the player comes near it follows, and
+      // comes closer when the player turns to face it.
+      Assert.True(Game.Until(() => Count(level, "Bone") < 60), "bones " + Count(level, "Bone"));
+      Assert.Same(Loaded.Game_Animations_WolfDig, level.FindDoodadByName("Wolf").Get<Sprite>().Source);
+      // The crab follows the player while it is within 300.
+      Assert.True(Game.Until(() => Math.Abs(At(level, "Crab").X - player.WorldPosition.X) < 60), "crab " + At(level, "Crab"));
+      player.WorldPosition = new Vector2(-250, 30);
+      Game.Key(XnaKeys.D, 2);
+      Assert.True(Game.Until(() => wolf.WorldPosition.X > player.WorldPosition.X - 175, 900), "wolf " + wolf.WorldPosition);
+      Game.Frames(60);
+      Assert.InRange(wolf.WorldPosition.X, player.WorldPosition.X - 175, player.WorldPosition.X - 100);
+      Game.Key(XnaKeys.A, 2);
+      Assert.True(Game.Until(() => wolf.WorldPosition.X > player.WorldPosition.X - 75, 300), "wolf " + wolf.WorldPosition + " player " + player.WorldPosition);
+
+      Assert.Equal(player.WorldPosition + new Vector2(0, 100), At(level, "Bird"));
+      Assert.InRange(At(level, "Bat").Y, 60, 200);
+      Assert.True(Game.Until(() => At(level, "Frog").Y > 45, 120), "frog " + At(level, "Frog"));
+      Assert.Equal(houndStart.X, At(level, "Hound").X, 0);
+      Game.Hold(XnaKeys.L, true);
+      Game.Frames(30);
+      Game.Hold(XnaKeys.L, false);
+      Assert.True(level.FindDoodadByName("Blob").Get<GraphicsArea>().Dimensions.X > 100, "blob " + level.FindDoodadByName("Blob").Get<GraphicsArea>().Dimensions);
+
+      // A burning hound runs back and forth.
+      hound.Get<Health>().ActivateStatusEffect(Loaded.Game_StatusEffects_Burn);
+      Game.Frames(30);
+      Assert.True(At(level, "Hound").X > houndStart.X + 10, "hound " + At(level, "Hound"));
+      Assert.True(Game.Until(() => hound.Get<Hound>().Direction < 0, 60));
+
+      // Near the player the frog sprays water, the electrode lightning, the ogre boogers and farts.
+      player.WorldPosition = new Vector2(600, 30);
+      Assert.True(Game.Until(() => Count(level, "Water") > 0, 120), "water");
+      Assert.True(Game.Until(() => Count(level, "Lightning") > 0, 120), "lightning");
+      player.WorldPosition = new Vector2(850, 30);
+      Assert.True(Game.Until(() => Count(level, "Mud") > 0, 600), "mud");
+      Assert.True(Game.Until(() => Count(level, "Methane") > 0, 600), "methane");
+    }
+
+    [Fact]
+    public void AiRunsItsHighestPriorityBehaviourInItsDistanceAndTimeWindows()
+    {
+      var level = Game.Load("Game\\Chapter2Section3.space");
+      var crab = level.Create(Loaded.Game_Archetypes_Crab);
+      crab.Get<Transform2D>().WorldPosition = new Vector2(200, 30);
+      var sprite = crab.Get<Sprite>();
+      var follower = crab.Get<AiFollower>();
+      crab.Get<AiRandomMover>().Animation = Loaded.Game_Animations_WolfIdle;
+      follower.Animation = Loaded.Game_Animations_WolfWalk;
+      Game.Frames(2);
+      Assert.Same(Loaded.Game_Animations_WolfWalk, sprite.Source);
+      Assert.True(crab.Get<CharacterMovement>().InputMovement.X < 0, "input " + crab.Get<CharacterMovement>().InputMovement);
+      crab.Get<Transform2D>().WorldPosition = new Vector2(-400, 30);
+      Game.Frames(2);
+      Assert.Same(Loaded.Game_Animations_WolfIdle, sprite.Source);
+
+      // Running at most half a second, then resting a second before the next run.
+      crab.Get<Transform2D>().WorldPosition = new Vector2(-100, 30);
+      follower.MaxRunningTime = 0.5f;
+      follower.TimeBetweenNextRun = 1;
+      Assert.True(Game.Until(() => sprite.Source == Loaded.Game_Animations_WolfWalk, 120), "no run");
+      int run = 0, rest = 0;
+      while (sprite.Source == Loaded.Game_Animations_WolfWalk && run < 200) { Game.Frames(1); ++run; }
+      while (sprite.Source != Loaded.Game_Animations_WolfWalk && rest < 200) { Game.Frames(1); ++rest; }
+      Assert.InRange(run, 29, 32);
+      Assert.InRange(rest, 59, 62);
+    }
+
+    [Fact]
+    public void FireOnTheOgresFartCostsItAHitAndItPunchesNext()
+    {
+      var level = Game.Load("Game\\Chapter2Section3.space");
+      var grid = level.Get<PixelGrid>();
+      var ogre = level.FindDoodadByName("Ogre");
+      var sprite = ogre.Get<Sprite>();
+      var player = level.FindDoodadByName("Player");
+      player.Get<Transform2D>().WorldPosition = new Vector2(900, 30);
+      player.Get<Health>().Immunities.Add(Loaded.Game_StatusEffects_Burn);
+      Assert.True(Game.Until(() =>
+      {
+        var butt = sprite.GetAttachmentWorldPosition("AttackButt");
+        if (sprite.Source == Loaded.Game_Animations_OgreAttack && butt != null && Count(level, "Methane") > 0)
+          for (int i = 0; i < 40; ++i)
+            grid.AttemptCreatePixelAtPosition(PixelAssets.Fire, grid.RealToPixelWorldPosition(butt.Value) + new IntVec2(i % 7 - 3, i / 7 - 3), PixelCreateMode.AlwaysOverwrite);
+        return ogre.Get<Ogre>().Hits < 3;
+      }, 1200), "hits " + ogre.Get<Ogre>().Hits);
+      Assert.Equal(2, ogre.Get<Ogre>().Hits);
+      var health = player.Get<Health>().Value;
+      Assert.True(Game.Until(() => sprite.Source == Loaded.Game_Animations_OgrePunch, 600), "punch");
+      Assert.True(Game.Until(() => player.Get<Health>().Value <= health - 30, 60), "health " + player.Get<Health>().Value);
+    }
+  }
+}
