@@ -20,8 +20,7 @@ namespace Mist.Tests
     public CrashAndBrowserTests(GameFixture fixture)
     {
       Game = fixture.Game;
-      var form = (Form)Control.FromHandle(Game.Window.Handle);
-      form.Show(); form.Activate(); form.Focus(); Application.DoEvents();
+      Game.Focus();
     }
 
     MainGame Main { get { return Game.MainGame; } }

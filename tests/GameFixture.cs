@@ -25,11 +25,17 @@ namespace Mist.Tests
     public void Start()
     {
       DeviceManager.ApplyChanges();
-      // Input is read only while the window has focus (MistGame.IsActive).
+      Focus();
+      Initialize();
+    }
+
+    /// <summary>Input is read only while the window has the focus (MistGame.IsActive); a popup may take it.</summary>
+    public void Focus()
+    {
       Form.Show();
       Form.Activate();
+      Form.Focus();
       Application.DoEvents();
-      Initialize();
     }
 
     public void Frames(int count, float seconds = 1 / 60.0f)

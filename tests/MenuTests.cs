@@ -15,11 +15,7 @@ namespace Mist.Tests
     public MenuTests(GameFixture fixture)
     {
       Game = fixture.Game;
-      // Input is read only while the window has focus (MistGame.IsActive).
-      var form = (Form)Control.FromHandle(Game.Window.Handle);
-      form.Show();
-      form.Activate();
-      Application.DoEvents();
+      Game.Focus();
     }
 
     MainGame Main { get { return Game.MainGame; } }

@@ -25,8 +25,7 @@ namespace Mist.Tests
     public NetworkTests(GameFixture fixture)
     {
       Game = fixture.Game;
-      var form = (Form)Control.FromHandle(Game.Window.Handle);
-      form.Show(); form.Activate(); form.Focus(); Application.DoEvents();
+      Game.Focus();
     }
 
     MainGame Main { get { return Game.MainGame; } }

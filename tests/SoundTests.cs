@@ -19,8 +19,7 @@ namespace Mist.Tests
     public SoundTests(GameFixture fixture)
     {
       Game = fixture.Game;
-      var form = (Form)Control.FromHandle(Game.Window.Handle);
-      form.Show(); form.Activate(); form.Focus(); Application.DoEvents();
+      Game.Focus();
     }
 
     MainGame Main { get { return Game.MainGame; } }
