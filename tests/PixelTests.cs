@@ -80,11 +80,19 @@ namespace Mist.Tests
       Put("Lava", -27, 1, -25, 3);
       Put("EternalFlame", 20, 10, 20, 10); Put("Metal", 21, 7, 26, 13); Put("Ice", 27, 10, 27, 10);
       Put("EternalFlame", 20, 30, 20, 30); Put("Stone", 21, 27, 26, 33); Put("Ice", 27, 30, 27, 30);
-      Game.Frames(400);
+      // The heat spreads by random samples on the pool's threads, so the water freezes and the
+      // steam rises at some frame, not at a set one.
+      bool froze = false, boiled = false;
+      for (int i = 0; i < 40; ++i)
+      {
+        Game.Frames(10);
+        froze |= Count("Ice", -90, 1, -60, 10) > 0;
+        boiled |= Count("Steam") > 0;
+      }
 
-      Assert.True(Count("Ice", -90, 1, -60, 10) > 0);
+      Assert.True(froze);
+      Assert.True(boiled);
       Assert.Equal(0, Count("Ice", -40, 1, -10, 10));
-      Assert.True(Count("Steam") > 0);
       Assert.Null(At(27, 10));
       Assert.Equal("Ice", At(27, 30).Archetype.Value.Identifier.FriendlyName);
     }

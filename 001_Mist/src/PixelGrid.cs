@@ -351,9 +351,14 @@ namespace Mist
 			var countdown = new CountdownEvent( chunkList.Length );
 			foreach ( var chunk in chunkList )
 			{
-				// Each unload job signals this countdown once when it finishes. A chunk already
-				// queued to unload is skipped by QueueUnloadInMemoryChunk and never signals, so
-				// Wait could block on it.
+				// Each unload job signals this countdown once when it finishes. A chunk whose index
+				// is still queued to unload is skipped by QueueUnloadInMemoryChunk, so it is
+				// counted off here or Wait would block on it.
+				if ( QueuedToUnloadChunkIndices.Contains( chunk.Index ) )
+				{
+					countdown.Signal();
+					continue;
+				}
 				chunk.UnloadCountdownEvent = countdown;
 				QueueUnloadInMemoryChunk( chunk );
 			}
@@ -880,7 +885,7 @@ namespace Mist
 						// its file rather than writing one.
 						if ( !( runMode == ActivityMode.Editor && isLevelGenerated ) )
 						{
-							if ( chunk.CheckHasPixels() )
+							if ( runMode == ActivityMode.Game || chunk.CheckHasPixels() )
 								assets.SaveStreamed( library, name, chunk, space, null, runMode );
 							else
 								assets.DeleteStreamed( library, name, space, runMode );
