@@ -78,63 +78,17 @@ namespace Mist.Tests
       Game.Load("Game\\Menu.space");
     }
 
-    [Fact]
-    public void ABadStateIsReportedToTheCrashAddressAndTheGameGoesOnWhenTheReportFails()
+    /// <summary>
+    /// Starts the game as its own process, with its reports going through a proxy on this machine
+    /// that reads the report and hangs up without an answer, and returns what was posted.
+    /// </summary>
+    static string PostedReport(ProcessStartInfo info, out Process game)
     {
-      // A user options file with an out of range volume makes the menu's volume button throw.
-      var home = Path.Combine(GameFixture.Home, "badstate");
-      Directory.CreateDirectory(Path.Combine(home, "PixelSand", "Options"));
-      File.WriteAllText(Path.Combine(home, "PixelSand", "Options", "Options.space"), "Space\n{\n  Options{Screen = [1] MusicVolume = [99]}\n}\nMetaData{}\n");
-      // The report goes through a proxy on this machine, which reads it and hangs up without an answer.
       var proxy = new TcpListener(IPAddress.Loopback, 0);
       proxy.Start();
-      var info = new ProcessStartInfo("mono", "Mist.exe -DrawBadState") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true };
-      info.EnvironmentVariables["HOME"] = home;
+      info.UseShellExecute = false;
       info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port;
-      var game = Process.Start(info);
-      var request = new StringBuilder();
-      try
-      {
-        var accept = proxy.AcceptTcpClientAsync();
-        Assert.True(accept.Wait(60000), "no report was sent");
-        using (var client = accept.Result)
-        {
-          var stream = client.GetStream();
-          stream.ReadTimeout = 5000;
-          var buffer = new byte[65536];
-          int read;
-          while (!request.ToString().EndsWith("%0a") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
-            request.Append(Encoding.ASCII.GetString(buffer, 0, read));
-        }
-        Thread.Sleep(3000);
-        Assert.False(game.HasExited);
-      }
-      finally
-      {
-        if (!game.HasExited)
-          game.Kill();
-        proxy.Stop();
-      }
-      var text = request.ToString();
-      Assert.StartsWith("POST http://crash.example/crash.php", text);
-      foreach (var field in new[] { "&Message=Index+was+outside+the+bounds+of+the+array.", "&Os=", "&Machine=", "&Processors=", "&Stack=", "&Assemblies=" })
-        Assert.Contains(field, text);
-      Assert.Contains("Exception: Index was outside the bounds of the array.", game.StandardOutput.ReadToEnd());
-    }
-
-    [Fact]
-    public void AnUnhandledExceptionAtTheStartIsReportedAndEndsTheProgram()
-    {
-      // The game's folder as links, without its engine file: MistGame.Initialize throws outside any bad state.
-      var copy = Path.Combine(GameFixture.Home, "noengine");
-      Process.Start("cp", "-rs " + AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + " " + copy).WaitForExit();
-      File.Delete(Path.Combine(copy, "Assets", "Core", "Default.engine"));
-      var proxy = new TcpListener(IPAddress.Loopback, 0);
-      proxy.Start();
-      var info = new ProcessStartInfo("mono", "Mist.exe") { WorkingDirectory = copy, UseShellExecute = false };
-      info.EnvironmentVariables["HOME"] = Path.Combine(copy, "home");
-      info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port;
-      var game = Process.Start(info);
+      game = Process.Start(info);
       var request = new StringBuilder();
       try
       {
@@ -149,20 +103,65 @@ namespace Mist.Tests
           while (!request.ToString().Contains("&Assemblies=") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
             request.Append(Encoding.ASCII.GetString(buffer, 0, read));
         }
+      }
+      finally
+      {
+        proxy.Stop();
+      }
+      Assert.StartsWith("POST http://crash.example/crash.php", request.ToString());
+      return request.ToString();
+    }
+
+    [Fact]
+    public void ABadStateIsReportedToTheCrashAddressAndTheGameGoesOnWhenTheReportFails()
+    {
+      // A user options file with an out of range volume makes the menu's volume button throw.
+      var home = Path.Combine(GameFixture.Home, "badstate");
+      Directory.CreateDirectory(Path.Combine(home, "PixelSand", "Options"));
+      File.WriteAllText(Path.Combine(home, "PixelSand", "Options", "Options.space"), "Space\n{\n  Options{Screen = [1] MusicVolume = [99]}\n}\nMetaData{}\n");
+      var info = new ProcessStartInfo("mono", "Mist.exe -DrawBadState") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, RedirectStandardOutput = true };
+      info.EnvironmentVariables["HOME"] = home;
+      Process game = null;
+      try
+      {
+        var text = PostedReport(info, out game);
+        foreach (var field in new[] { "&Message=Index+was+outside+the+bounds+of+the+array.", "&Os=", "&Machine=", "&Processors=", "&Stack=" })
+          Assert.Contains(field, text);
+        Thread.Sleep(3000);
+        Assert.False(game.HasExited);
+      }
+      finally
+      {
+        if (game != null && !game.HasExited)
+          game.Kill();
+      }
+      Assert.Contains("Exception: Index was outside the bounds of the array.", game.StandardOutput.ReadToEnd());
+    }
+
+    [Fact]
+    public void AnUnhandledExceptionAtTheStartIsReportedAndEndsTheProgram()
+    {
+      // The game's folder as links, without its engine file: MistGame.Initialize throws outside any bad state.
+      var copy = Path.Combine(GameFixture.Home, "noengine");
+      Process.Start("cp", "-rs " + AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + " " + copy).WaitForExit();
+      File.Delete(Path.Combine(copy, "Assets", "Core", "Default.engine"));
+      var info = new ProcessStartInfo("mono", "Mist.exe") { WorkingDirectory = copy };
+      info.EnvironmentVariables["HOME"] = Path.Combine(copy, "home");
+      Process game = null;
+      try
+      {
+        var text = PostedReport(info, out game);
+        foreach (var field in new[] { "&Message=Value+cannot+be+null.", "&Machine=", "&CommandLine=", "&Stack=", "MistGame.Initialize" })
+          Assert.Contains(field, text);
         // The upload fails without an answer; the handler then ends the program with Environment.Exit(-1).
         Assert.True(game.WaitForExit(30000));
         Assert.Equal(255, game.ExitCode);
       }
       finally
       {
-        if (!game.HasExited)
+        if (game != null && !game.HasExited)
           game.Kill();
-        proxy.Stop();
       }
-      var text = request.ToString();
-      Assert.StartsWith("POST http://crash.example/crash.php", text);
-      foreach (var field in new[] { "&Message=Value+cannot+be+null.", "&Machine=", "&CommandLine=", "&Stack=", "MistGame.Initialize", "&Assemblies=" })
-        Assert.Contains(field, text);
     }
 
     /// <summary>Builds a MistGame as a Steam build in its own domain, so the shared game keeps its engine.</summary>

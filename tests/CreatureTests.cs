@@ -59,7 +59,9 @@ namespace Mist.Tests
       // Near the player the frog sprays water, the electrode lightning, the ogre boogers and farts.
       player.WorldPosition = new Vector2(600, 30);
       Assert.True(Game.Until(() => Count(level, "Water") > 0, 120), "water");
-      Assert.True(Game.Until(() => Count(level, "Lightning") > 0, 120), "lightning");
+      // The electrode drifts in its figure eight, so the player stands where it is now.
+      player.WorldPosition = At(level, "Electrode") - new Vector2(100, 0);
+      Assert.True(Game.Until(() => Count(level, "Lightning") > 0, 120), "lightning " + At(level, "Electrode"));
       player.WorldPosition = new Vector2(850, 30);
       Assert.True(Game.Until(() => Count(level, "Mud") > 0, 600), "mud");
       Assert.True(Game.Until(() => Count(level, "Methane") > 0, 600), "methane");

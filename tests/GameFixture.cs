@@ -111,20 +111,27 @@ namespace Mist.Tests
       var grid = MainGame.CurrentLevelSpace.Get<PixelGrid>();
       if (grid != null)
         WaitForChunks(grid, 1);
-      Frames(1);
+      else
+        Frames(1);
       return MainGame.CurrentLevelSpace;
     }
 
-    /// <summary>Runs frames until at least the given number of chunks is in memory and none waits to load.</summary>
+    /// <summary>
+    /// Runs a frame, then more until at least the given number of chunks is in memory and none waits
+    /// to load. While chunks load on the thread pool no frame runs, so nothing falls where ground is
+    /// still to come.
+    /// </summary>
     public void WaitForChunks(PixelGrid grid, int count)
     {
       var watch = System.Diagnostics.Stopwatch.StartNew();
-      do
+      Frames(1);
+      while (watch.ElapsedMilliseconds < 30000 && (grid.InMemoryChunks.Count < count || grid.QueuedToLoadChunkIndices.Count > 0))
       {
-        Frames(1);
+        if (grid.QueuedToLoadChunkIndices.Count == 0)
+          Frames(1);
         System.Threading.Thread.Sleep(5);
+        Engine.ThreadedEvents.ExecuteAllPending();
       }
-      while (watch.ElapsedMilliseconds < 30000 && (grid.InMemoryChunks.Count < count || grid.QueuedToLoadChunkIndices.Count > 0));
     }
 
     /// <summary>The newest space of the main activity made from the given archetype: the HUD, the pause menu, a message box.</summary>

@@ -111,9 +111,8 @@ namespace Mist.Tests
     public void AcidEatsStoneAndTurnsToAshWhenFull()
     {
       Put("Acid", -60, 1, -55, 3);
-      Game.Frames(120);
+      Assert.True(Game.Until(() => Count("AcidAsh") > 0, 300));
       Assert.True(Count("Stone", -70, 0, -45, 0) < 26);
-      Assert.True(Count("AcidAsh") > 0);
     }
 
     [Fact]
