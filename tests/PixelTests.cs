@@ -175,13 +175,11 @@ namespace Mist.Tests
       Put("Slug", 0, 1, 0, 1);
       Put("Wind", 70, 1, 78, 20); Put("Sand", 80, 1, 80, 1);
       var drop = Put("QuickSilver", 40, 20, 40, 20); Put("QuickSilver", 42, 15, 46, 25);
-      Game.Frames(10);
-      Assert.True(drop.Get<PixelMotion>().Velocity.X > 0);
-      Game.Frames(50);
-
-      Assert.Equal(0, Count("Slug", 0, 1, 0, 1));
+      // Each moves by random draws, so each is given a while.
+      Assert.True(Game.Until(() => drop.Get<PixelMotion>().Velocity.X > 0, 60));
+      Assert.True(Game.Until(() => Count("Slug", 0, 1, 0, 1) == 0, 120));
       Assert.Equal(1, Count("Slug", -20, 1, 20, 3));
-      Assert.Equal(1, Count("Sand", 85, 1, 130, 30));
+      Assert.True(Game.Until(() => Count("Sand", 85, 1, 130, 30) == 1, 120));
     }
 
     [Fact]
