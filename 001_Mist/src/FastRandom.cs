@@ -10,7 +10,7 @@ namespace Mist
   /// </summary>
   public class FastRandom
   {
-    const uint Step = 0x9E3779B9;
+    internal const uint Step = 0x9E3779B9;
     static int Instances;
     uint State;
 
@@ -44,12 +44,17 @@ namespace Mist
     /// </summary>
     internal static float ToSingle(uint x) => (x >> 8) * (1.0f / 16777216.0f);
 
-    public int NextInt32() => (int)(Mix(State += Step) >> 1);
-    public float NextSingle() => ToSingle(Mix(State += Step));
-    public bool Chance(float probability) => NextSingle() < probability;
-    public bool CoinFlip() => (int)Mix(State += Step) < 0;
+    /// <summary>
+    /// The next 32 scrambled bits of the sequence; every draw below takes one.
+    /// </summary>
+    uint NextBits() => Mix(State += Step);
 
-    public int RangeMaxExcluded(int min, int max) => min + (int)(((ulong)Mix(State += Step) * (uint)(max - min)) >> 32);
+    public int NextInt32() => (int)(NextBits() >> 1);
+    public float NextSingle() => ToSingle(NextBits());
+    public bool Chance(float probability) => NextSingle() < probability;
+    public bool CoinFlip() => (int)NextBits() < 0;
+
+    public int RangeMaxExcluded(int min, int max) => min + (int)(((ulong)NextBits() * (uint)(max - min)) >> 32);
     public int RangeMaxIncluded(int min, int max) => RangeMaxExcluded(min, max + 1);
     public float Range(float min, float max) => min + (max - min) * NextSingle();
 

@@ -13,7 +13,7 @@ namespace Mist
       State = (uint)seed;
     }
 
-    float NextSingle() => FastRandom.ToSingle(FastRandom.Mix(State += 0x9E3779B9));
+    float NextSingle() => FastRandom.ToSingle(FastRandom.Mix(State += FastRandom.Step));
 
     public float Range(float min, float max) => min + (max - min) * NextSingle();
     public int RangeMaxIncluded(int min, int max) => min + (int)(NextSingle() * (max - min + 1));
