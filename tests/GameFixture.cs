@@ -150,6 +150,8 @@ namespace Mist.Tests
   {
     public static readonly string Home = Path.Combine(Path.GetTempPath(), "mist-tests-" + Guid.NewGuid().ToString("N"));
     public readonly TestGame Game;
+    /// <summary>The level the game stood on once started, before any test loaded another.</summary>
+    public readonly Space StartLevel;
 
     public GameFixture()
     {
@@ -160,6 +162,7 @@ namespace Mist.Tests
       Game = new TestGame();
       Game.Start();
       Game.Frames(2);
+      StartLevel = Game.MainGame.CurrentLevelSpace;
     }
 
     public void Dispose() { }

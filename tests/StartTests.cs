@@ -6,15 +6,15 @@ namespace Mist.Tests
   [Collection("Game")]
   public class StartTests
   {
-    readonly TestGame Game;
-    public StartTests(GameFixture fixture) { Game = fixture.Game; }
+    readonly GameFixture Fixture;
+    public StartTests(GameFixture fixture) { Fixture = fixture; }
 
     [Fact]
     public void StartsOnTheMainMenu()
     {
-      var main = Game.MainGame;
+      var main = Fixture.Game.MainGame;
       Assert.Equal(ActivityMode.Game, main.Activity.RunMode);
-      Assert.Same(main.MenuSpace, main.CurrentLevelSpace.Archetype);
+      Assert.Same(main.MenuSpace, Fixture.StartLevel.Archetype);
     }
   }
 }
