@@ -41,7 +41,8 @@ namespace Mist.Tests
       Game.Key(XnaKeys.A, 2);
       Assert.True(Game.Until(() => wolf.WorldPosition.X > player.WorldPosition.X - 75, 300), "wolf " + wolf.WorldPosition + " player " + player.WorldPosition);
 
-      Assert.Equal(player.WorldPosition + new Vector2(0, 100), At(level, "Bird"));
+      // The bird flies at its own speed and lands exactly on its offset once it has caught up.
+      Assert.True(Game.Until(() => At(level, "Bird") == player.WorldPosition + new Vector2(0, 100), 120), "bird " + At(level, "Bird") + " player " + player.WorldPosition);
       Assert.InRange(At(level, "Bat").Y, 60, 200);
       Assert.True(Game.Until(() => At(level, "Frog").Y > 45, 120), "frog " + At(level, "Frog"));
       Assert.Equal(houndStart.X, At(level, "Hound").X, 0);
