@@ -31,6 +31,9 @@ namespace Mist.Tests
       // comes closer when the player turns to face it.
       Assert.True(Game.Until(() => Count(level, "Bone") < 60), "bones " + Count(level, "Bone"));
       Assert.Same(Loaded.Game_Animations_WolfDig, level.FindDoodadByName("Wolf").Get<Sprite>().Source);
+      // Food comes before the player, so the bones left are cleared for the wolf to follow.
+      foreach (var bone in level.Get<PixelGrid>().InMemoryChunks.Values.SelectMany(c => c.PixelArray2D).Where(p => p != null && p.Archetype == PixelAssets.Get("Bone")).ToList())
+        bone.Destroy();
       // The crab follows the player while it is within 300.
       Assert.True(Game.Until(() => Math.Abs(At(level, "Crab").X - player.WorldPosition.X) < 60), "crab " + At(level, "Crab"));
       player.WorldPosition = new Vector2(-250, 30);

@@ -46,7 +46,7 @@ namespace Mist.Tests
       catch (SocketException) { return false; }
     }
 
-    void Until(Func<bool> done, int seconds = 30)
+    void Until(Func<bool> done, int seconds = 30, Func<string> state = null)
     {
       var end = DateTime.Now.AddSeconds(seconds);
       Func<bool> safe = () => { try { return done(); } catch (Exception) { return false; } };
@@ -55,7 +55,7 @@ namespace Mist.Tests
         Game.Frames(1);
         Thread.Sleep(5);
       }
-      Assert.True(safe());
+      Assert.True(safe(), state == null ? null : state());
     }
 
     /// <summary>The other player: Main.activity started again with this command line.</summary>
@@ -184,7 +184,9 @@ namespace Mist.Tests
         other = OtherPlayer("-Connect", "localhost:" + port, "-MultiplayerLevel", Ghosted);
         var otherMain = other.Get<MainGame>();
         Until(() => otherMain.CurrentLevelSpace.Archetype.Value.ContentName == Ghosted && Client.ProxyDoodads.Count == 1
-          && server.DoodadsByGuid.Values.Count(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer) == 2);
+          && server.DoodadsByGuid.Values.Count(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer) == 2,
+          state: () => otherMain.CurrentLevelSpace.Archetype.Value.ContentName + " proxies " + Client.ProxyDoodads.Count
+            + " players " + server.DoodadsByGuid.Values.Count(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer));
 
         var proxy = Client.ProxyDoodads.Values.Single();
         Assert.Same(PixelAssets.DefaultNetworkProxy, proxy.Archetype);

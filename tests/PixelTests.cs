@@ -64,11 +64,11 @@ namespace Mist.Tests
 
       Assert.Equal(new IntVec2(-60, 1), grain.Location.WorldPosition);
       Assert.Equal(21, Count("Sand", -20, 1, 20, 30));
-      Assert.True(Top("Sand", -20, 20) < 10);
-      Assert.True(Count("Sand", -20, 1, -1, 30) > 0 && Count("Sand", 1, 1, 20, 30) > 0);
+      // Grains, drops and gas pick their side at random, so the shapes are waited for.
+      Assert.True(Game.Until(() => Top("Sand", -20, 20) < 10 && Count("Sand", -20, 1, -1, 30) > 0 && Count("Sand", 1, 1, 20, 30) > 0), "sand");
+      Assert.True(Game.Until(() => Top("Water", -130, 130) <= 2), "water " + Top("Water", -130, 130));
       Assert.Equal(60, Count("Water", -130, 1, 130, 72));
-      Assert.True(Top("Water", -130, 130) <= 2);
-      Assert.True(Top("Neon", -60, -20) > 20);
+      Assert.True(Game.Until(() => Top("Neon", -60, -20) > 20), "neon " + Top("Neon", -60, -20));
     }
 
     [Fact]
@@ -102,9 +102,7 @@ namespace Mist.Tests
     {
       Put("Wood", -100, 1, -80, 5);
       Put("Fire", -101, 1, -101, 3);
-      Game.Frames(400);
-      Assert.Equal(0, Count("Wood"));
-      Assert.Equal(0, Count("Fire"));
+      Assert.True(Game.Until(() => Count("Wood") == 0 && Count("Fire") == 0, 800), "wood " + Count("Wood") + " fire " + Count("Fire"));
     }
 
     [Fact]
@@ -125,13 +123,12 @@ namespace Mist.Tests
       Put("Moss", 60, 1, 60, 1);
       Put("Beanstalk", 70, 1, 70, 1);
       Put("Vine", 90, 30, 90, 30);
-      Game.Frames(300);
 
-      Assert.True(Count("Plant") > 1);
-      Assert.True(Count("AppleTree") + Count("AppleLeaf") > 1);
-      Assert.True(Count("Moss") > 1);
-      Assert.True(Count("Beanstalk") > 1 && Count("BeanstalkExterior") > 0);
-      Assert.True(Count("Vine") > 1);
+      Assert.True(Game.Until(() => Count("Plant") > 1), "plant");
+      Assert.True(Game.Until(() => Count("AppleTree") + Count("AppleLeaf") > 1), "apple tree");
+      Assert.True(Game.Until(() => Count("Moss") > 1), "moss");
+      Assert.True(Game.Until(() => Count("Beanstalk") > 1 && Count("BeanstalkExterior") > 0), "beanstalk");
+      Assert.True(Game.Until(() => Count("Vine") > 1), "vine");
     }
 
     [Fact]
@@ -159,14 +156,13 @@ namespace Mist.Tests
       Put("Virus", 58, 1, 62, 5); Put("Antibody", 60, 3, 60, 3);
       Put("Glass", 100, 1, 110, 3); Put("Bullet", 105, 30, 105, 30);
       Put("Torch", 115, 1, 115, 1);
-      Game.Frames(240);
 
-      Assert.True(Count("Water", -70, 1, -50, 40) > 0);
-      Assert.True(Count("Water", -50, 1, -30, 10) > 1);
-      Assert.True(Count("Virus", -130, -72, 0, 72) > 1);
-      Assert.True(Count("Virus", 40, 1, 80, 20) < 24);
-      Assert.True(Count("Glass") < 30);
-      Assert.True(Count("Fire", 110, 1, 120, 72) > 0);
+      Assert.True(Game.Until(() => Count("Water", -70, 1, -50, 40) > 0), "spout");
+      Assert.True(Game.Until(() => Count("Water", -50, 1, -30, 10) > 1), "clone");
+      Assert.True(Game.Until(() => Count("Virus", -130, -72, 0, 72) > 1), "virus");
+      Assert.True(Game.Until(() => Count("Virus", 40, 1, 80, 20) < 24), "antibody");
+      Assert.True(Game.Until(() => Count("Glass") < 30), "glass");
+      Assert.True(Game.Until(() => Count("Fire", 110, 1, 120, 72) > 0), "torch");
     }
 
     [Fact]
