@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -12,10 +13,12 @@ namespace Mist.Tests
     readonly TestGame Game;
     public CreatureTests(GameFixture fixture) { Game = fixture.Game; }
 
-    static int Count(Space level, string pixel)
+    static IEnumerable<Pixel> Pixels(Space level, string pixel)
     {
-      return level.Get<PixelGrid>().InMemoryChunks.Values.Sum(c => c.PixelArray2D.Count(p => p != null && p.Archetype == PixelAssets.Get(pixel)));
+      return level.Get<PixelGrid>().InMemoryChunks.Values.SelectMany(c => c.PixelArray2D).Where(p => p != null && p.Archetype == PixelAssets.Get(pixel));
     }
+
+    static int Count(Space level, string pixel) { return Pixels(level, pixel).Count(); }
 
     static Vector2 At(Space level, string name) { return level.FindDoodadByName(name).Get<Transform2D>().WorldPosition; }
 
@@ -32,7 +35,7 @@ namespace Mist.Tests
       Assert.True(Game.Until(() => Count(level, "Bone") < 60), "bones " + Count(level, "Bone"));
       Assert.Same(Loaded.Game_Animations_WolfDig, level.FindDoodadByName("Wolf").Get<Sprite>().Source);
       // Food comes before the player, so the bones left are cleared for the wolf to follow.
-      foreach (var bone in level.Get<PixelGrid>().InMemoryChunks.Values.SelectMany(c => c.PixelArray2D).Where(p => p != null && p.Archetype == PixelAssets.Get("Bone")).ToList())
+      foreach (var bone in Pixels(level, "Bone").ToList())
         bone.Destroy();
       // The crab follows the player while it is within 300.
       Assert.True(Game.Until(() => Math.Abs(At(level, "Crab").X - player.WorldPosition.X) < 60), "crab " + At(level, "Crab"));
