@@ -186,7 +186,7 @@ namespace Mist.Tests
         Until(() => otherMain.CurrentLevelSpace.Archetype.Value.ContentName == Ghosted && Client.ProxyDoodads.Count == 1
           && server.DoodadsByGuid.Values.Count(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer) == 2,
           state: () => otherMain.CurrentLevelSpace.Archetype.Value.ContentName + " proxies " + Client.ProxyDoodads.Count
-            + " players " + server.DoodadsByGuid.Values.Count(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer));
+            + " players in " + string.Join(", ", server.DoodadsByGuid.Values.Where(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer).Select(d => d.Space.ContentName)));
 
         var proxy = Client.ProxyDoodads.Values.Single();
         Assert.Same(PixelAssets.DefaultNetworkProxy, proxy.Archetype);
@@ -200,6 +200,34 @@ namespace Mist.Tests
         Until(() => !proxy.IsAlive && Client.ProxyDoodads.Count == 0);
       }
       finally { Leave(server, other); }
+    }
+
+    [Fact]
+    public void AfterALibraryIsAddedAReconnectedClientsStringsStillNameTheSameOnTheNewServer()
+    {
+      int firstPort = FreePort(), port = FreePort();
+      var first = NetworkServerThreaded.CreateRunningThreaded(firstPort, 64);
+      var server = NetworkServerThreaded.CreateRunningThreaded(port, 64);
+      var assets = Game.Engine.Get<Assets>();
+      var dir = Directory.CreateDirectory(Path.Combine(GameFixture.Home, "Extra"));
+      try
+      {
+        Client.Connect("localhost", firstPort);
+        Until(() => Client.Connected);
+        File.WriteAllText(Path.Combine(dir.FullName, "Extra.doodad"), "Doodad\n{\n}\nMetaData{}\n");
+        assets.AddContentLibrary(dir, "Extra");
+        Client.Connect("localhost", port);
+        Until(() => Client.Connected && server.Clients.Count == 1 && server.Clients[0].StringPool.Contains("Transform2D"));
+        var pool = server.Clients[0].StringPool;
+        foreach (var name in new[] { Networked, "Transform2D", "WorldPosition" })
+          Assert.Equal(name, pool.IndexToString[Client.StringPool.StringToIndex[name]]);
+      }
+      finally
+      {
+        first.Terminate();
+        assets.RemoveContentLibrary(dir);
+        Leave(server);
+      }
     }
 
     [Fact]

@@ -394,6 +394,9 @@ namespace Mist
 
 							this.Connected = true;
 
+							// The server's pool for this connection starts empty, so ours starts again too
+							this.StringPool = new NetworkStringPool();
+
 							// We need to sync all content libraries and their assets
 							this.SendAllContentLibraryStrings();
 							this.SendAllComponentAndPropertyStrings();
