@@ -42,9 +42,26 @@ namespace Mist.Tests
     {
       for (int i = 0; i < count; ++i)
       {
+        AwaitChunks();
         Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds), false));
         KeyboardTick.Invoke(null, null);
         MouseTick.Invoke(null, null);
+      }
+    }
+
+    /// <summary>
+    /// Chunks load on the thread pool in real time, and frames here run faster than that: a frame
+    /// waits (at most 10 s) for the chunks that its levels asked for, so nothing walks or falls
+    /// where ground is still to come. Chunks asked of a server come with the frames, so those don't wait.
+    /// </summary>
+    void AwaitChunks()
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      while (watch.ElapsedMilliseconds < 10000 && Engine.Activities.SelectMany(a => a.Spaces).Any(space => space.Get<PixelGrid>() != null
+        && space.Get<PixelGrid>().QueuedToLoadChunkIndices.Count > 0 && NetworkClient.GetConnectedClientFromNetworkedLevel(space) == null))
+      {
+        System.Threading.Thread.Sleep(2);
+        Engine.ThreadedEvents.ExecuteAllPending();
       }
     }
 

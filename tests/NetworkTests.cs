@@ -183,11 +183,9 @@ namespace Mist.Tests
         Game.Load(Ghosted);
         other = OtherPlayer("-Connect", "localhost:" + port, "-MultiplayerLevel", Ghosted);
         var otherMain = other.Get<MainGame>();
-        Until(() => otherMain.CurrentLevelSpace.Archetype.Value.ContentName == Ghosted);
-        Game.WaitForChunks(otherMain.CurrentLevelSpace.Get<PixelGrid>(), 1); // or the other player falls where its ground is still to come
-        Until(() => Client.ProxyDoodads.Count == 1
+        Until(() => otherMain.CurrentLevelSpace.Archetype.Value.ContentName == Ghosted && Client.ProxyDoodads.Count == 1
           && server.DoodadsByGuid.Values.Count(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer) == 2,
-          state: () => "proxies " + Client.ProxyDoodads.Count + " players in " + string.Join(", ", server.DoodadsByGuid.Values.Where(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer).Select(d => d.Space.ContentName)));
+          state: () => otherMain.CurrentLevelSpace.Archetype.Value.ContentName + " proxies " + Client.ProxyDoodads.Count + " players in " + string.Join(", ", server.DoodadsByGuid.Values.Where(d => d.Ownership == NetworkCreationType.LocallyOwnedPlayer).Select(d => d.Space.ContentName)));
 
         var proxy = Client.ProxyDoodads.Values.Single();
         Assert.Same(PixelAssets.DefaultNetworkProxy, proxy.Archetype);
