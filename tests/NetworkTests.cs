@@ -72,7 +72,12 @@ namespace Mist.Tests
         if (other != null) other.Destroy();
       Client.Restart(NetSocketOptions.None);
       Main.Activity.Get<NetworkServer>().Stop();
-      if (server != null) server.Terminate();
+      if (server != null)
+      {
+        server.Terminate();
+        // Its thread registers a type while it loads chunks, which the next connection's string pool enumerates: it stops first
+        Until(() => !Listening(server.Server.Configuration.Port));
+      }
       Game.MultiplayerLevelString = null;
       Game.Load("Game\\Menu.space");
     }
@@ -192,11 +197,12 @@ namespace Mist.Tests
         Assert.Equal(proxy.Get<NetworkSprite>().Color, proxy.Get<Sprite>().PostColor);
         var otherPlayer = otherMain.CurrentLevelSpace.FindDoodadByName("Player").Get<Transform2D>();
         otherPlayer.WorldPosition += new Vector2(30, 0);
-        Until(() => proxy.Get<Transform2D>().WorldPosition == otherPlayer.WorldPosition);
+        Until(() => proxy.Get<Transform2D>().WorldPosition == otherPlayer.WorldPosition,
+          state: () => "proxy at " + proxy.Get<Transform2D>().WorldPosition + ", player at " + otherPlayer.WorldPosition);
 
         other.Destroy();
         other = null;
-        Until(() => !proxy.IsAlive && Client.ProxyDoodads.Count == 0);
+        Until(() => !proxy.IsAlive && Client.ProxyDoodads.Count == 0, state: () => "proxies " + Client.ProxyDoodads.Count);
       }
       finally { Leave(server, other); }
     }
