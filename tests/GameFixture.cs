@@ -135,8 +135,7 @@ namespace Mist.Tests
 
     /// <summary>
     /// Runs a frame, then more until at least the given number of chunks is in memory and none waits
-    /// to load. While chunks load on the thread pool no frame runs, so nothing falls where ground is
-    /// still to come. Chunks asked of a server come with the frames that read the network, so those run.
+    /// to load. Each frame first waits for the chunks that are loading (see AwaitChunks).
     /// </summary>
     public void WaitForChunks(PixelGrid grid, int count)
     {
@@ -144,10 +143,8 @@ namespace Mist.Tests
       Frames(1);
       while (watch.ElapsedMilliseconds < 30000 && (grid.InMemoryChunks.Count < count || grid.QueuedToLoadChunkIndices.Count > 0))
       {
-        if (grid.QueuedToLoadChunkIndices.Count == 0 || NetworkClient.GetConnectedClientFromNetworkedLevel(grid.Space) != null)
-          Frames(1);
+        Frames(1);
         System.Threading.Thread.Sleep(5);
-        Engine.ThreadedEvents.ExecuteAllPending();
       }
     }
 
