@@ -105,6 +105,12 @@ namespace Mist.Tests
       Click(area.X + area.Width / 2 + (int)x, area.Y + area.Height / 2 - (int)p.Y, button);
     }
 
+    /// <summary>Hands the window a message as the window system delivers it, through its WndProc.</summary>
+    public void Send(int message, int wParam, long lParam)
+    {
+      typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { Message.Create(Form.Handle, message, (IntPtr)wParam, (IntPtr)lParam) });
+    }
+
     public void Hold(XnaKeys key, bool down)
     {
       Raise(Form, down ? "OnKeyDown" : "OnKeyUp", new KeyEventArgs((System.Windows.Forms.Keys)key));

@@ -169,9 +169,11 @@ namespace Mist.Tests
     }
 
     [Fact]
-    public void CheatsLetPToggleThePlayersImmunity()
+    public void CheatsLetRightAltFlyAndPToggleThePlayersImmunity()
     {
-      var health = Game.Load("Game\\Chapter1Section1.space").FindDoodadByName("Player").Get<Health>();
+      var player = Game.Load("Game\\Chapter1Section1.space").FindDoodadByName("Player");
+      var health = player.Get<Health>();
+      var transform = player.Get<Transform2D>();
       try
       {
         Press(XnaKeys.P);
@@ -181,6 +183,19 @@ namespace Mist.Tests
         Assert.True(Game.DrawBadState);
         Press(XnaKeys.P);
         Assert.True(health.ImmuneToHealthChanges && health.ImmuneToStatusEffects);
+        // Alt comes as Mono's X11 driver delivers it: WM_SYSKEYDOWN for VK_MENU, the X key code in the
+        // scan code bits, 108 for Right-Alt and 64 for Left-Alt. Right-Alt flies 10 units a frame for
+        // the six frames that see W down; Left-Alt only jumps.
+        var rises = new[] { 108, 64 }.Select(alt =>
+        {
+          float y = transform.WorldPosition.Y;
+          Game.Send(0x104, 0x12, 0x61000001 | alt << 16);
+          Game.Key(XnaKeys.W, 5);
+          Game.Send(0x101, 0x12, unchecked((int)0xC0000001) | alt << 16);
+          return transform.WorldPosition.Y - y;
+        }).ToArray();
+        Assert.Equal(60, rises[0], 3);
+        Assert.True(rises[1] < 30, "Left-Alt rose " + rises[1]);
       }
       finally
       {

@@ -106,13 +106,22 @@ namespace Microsoft.Xna.Framework
 
   public class GameWindow
   {
-    class GameForm : Form
+    internal class GameForm : Form
     {
+      // The message being handled: its lParam tells KeyDown and KeyUp which Shift, Control or Alt it is.
+      internal Message Current;
+
       // Arrows and Tab reach KeyDown instead of moving the focus.
       protected override bool IsInputKey(System.Windows.Forms.Keys keyData) { return true; }
+
+      protected override void WndProc(ref Message m)
+      {
+        Current = m;
+        base.WndProc(ref m);
+      }
     }
 
-    internal readonly Form Form = new GameForm { ClientSize = new System.Drawing.Size(800, 480) };
+    internal readonly GameForm Form = new GameForm { ClientSize = new System.Drawing.Size(800, 480) };
     internal bool Closed;
 
     internal GameWindow()

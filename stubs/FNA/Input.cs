@@ -72,10 +72,10 @@ namespace Microsoft.Xna.Framework.Input
 
     public static KeyboardState GetState() { return state; }
 
-    internal static void Attach(Form form)
+    internal static void Attach(GameWindow.GameForm form)
     {
-      form.KeyDown += (s, e) => { state.Set(Map(e.KeyCode), true); released.Set(Map(e.KeyCode), false); };
-      form.KeyUp += (s, e) => released.Set(Map(e.KeyCode), true);
+      form.KeyDown += (s, e) => { state.Set(Map(e.KeyCode, form.Current), true); released.Set(Map(e.KeyCode, form.Current), false); };
+      form.KeyUp += (s, e) => released.Set(Map(e.KeyCode, form.Current), true);
       form.Deactivate += (s, e) => state = released = new KeyboardState();
     }
 
@@ -87,16 +87,30 @@ namespace Microsoft.Xna.Framework.Input
       released = new KeyboardState();
     }
 
-    // The generic modifier codes stand for the left-hand keys; every other code is the same.
-    static int Map(System.Windows.Forms.Keys key)
+    // The generic modifier codes stand for the left-hand keys, or the right-hand ones where the key
+    // message says so; every other code is the same.
+    static int Map(System.Windows.Forms.Keys key, Message message)
     {
+      int right = IsRightHand(message) ? 1 : 0;
       switch (key)
       {
-        case System.Windows.Forms.Keys.ShiftKey: return (int)Keys.LeftShift;
-        case System.Windows.Forms.Keys.ControlKey: return (int)Keys.LeftControl;
-        case System.Windows.Forms.Keys.Menu: return (int)Keys.LeftAlt;
+        case System.Windows.Forms.Keys.ShiftKey: return (int)Keys.LeftShift + right;
+        case System.Windows.Forms.Keys.ControlKey: return (int)Keys.LeftControl + right;
+        case System.Windows.Forms.Keys.Menu: return (int)Keys.LeftAlt + right;
         default: return (int)key & 255;
       }
+    }
+
+    // A key message's lParam holds the scan code in bits 16-23. On Windows the right Shift's is 0x36,
+    // and bit 24 (extended key) marks the right Control and Alt. Under Mono on X11 the scan code is the
+    // X key code: 62, 105 and 108 are the right Shift, Control and Alt.
+    static bool IsRightHand(Message message)
+    {
+      long param = (long)message.LParam;
+      int scan = (int)(param >> 16) & 255;
+      if (Environment.OSVersion.Platform == PlatformID.Unix)
+        return scan == 62 || scan == 105 || scan == 108;
+      return scan == 0x36 || (param & 1L << 24) != 0;
     }
   }
 
