@@ -78,7 +78,7 @@ namespace CefSharp
 		public string Url { get; set; }
 		public string SuggestedFileName { get; set; }
 		public string FullPath { get; set; }
-		public string MimeType { get; set; }
+		public string MimeType { get; }
 		public bool IsComplete { get; set; }
 		public int PercentComplete { get; set; }
 	}
@@ -87,10 +87,10 @@ namespace CefSharp
 
 	public class KeyEvent
 	{
-		public KeyEventType Type { get; set; }
-		public CefEventFlags Modifiers { get; set; }
-		public int NativeKeyCode { get; set; }
-		public int WindowsKeyCode { get; set; }
+		public KeyEventType Type { set { } }
+		public CefEventFlags Modifiers { set { } }
+		public int NativeKeyCode { set { } }
+		public int WindowsKeyCode { set { } }
 	}
 
 	public enum KeyEventType { KeyDown, KeyUp, Char }

@@ -33,9 +33,9 @@ namespace Microsoft.Xna.Framework.Audio
     public SoundEffect(byte[] buffer, int sampleRate, AudioChannels channels)
       : this(TimeSpan.FromSeconds((double)buffer.Length / (sampleRate * (int)channels * 2))) { }
 
-    public static float DistanceScale { get; set; } = 1;
-    public static float DopplerScale { get; set; } = 1;
-    public string Name { get; set; }
+    public static float DistanceScale { set { } }
+    public static float DopplerScale { set { } }
+    public string Name { set { } }
 
     public SoundEffectInstance CreateInstance() { return new SoundEffectInstance(duration); }
 
@@ -147,16 +147,6 @@ namespace Microsoft.Xna.Framework.Audio
     }
 
     public event EventHandler<EventArgs> BufferNeeded;
-
-    public int PendingBufferCount
-    {
-      get
-      {
-        Check();
-        lock (buffers)
-          return buffers.Count;
-      }
-    }
 
     public void SubmitBuffer(byte[] buffer, int offset, int count)
     {

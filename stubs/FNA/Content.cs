@@ -1,16 +1,10 @@
 // Stands in for the XNA 4.0 API (FNA): content loading of fonts and effects from .xnb placeholders.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.Content
 {
-  public class ContentLoadException : Exception
-  {
-    public ContentLoadException(string message, Exception innerException) : base(message, innerException) { }
-  }
-
   public class ContentManager
   {
     readonly Dictionary<string, object> loaded = new Dictionary<string, object>();
@@ -27,7 +21,7 @@ namespace Microsoft.Xna.Framework.Content
         return (T)asset;
       var path = Path.Combine(RootDirectory, assetName + ".xnb");
       if (!File.Exists(path))
-        throw new ContentLoadException("The content file was not found.", new FileNotFoundException("The content file was not found.", path));
+        throw new FileNotFoundException("No .xnb file for " + assetName, path);
       if (typeof(T) == typeof(Effect))
         asset = new Effect(null);
       else

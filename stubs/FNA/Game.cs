@@ -26,7 +26,7 @@ namespace Microsoft.Xna.Framework
     public GameWindow Window { get; }
     public ContentManager Content { get; }
     public GraphicsDevice GraphicsDevice { get; internal set; }
-    public bool IsFixedTimeStep { get; set; } = true;
+    public bool IsFixedTimeStep { set { } }
     public TimeSpan TargetElapsedTime { get; set; } = TimeSpan.FromTicks(166667);
     public TimeSpan InactiveSleepTime { get; set; } = TimeSpan.FromSeconds(0.02);
     public bool IsMouseVisible { get; set; }
@@ -48,29 +48,9 @@ namespace Microsoft.Xna.Framework
           Thread.Sleep(InactiveSleepTime);
         var now = clock.Elapsed;
         var step = now - last;
-        if (IsFixedTimeStep)
-        {
-          if (step < TargetElapsedTime)
-          {
-            Thread.Sleep(TargetElapsedTime - step);
-            continue;
-          }
-          // At most five catch-up updates; beyond that the lost time is dropped.
-          long n = Math.Min(step.Ticks / TargetElapsedTime.Ticks, 5);
-          for (int i = 0; i < n && !exiting; i++)
-          {
-            total += TargetElapsedTime;
-            Update(new GameTime(total, TargetElapsedTime, n > 1));
-          }
-          last = n == 5 ? now : last + TimeSpan.FromTicks(TargetElapsedTime.Ticks * n);
-          step = TargetElapsedTime;
-        }
-        else
-        {
-          last = now;
-          total += step;
-          Update(new GameTime(total, step, false));
-        }
+        last = now;
+        total += step;
+        Update(new GameTime(total, step, false));
         Keyboard.Tick();
         Mouse.Tick();
         if (exiting)
@@ -157,8 +137,8 @@ namespace Microsoft.Xna.Framework
     public int PreferredBackBufferHeight { get; set; } = 480;
     public bool IsFullScreen { get; set; }
     public bool SynchronizeWithVerticalRetrace { get; set; } = true;
-    public DepthFormat PreferredDepthStencilFormat { get; set; } = DepthFormat.Depth24;
-    public GraphicsProfile GraphicsProfile { get; set; }
+    public DepthFormat PreferredDepthStencilFormat { set { } }
+    public GraphicsProfile GraphicsProfile { set { } }
 
     public void ApplyChanges()
     {

@@ -7,16 +7,16 @@ using System.Windows.Forms;
 namespace Microsoft.Xna.Framework.Graphics
 {
   public enum SurfaceFormat { Color }
-  public enum DepthFormat { None, Depth16, Depth24, Depth24Stencil8 }
-  public enum GraphicsProfile { Reach, HiDef }
-  public enum GraphicsDeviceStatus { Normal, Lost, NotReset }
+  public enum DepthFormat { Depth24Stencil8 }
+  public enum GraphicsProfile { Reach }
+  public enum GraphicsDeviceStatus { Normal }
   [Flags] public enum ClearOptions { Target = 1, DepthBuffer = 2, Stencil = 4 }
-  public enum PrimitiveType { TriangleList, TriangleStrip, LineList, LineStrip }
-  public enum BufferUsage { None, WriteOnly }
-  public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color }
+  public enum PrimitiveType { LineList }
+  public enum BufferUsage { WriteOnly }
+  public enum VertexElementFormat { Vector3, Color }
   public enum VertexElementUsage { Position, Color }
-  public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
-  public enum Blend { One, Zero, SourceColor, InverseSourceColor, SourceAlpha, InverseSourceAlpha, DestinationColor }
+  public enum CullMode { None, CullCounterClockwiseFace }
+  public enum Blend { One, Zero, SourceColor, SourceAlpha, InverseSourceAlpha, DestinationColor }
   public enum BlendFunction { Add, Subtract }
   [Flags] public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2 }
   public enum SpriteSortMode { Deferred, Immediate }
@@ -41,13 +41,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
   public struct Viewport
   {
-    float minDepth, maxDepth;
-
-    public Viewport(int x, int y, int width, int height)
-    {
-      X = x; Y = y; Width = width; Height = height;
-      minDepth = 0; maxDepth = 1;
-    }
+    public Viewport(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
     public Viewport(Rectangle bounds) : this(bounds.X, bounds.Y, bounds.Width, bounds.Height) { }
 
     public int X { get; set; }
@@ -57,15 +51,13 @@ namespace Microsoft.Xna.Framework.Graphics
     public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
     public float AspectRatio => Width != 0 && Height != 0 ? (float)Width / Height : 0;
 
+    // The pixel position and depth (0 near, 1 far) become device coordinates (x and y from -1 to 1,
+    // y up), which the inverse of world * view * projection takes back to world space.
     public Vector3 Unproject(Vector3 source, Matrix projection, Matrix view, Matrix world)
     {
-      var m = Matrix.Invert(world * view * projection);
-      source.X = (source.X - X) / Width * 2 - 1;
-      source.Y = -((source.Y - Y) / Height * 2 - 1);
-      source.Z = (source.Z - minDepth) / (maxDepth - minDepth);
-      var v = Vector3.Transform(source, m);
-      float w = source.X * m.M14 + source.Y * m.M24 + source.Z * m.M34 + m.M44;
-      return Math.Abs(w - 1) > float.Epsilon ? v / w : v;
+      var device = new Vector4((source.X - X) / Width * 2 - 1, 1 - (source.Y - Y) / Height * 2, source.Z, 1);
+      var p = Vector4.Transform(device, Matrix.Invert(world * view * projection));
+      return new Vector3(p.X, p.Y, p.Z) / p.W;
     }
   }
 
@@ -101,9 +93,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public virtual void Dispose() { }
   }
 
-  public abstract class Texture : GraphicsResource { }
-
-  public class Texture2D : Texture
+  public class Texture2D : GraphicsResource
   {
     readonly byte[] pixels;
 
@@ -222,8 +212,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
   public class EffectParameter
   {
-    internal object Value;
-    public void SetValue(Matrix value) { Value = value; }
+    public void SetValue(Matrix value) { }
   }
 
   // Any parameter name exists and keeps the value set on it.

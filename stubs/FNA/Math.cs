@@ -67,7 +67,6 @@ namespace Microsoft.Xna.Framework
     {
       return new Vector3(v.X * m.M11 + v.Y * m.M21 + v.Z * m.M31 + m.M41, v.X * m.M12 + v.Y * m.M22 + v.Z * m.M32 + m.M42, v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33 + m.M43);
     }
-    public static Vector3 operator -(Vector3 v) { return new Vector3(-v.X, -v.Y, -v.Z); }
     public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
     public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
     public static Vector3 operator *(Vector3 a, Vector3 b) { return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z); }
@@ -101,10 +100,8 @@ namespace Microsoft.Xna.Framework
     public static Vector4 operator *(Vector4 a, Vector4 b) { return new Vector4(a.X * b.X, a.Y * b.Y, a.Z * b.Z, a.W * b.W); }
     public static Vector4 operator *(Vector4 a, float s) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
     public static Vector4 operator /(Vector4 a, float s) { return new Vector4(a.X / s, a.Y / s, a.Z / s, a.W / s); }
-    public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
-    public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
-    public bool Equals(Vector4 o) { return this == o; }
-    public override bool Equals(object o) { return o is Vector4 v && this == v; }
+    public bool Equals(Vector4 o) { return X == o.X && Y == o.Y && Z == o.Z && W == o.W; }
+    public override bool Equals(object o) { return o is Vector4 v && Equals(v); }
     public override int GetHashCode() { return ((X.GetHashCode() * 31 + Y.GetHashCode()) * 31 + Z.GetHashCode()) * 31 + W.GetHashCode(); }
     public override string ToString() { return "{X:" + X + " Y:" + Y + " Z:" + Z + " W:" + W + "}"; }
   }
@@ -162,48 +159,38 @@ namespace Microsoft.Xna.Framework
     public Vector3 Position, Direction;
     public Ray(Vector3 position, Vector3 direction) { Position = position; Direction = direction; }
 
+    // The distance along the ray to the plane, or null when the ray runs along it or points away.
     public float? Intersects(Plane plane)
     {
-      float den = Vector3.Dot(Direction, plane.Normal);
-      if (Math.Abs(den) < 1e-5f)
+      float denominator = Vector3.Dot(plane.Normal, Direction);
+      if (denominator == 0)
         return null;
-      float t = (-plane.D - Vector3.Dot(plane.Normal, Position)) / den;
-      if (t < 0)
-      {
-        if (t < -1e-5f)
-          return null;
-        t = 0;
-      }
-      return t;
+      float t = -(Vector3.Dot(plane.Normal, Position) + plane.D) / denominator;
+      return t < 0 ? null : (float?)t;
     }
 
     public void Intersects(ref Plane plane, out float? result) { result = Intersects(plane); }
 
+    // Slab test: the ray is inside the box from the latest entry to the earliest exit over the three
+    // axes; a ray that starts inside gives 0.
     public float? Intersects(BoundingBox box)
     {
-      float near = float.NegativeInfinity, far = float.PositiveInfinity;
-      for (int i = 0; i < 3; i++)
-      {
-        float p = i == 0 ? Position.X : i == 1 ? Position.Y : Position.Z;
-        float d = i == 0 ? Direction.X : i == 1 ? Direction.Y : Direction.Z;
-        float lo = i == 0 ? box.Min.X : i == 1 ? box.Min.Y : box.Min.Z;
-        float hi = i == 0 ? box.Max.X : i == 1 ? box.Max.Y : box.Max.Z;
-        if (Math.Abs(d) < 1e-6f)
-        {
-          if (p < lo || p > hi)
-            return null;
-          continue;
-        }
-        float t1 = (lo - p) / d, t2 = (hi - p) / d;
-        if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
-        if (near > t2 || t1 > far)
-          return null;
-        near = Math.Max(near, t1);
-        far = Math.Min(far, t2);
-      }
-      if (near < 0)
-        return far > 0 ? 0 : (float?)null;
-      return near;
+      float enter = 0, exit = float.PositiveInfinity;
+      if (!Slab(Position.X, Direction.X, box.Min.X, box.Max.X, ref enter, ref exit) ||
+          !Slab(Position.Y, Direction.Y, box.Min.Y, box.Max.Y, ref enter, ref exit) ||
+          !Slab(Position.Z, Direction.Z, box.Min.Z, box.Max.Z, ref enter, ref exit))
+        return null;
+      return enter;
+    }
+
+    static bool Slab(float position, float direction, float min, float max, ref float enter, ref float exit)
+    {
+      if (direction == 0)
+        return position >= min && position <= max;
+      float t1 = (min - position) / direction, t2 = (max - position) / direction;
+      enter = Math.Max(enter, Math.Min(t1, t2));
+      exit = Math.Min(exit, Math.Max(t1, t2));
+      return enter <= exit;
     }
   }
 

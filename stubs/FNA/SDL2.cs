@@ -7,19 +7,19 @@ namespace SDL2
   {
     public enum SDL_bool { SDL_FALSE, SDL_TRUE }
 
-    public struct INTERNAL_windows_wminfo
+    public struct WindowsInfo
     {
       public IntPtr window;
     }
 
-    public struct INTERNAL_SysWMDriverUnion
+    public struct DriverInfo
     {
-      public INTERNAL_windows_wminfo win;
+      public WindowsInfo win;
     }
 
     public struct SDL_SysWMinfo
     {
-      public INTERNAL_SysWMDriverUnion info;
+      public DriverInfo info;
     }
 
     // The game window is a Windows Forms form, so the handle given is already the native window.

@@ -40,7 +40,7 @@ namespace Lidgren.Network
 		ulong ReadBits(int numberOfBits)
 		{
 			if (Position + numberOfBits > bits)
-				throw new IndexOutOfRangeException("Trying to read past the buffer size");
+				throw new IndexOutOfRangeException("The message has no more bits to read");
 			ulong value = 0;
 			for (int i = 0; i < numberOfBits; i++, Position++)
 				if (((Data[Position >> 3] >> (int)(Position & 7)) & 1) != 0)

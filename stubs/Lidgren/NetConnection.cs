@@ -155,9 +155,9 @@ namespace Lidgren.Network
 		void Accept(string appIdentifier)
 		{
 			if (appIdentifier != peer.Configuration.AppIdentifier)
-				Disconnect("Wrong application identifier!");
+				Disconnect("Not the same application");
 			else if (peer.Connections.Count >= peer.Configuration.MaximumConnections)
-				Disconnect("Server full");
+				Disconnect("No free connection left");
 			else
 			{
 				SetStatus(NetConnectionStatus.RespondedConnect, "Accepted");

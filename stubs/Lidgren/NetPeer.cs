@@ -113,7 +113,7 @@ namespace Lidgren.Network
 	{
 		public static string ToHumanReadable(long bytes)
 		{
-			return bytes < 4000 ? bytes + " bytes" : (bytes / 1024.0).ToString("0.00") + " kilobytes";
+			return bytes < 1024 ? bytes + " B" : (bytes / 1024.0).ToString("0.0") + " KB";
 		}
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for Steamworks.NET: Steam is never available, so every call is a no-op or a default.
 namespace Steamworks
 {
-	public struct AppId_t { public uint m_AppId; public AppId_t(uint value) { m_AppId = value; } }
+	public struct AppId_t { public AppId_t(uint value) { } }
 	public struct CSteamID { public ulong m_SteamID; }
 	public struct GameRichPresenceJoinRequested_t { public string m_rgchConnect; }
 	public enum EServerMode { eServerModeNoAuthentication = 1 }
