@@ -7,7 +7,7 @@ namespace Mist
     /// <summary>
     /// Steam only when set so; MistGame drops back to Normal when Steam fails to start.
     /// </summary>
-    public static BuildType CurrentBuild { get; set; } = BuildType.Normal;
+    public static BuildType CurrentBuild = BuildType.Normal;
 
     /// <summary>
     /// Copies the files of source into target, making target as needed; with recursive also the

@@ -6,7 +6,7 @@ namespace Mist
   /// The category a component class is listed under.
   /// </summary>
   [AttributeUsage(AttributeTargets.Class)]
-  public class ComponentDetailsAttribute : System.Attribute
+  public class ComponentDetailsAttribute : Attribute
   {
     public string Category;
   }

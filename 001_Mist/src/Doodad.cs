@@ -46,8 +46,7 @@ namespace Mist
 
     public Vector2 GetWorldPositionOrZero()
     {
-      var transform = Get<Transform2D>();
-      return transform == null ? Vector2.Zero : transform.WorldPosition;
+      return Gameplay.GetWorldPositionOrZero(this);
     }
 
     /// <summary>

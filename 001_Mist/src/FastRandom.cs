@@ -42,27 +42,66 @@ namespace Mist
     /// <summary>
     /// The top 24 bits of x as a float in [0, 1).
     /// </summary>
-    internal static float ToSingle(uint x) => (x >> 8) * (1.0f / 16777216.0f);
+    internal static float ToSingle(uint x)
+    {
+      return (x >> 8) * (1.0f / 16777216.0f);
+    }
 
     /// <summary>
     /// The next 32 scrambled bits of the sequence; every draw below takes one.
     /// </summary>
-    uint NextBits() => Mix(State += Step);
+    uint NextBits()
+    {
+      return Mix(State += Step);
+    }
 
-    public int NextInt32() => (int)(NextBits() >> 1);
-    public float NextSingle() => ToSingle(NextBits());
-    public bool Chance(float probability) => NextSingle() < probability;
-    public bool CoinFlip() => (int)NextBits() < 0;
+    public int NextInt32()
+    {
+      return (int)(NextBits() >> 1);
+    }
 
-    public int RangeMaxExcluded(int min, int max) => min + (int)(((ulong)NextBits() * (uint)(max - min)) >> 32);
-    public int RangeMaxIncluded(int min, int max) => RangeMaxExcluded(min, max + 1);
-    public float Range(float min, float max) => min + (max - min) * NextSingle();
+    public float NextSingle()
+    {
+      return ToSingle(NextBits());
+    }
+
+    public bool Chance(float probability)
+    {
+      return NextSingle() < probability;
+    }
+
+    public bool CoinFlip()
+    {
+      return (int)NextBits() < 0;
+    }
+
+    public int RangeMaxExcluded(int min, int max)
+    {
+      return min + (int)(((ulong)NextBits() * (uint)(max - min)) >> 32);
+    }
+
+    public int RangeMaxIncluded(int min, int max)
+    {
+      return RangeMaxExcluded(min, max + 1);
+    }
+
+    public float Range(float min, float max)
+    {
+      return min + (max - min) * NextSingle();
+    }
 
     /// <summary>
     /// value plus or minus up to variance.
     /// </summary>
-    public float Variance(float value, float variance) => value + Range(-variance, variance);
-    public Vector2 Variance(Vector2 value, Vector2 variance) => new Vector2(Variance(value.X, variance.X), Variance(value.Y, variance.Y));
+    public float Variance(float value, float variance)
+    {
+      return value + Range(-variance, variance);
+    }
+
+    public Vector2 Variance(Vector2 value, Vector2 variance)
+    {
+      return new Vector2(Variance(value.X, variance.X), Variance(value.Y, variance.Y));
+    }
 
     public Vector2 UnitVec2()
     {
@@ -73,12 +112,22 @@ namespace Mist
     /// <summary>
     /// A vector in a random direction whose length is from 0 to maxRadius.
     /// </summary>
-    public Vector2 Vec2(float maxRadius) => Vec2(0, maxRadius);
-    public Vector2 Vec2(float minRadius, float maxRadius) => UnitVec2() * Range(minRadius, maxRadius);
+    public Vector2 Vec2(float maxRadius)
+    {
+      return Vec2(0, maxRadius);
+    }
+
+    public Vector2 Vec2(float minRadius, float maxRadius)
+    {
+      return UnitVec2() * Range(minRadius, maxRadius);
+    }
 
     /// <summary>
     /// Vec2(minRadius, maxRadius) rounded to the nearest integer offset.
     /// </summary>
-    public IntVec2 IntVec2(float minRadius, float maxRadius) => MathEx.ToIntVec2Rounded(Vec2(minRadius, maxRadius));
+    public IntVec2 IntVec2(float minRadius, float maxRadius)
+    {
+      return MathEx.ToIntVec2Rounded(Vec2(minRadius, maxRadius));
+    }
   }
 }

@@ -13,10 +13,24 @@ namespace Mist
       State = (uint)seed;
     }
 
-    float NextSingle() => FastRandom.ToSingle(FastRandom.Mix(State += FastRandom.Step));
+    float NextSingle()
+    {
+      return FastRandom.ToSingle(FastRandom.Mix(State += FastRandom.Step));
+    }
 
-    public float Range(float min, float max) => min + (max - min) * NextSingle();
-    public int RangeMaxIncluded(int min, int max) => min + (int)(NextSingle() * (max - min + 1));
-    public float Variance(float value, float variance) => value + Range(-variance, variance);
+    public float Range(float min, float max)
+    {
+      return min + (max - min) * NextSingle();
+    }
+
+    public int RangeMaxIncluded(int min, int max)
+    {
+      return min + (int)(NextSingle() * (max - min + 1));
+    }
+
+    public float Variance(float value, float variance)
+    {
+      return value + Range(-variance, variance);
+    }
   }
 }

@@ -2,7 +2,7 @@ namespace Mist
 {
   /// <summary>
   /// Starts the game: once every engine component is ready, creates the named activity in Game
-  /// mode. The editor creates its own activities, so nothing happens there.
+  /// mode.
   /// </summary>
   public class GameLauncher : EngineComponent
   {
@@ -13,8 +13,7 @@ namespace Mist
     public override void OnAllComponentsInitialized()
     {
       base.OnAllComponentsInitialized();
-      if (!Engine.Owner.IsEditor)
-        Engine.Get<Assets>().LoadRequiredResource<CloneableResource<Activity>>(Activity).Value.CreateInstance(new ActivityContext() { Engine = Engine, RunMode = ActivityMode.Game });
+      Engine.Get<Assets>().LoadRequiredResource<CloneableResource<Activity>>(Activity).Value.CreateInstance(new ActivityContext() { Engine = Engine, RunMode = ActivityMode.Game });
     }
 
     public override void Serialize(SerialStream serializer)

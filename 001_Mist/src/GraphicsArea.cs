@@ -120,7 +120,9 @@ namespace Mist
       return Transform.Handle.WorldPosition + new Vector2(signX * half.X, signY * half.Y);
     }
 
-    // Moves one corner to a world position while the opposite corner stays where it is.
+    /// <summary>
+    /// Moves one corner to a world position while the opposite corner stays where it is.
+    /// </summary>
     void SetCorner(Vector2 corner, int signX, int signY)
     {
       var opposite = GetCorner(-signX, -signY);

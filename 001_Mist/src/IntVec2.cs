@@ -23,24 +23,72 @@ namespace Mist
       Y = y;
     }
 
-    public Vector2 ToVector2() => new Vector2(X, Y);
+    public Vector2 ToVector2()
+    {
+      return new Vector2(X, Y);
+    }
 
-    public static IntVec2 operator +(IntVec2 a, IntVec2 b) => new IntVec2(a.X + b.X, a.Y + b.Y);
-    public static IntVec2 operator -(IntVec2 a, IntVec2 b) => new IntVec2(a.X - b.X, a.Y - b.Y);
-    public static IntVec2 operator *(IntVec2 a, int b) => new IntVec2(a.X * b, a.Y * b);
-    public static Vector2 operator *(IntVec2 a, float b) => new Vector2(a.X * b, a.Y * b);
-    public static IntVec2 operator /(IntVec2 a, int b) => new IntVec2(a.X / b, a.Y / b);
-    public static IntVec2 operator %(IntVec2 a, IntVec2 b) => new IntVec2(a.X % b.X, a.Y % b.Y);
-    public static bool operator ==(IntVec2 a, IntVec2 b) => a.X == b.X && a.Y == b.Y;
-    public static bool operator !=(IntVec2 a, IntVec2 b) => !(a == b);
+    public static IntVec2 operator +(IntVec2 a, IntVec2 b)
+    {
+      return new IntVec2(a.X + b.X, a.Y + b.Y);
+    }
 
-    public bool Equals(IntVec2 other) => this == other;
-    public override bool Equals(object obj) => obj is IntVec2 && this == (IntVec2)obj;
-    public override int GetHashCode() => X * 73856093 ^ Y * 19349663;
+    public static IntVec2 operator -(IntVec2 a, IntVec2 b)
+    {
+      return new IntVec2(a.X - b.X, a.Y - b.Y);
+    }
+
+    public static IntVec2 operator *(IntVec2 a, int b)
+    {
+      return new IntVec2(a.X * b, a.Y * b);
+    }
+
+    public static Vector2 operator *(IntVec2 a, float b)
+    {
+      return new Vector2(a.X * b, a.Y * b);
+    }
+
+    public static IntVec2 operator /(IntVec2 a, int b)
+    {
+      return new IntVec2(a.X / b, a.Y / b);
+    }
+
+    public static IntVec2 operator %(IntVec2 a, IntVec2 b)
+    {
+      return new IntVec2(a.X % b.X, a.Y % b.Y);
+    }
+
+    public static bool operator ==(IntVec2 a, IntVec2 b)
+    {
+      return a.X == b.X && a.Y == b.Y;
+    }
+
+    public static bool operator !=(IntVec2 a, IntVec2 b)
+    {
+      return !(a == b);
+    }
+
+    public bool Equals(IntVec2 other)
+    {
+      return this == other;
+    }
+
+    public override bool Equals(object obj)
+    {
+      return obj is IntVec2 && this == (IntVec2)obj;
+    }
+
+    public override int GetHashCode()
+    {
+      return X * 73856093 ^ Y * 19349663;
+    }
 
     /// <summary>
     /// Orders by Y, then by X.
     /// </summary>
-    public int CompareTo(IntVec2 other) => Y != other.Y ? Y.CompareTo(other.Y) : X.CompareTo(other.X);
+    public int CompareTo(IntVec2 other)
+    {
+      return Y != other.Y ? Y.CompareTo(other.Y) : X.CompareTo(other.X);
+    }
   }
 }

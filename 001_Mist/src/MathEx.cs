@@ -15,37 +15,91 @@ namespace Mist
     public static readonly Vector2 InvalidVector2 = new Vector2(float.MaxValue, float.MaxValue);
     public static readonly Vector3 InvalidVector3 = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 
-    public static Vector2 Normalized(this Vector2 v) => v / v.Length();
+    public static Vector2 Normalized(this Vector2 v)
+    {
+      return v / v.Length();
+    }
 
-    public static Vector2 NormalizedOrZero(this Vector2 v) => v == Vector2.Zero ? v : v / v.Length();
+    public static Vector2 NormalizedOrZero(this Vector2 v)
+    {
+      return v == Vector2.Zero ? v : v / v.Length();
+    }
 
     /// <summary>
     /// Truncates each component toward zero.
     /// </summary>
-    public static IntVec2 ToIntVec2(this Vector2 v) => new IntVec2((int)v.X, (int)v.Y);
+    public static IntVec2 ToIntVec2(this Vector2 v)
+    {
+      return new IntVec2((int)v.X, (int)v.Y);
+    }
 
     /// <summary>
     /// Rounds each component to the nearest integer, halves upward (-0.5 gives 0, 0.5 gives 1).
     /// </summary>
-    public static IntVec2 ToIntVec2Rounded(Vector2 v) => new IntVec2((int)Round(v.X), (int)Round(v.Y));
+    public static IntVec2 ToIntVec2Rounded(Vector2 v)
+    {
+      return new IntVec2((int)Round(v.X), (int)Round(v.Y));
+    }
 
-    static float Round(float x) => (float)Math.Floor(x + 0.5f);
+    static float Round(float x)
+    {
+      return (float)Math.Floor(x + 0.5f);
+    }
 
-    public static Vector2 ToVector2(IntVec2 v) => new Vector2(v.X, v.Y);
-    public static Vector2 ToVector2(this Vector3 v) => new Vector2(v.X, v.Y);
-    public static Vector2 ToVector2(this Vector4 v) => new Vector2(v.X, v.Y);
-    public static Vector3 ToVector3(this Vector4 v) => new Vector3(v.X, v.Y, v.Z);
+    public static Vector2 ToVector2(IntVec2 v)
+    {
+      return new Vector2(v.X, v.Y);
+    }
 
-    public static float Clamp01(this float value) => value < 0 ? 0 : value > 1 ? 1 : value;
-    public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+    public static Vector2 ToVector2(this Vector3 v)
+    {
+      return new Vector2(v.X, v.Y);
+    }
 
-    public static Vector2 GetDimensions(this Texture2D texture) => new Vector2(texture.Width, texture.Height);
-    public static Vector2 GetDimensions(Rectangle rectangle) => new Vector2(rectangle.Width, rectangle.Height);
-    public static IntVec2 GetSize(Texture2D texture) => new IntVec2(texture.Width, texture.Height);
+    public static Vector2 ToVector2(this Vector4 v)
+    {
+      return new Vector2(v.X, v.Y);
+    }
 
-    public static RandomizedArray<T> Randomized<T>(this T[] values) => new RandomizedArray<T>(values);
+    public static Vector3 ToVector3(this Vector4 v)
+    {
+      return new Vector3(v.X, v.Y, v.Z);
+    }
 
-    public static Vector2 OptionalSnapToIntegers(Vector2 v, bool snap) => snap ? new Vector2(Round(v.X), Round(v.Y)) : v;
+    public static float Clamp01(this float value)
+    {
+      return value < 0 ? 0 : value > 1 ? 1 : value;
+    }
+
+    public static int Clamp(int value, int min, int max)
+    {
+      return value < min ? min : value > max ? max : value;
+    }
+
+    public static Vector2 GetDimensions(this Texture2D texture)
+    {
+      return new Vector2(texture.Width, texture.Height);
+    }
+
+    public static Vector2 GetDimensions(Rectangle rectangle)
+    {
+      return new Vector2(rectangle.Width, rectangle.Height);
+    }
+
+    public static IntVec2 GetSize(Texture2D texture)
+    {
+      return new IntVec2(texture.Width, texture.Height);
+    }
+
+    public static RandomizedArray<T> Randomized<T>(this T[] values)
+    {
+      return new RandomizedArray<T>(values);
+    }
+
+    public static Vector2 OptionalSnapToIntegers(Vector2 v, bool snap)
+    {
+      return snap ? new Vector2(Round(v.X), Round(v.Y)) : v;
+    }
 
     public static Matrix OptionalSnapTranslationToIntegers(Matrix m, bool snap)
     {
@@ -60,14 +114,23 @@ namespace Mist
     /// <summary>
     /// Division rounded toward negative infinity: GridDivide(-1, 8) is -1, not 0.
     /// </summary>
-    public static int GridDivide(int value, int divisor) => (value - PositiveMod(value, divisor)) / divisor;
+    public static int GridDivide(int value, int divisor)
+    {
+      return (value - PositiveMod(value, divisor)) / divisor;
+    }
 
     /// <summary>
     /// Remainder in [0, divisor): PositiveMod(-1, 50) is 49.
     /// </summary>
-    public static int PositiveMod(int value, int divisor) => (value % divisor + divisor) % divisor;
+    public static int PositiveMod(int value, int divisor)
+    {
+      return (value % divisor + divisor) % divisor;
+    }
 
-    public static float Get(Vector2 v, Axis2D axis) => axis == Axis2D.X ? v.X : v.Y;
+    public static float Get(Vector2 v, Axis2D axis)
+    {
+      return axis == Axis2D.X ? v.X : v.Y;
+    }
 
     public static void Set(ref Vector2 v, float value, Axis2D axis)
     {
