@@ -6,7 +6,7 @@ namespace Mist
   /// <summary>
   /// Integer twin of Vector2, used for pixel and chunk coordinates and as a dictionary key.
   /// </summary>
-  public struct IntVec2 : IComparable<IntVec2>, IEquatable<IntVec2>
+  public struct IntVec2 : IEquatable<IntVec2>
   {
     public int X;
     public int Y;
