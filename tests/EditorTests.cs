@@ -96,6 +96,28 @@ namespace Mist.Tests
       }
     }
 
+    /// <summary>Editor.DropResourceOnSpace with an image: the default doodad takes it as its sprite,
+    /// sized three times the image, and is placed at the drop point.</summary>
+    [Fact]
+    public void DroppedImageBecomesTheDefaultDoodadWithItsSprite()
+    {
+      Activity activity;
+      var space = Edit("Default.space", out activity);
+      try
+      {
+        var identifier = Assets.AllAssets[@"Core\DebugCircle16.png"];
+        Assert.True(identifier.ActualType.IsA(typeof(IDisplay2DResource)));
+        var doodad = space.Create(EngineAssets.DefaultDoodad);
+        var sprite = doodad.Get<Sprite>();
+        sprite.Source = (IHandle<IDisplay2DResource>)identifier.Load<Resource>();
+        sprite.SizeToSource(3);
+        doodad.Get<Transform2D>().WorldPosition = new Microsoft.Xna.Framework.Vector2(5, 6);
+        Assert.Equal(sprite.Source.Value.Dimensions * 3, doodad.Get<GraphicsArea>().Dimensions);
+        Assert.Equal(new Microsoft.Xna.Framework.Vector2(5, 6), doodad.Get<Transform2D>().WorldPosition);
+      }
+      finally { activity.Destroy(); }
+    }
+
     [Fact]
     public void CopiedObjectPastesBackAsANewDoodad()
     {

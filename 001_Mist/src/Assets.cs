@@ -579,7 +579,7 @@ namespace Mist
                         return new StreamedAsset<T>() { Result = StreamedResult.FileDoesNotExist };
                     T read = SerialStream.Deserialize(new StreamReader(fileStream), defaultValue, context);
                     fileStream.Success = true;
-                    // A null result from deserialization is reported as FailedDeserialize, while
+                    // A null result from deserialization is reported as FailedSerailization, while
                     // the stream is still marked as successful.
                     return new StreamedAsset<T>() { Value = read, Result = read != null ? StreamedResult.Success : StreamedResult.FailedSerailization };
                 }

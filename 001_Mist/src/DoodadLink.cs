@@ -28,7 +28,8 @@ namespace Mist
     }
 
     /// <summary>
-    /// A path that finds nothing gives null and is looked up again on the next call.
+    /// A path whose last name finds nothing gives null and is looked up again on the next call; a
+    /// missing name before the last throws.
     /// </summary>
     public Doodad Doodad
     {

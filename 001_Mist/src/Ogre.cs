@@ -53,7 +53,7 @@ namespace Mist
         public override void Initialize()
         {
             base.Initialize();
-            // The behavior runs only on clients and the host, never on a dedicated server.
+            // The behavior runs only while playing, never in the editor.
             if (Activity.RunMode == ActivityMode.Editor)
             {
                 return;

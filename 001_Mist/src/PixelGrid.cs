@@ -881,8 +881,8 @@ namespace Mist
 							client.UploadChunk( spaceContentName, chunk.Index, chunk.SaveToString(), serverShouldSaveChunks, true );
 						}
 
-						// In the editor, generated levels are not saved. An empty chunk deletes
-						// its file rather than writing one.
+						// In the editor, generated levels are not saved. In Game mode every chunk
+						// is written, an empty one too; elsewhere an empty chunk deletes its file.
 						if ( !( runMode == ActivityMode.Editor && isLevelGenerated ) )
 						{
 							if ( runMode == ActivityMode.Game || chunk.CheckHasPixels() )
@@ -1106,22 +1106,22 @@ namespace Mist
 		internal static void ComputeLocationIndicesFromPosition( IntVec2 positionWorld, out PixelLocation location )
 		{
 			location.WorldPosition = positionWorld;
-			// ChunkIndex divides both axes by Width, so this mapping assumes square chunks.
+			// ChunkIndex divides both axes by Size, as chunks are square.
 			location.ChunkIndex = positionWorld / PixelChunk.Size;
-			// InnerIndex is row-major within the chunk: row * Width + column. C# % keeps the sign
+			// InnerIndex is row-major within the chunk: row * Size + column. C# % keeps the sign
 			// of the dividend, so a negative coordinate yields a negative remainder here,
 			// corrected below.
 			location.InnerIndex = ( positionWorld.Y % PixelChunk.Size ) * PixelChunk.Size + positionWorld.X % PixelChunk.Size;
 			// For negative X not on a chunk edge, integer division truncates toward zero, so step
-			// the chunk index down one and add Width to bring the column into 0..Width-1. Example
-			// with Width 64: X = -1 gives chunk 0 then -1, column -1 then 63.
+			// the chunk index down one and add Size to bring the column into 0..Size-1. Example
+			// with Size 64: X = -1 gives chunk 0 then -1, column -1 then 63.
 			if ( positionWorld.X < 0 && positionWorld.X % PixelChunk.Size != 0 )
 			{
 				location.ChunkIndex.X--;
 				location.InnerIndex += PixelChunk.Size;
 			}
-			// Same correction for Y. Adding Width * Height moves the row term up by Height rows,
-			// so with Height 64 a Y of -1 lands on row 63 of chunk -1.
+			// Same correction for Y. Adding Size * Size moves the row term up by Size rows,
+			// so with Size 64 a Y of -1 lands on row 63 of chunk -1.
 			if ( positionWorld.Y < 0 && positionWorld.Y % PixelChunk.Size != 0 )
 			{
 				location.ChunkIndex.Y--;

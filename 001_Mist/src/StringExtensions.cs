@@ -90,10 +90,34 @@ namespace Mist
       return matchIndex;
     }
 
-    //Splits a command line at whitespace into its arguments
+    //Splits a command line at whitespace into its arguments; a double-quoted part is one argument,
+    //spaces and all, without its quotes
     public static IEnumerable<string> SplitCommandLine(this string commandLine)
     {
-      return commandLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+      var argument = new StringBuilder();
+      var inArgument = false;
+      var quoted = false;
+      foreach (var c in commandLine)
+      {
+        if (!quoted && Char.IsWhiteSpace(c))
+        {
+          if (inArgument)
+            yield return argument.ToString();
+          argument.Clear();
+          inArgument = false;
+        }
+        else
+        {
+          if (c == '"')
+            quoted = !quoted;
+          else
+            argument.Append(c);
+          inArgument = true;
+        }
+      }
+
+      if (inArgument)
+        yield return argument.ToString();
     }
   }
 }
