@@ -126,11 +126,13 @@ namespace Mist.Tests
 
     /// <summary>
     /// Loads a level the way MainGame does once its fade is black, and returns it once the chunks
-    /// that its first frames queue have streamed in on the thread pool.
+    /// that its first frames queue have streamed in on the thread pool. The made action sees the
+    /// level before its first frame.
     /// </summary>
-    public Space Load(string level)
+    public Space Load(string level, Action<Space> made = null)
     {
       typeof(MainGame).GetMethod("LoadLevelInstant", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MainGame, new object[] { Engine.Get<Assets>().LoadRequiredResource<CloneableResource<Space>>(level) });
+      made?.Invoke(MainGame.CurrentLevelSpace);
       var grid = MainGame.CurrentLevelSpace.Get<PixelGrid>();
       if (grid != null)
         WaitForChunks(grid, 1);

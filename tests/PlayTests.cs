@@ -251,11 +251,14 @@ namespace Mist.Tests
         // One chunk in ten brings an element pickup; the seed is the chunk index.
         Assert.Contains(level.Doodads, d => d.Get<PixelPickup>() != null && new[] { "Sand", "Water", "Wood" }.Contains(d.Get<PixelPickup>().PixelType.Value.Identifier.FriendlyName));
 
-        // The stress test unloads every chunk or restarts the level at random; with this seed it unloads once.
-        level = Game.Load("Game\\StressTest.space");
+        // The stress test unloads every chunk or restarts the level at random; seeded before its
+        // first frame, it only unloads in the frames here.
+        level = Game.Load("Game\\StressTest.space", space =>
+        {
+          var stress = space.Components.First(c => c.GetType().Name == "StressTest");
+          stress.GetType().GetField("Rand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stress, new FastRandom(4));
+        });
         Game.WaitForChunks(level.Get<PixelGrid>(), 9);
-        var stress = level.Components.First(c => c.GetType().Name == "StressTest");
-        stress.GetType().GetField("Rand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stress, new FastRandom(4));
         var seen = new System.Collections.Generic.HashSet<object>();
         for (int i = 0; i < 60; ++i)
         {

@@ -315,9 +315,9 @@ namespace Mist
         return;
       }
 
-      // The reset count must equal the number of queued jobs, because Wait returns only after
-      // every job has signalled.
-      grid.JobSync.Reset(everything.Count);
+      // The new count must equal the number of queued jobs, because Wait returns only after
+      // every job has signalled. It is a new countdown, as in PixelGrid.UpdateList.
+      grid.JobSync = new CountdownEvent(everything.Count);
       for (var i = 0; i < everything.Count; i++)
       {
         var sourceContext = everything[i];

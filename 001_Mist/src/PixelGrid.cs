@@ -559,8 +559,10 @@ namespace Mist
 				listPerJob++;
 			}
 
-			// Reset must happen before any job is queued, because each job signals once.
-			JobSync.Reset( jobs );
+			// A new countdown must be made before any job is queued, because each job signals once.
+			// Resetting the old one could let the last batch's final Signal, still setting its
+			// event after Wait saw the count at zero, release this Wait early.
+			JobSync = new CountdownEvent( jobs );
 
 			var processors = Contexts;
 			if ( jobs > processors.Capacity )

@@ -98,8 +98,9 @@ namespace Mist
             if (updateThisFrame)
             {
                 // The counter must equal the number of queued jobs, because each worker signals
-                // exactly once and Wait returns only after all of them have.
-                grid.JobSync.Reset(grid.InMemoryChunks.Count);
+                // exactly once and Wait returns only after all of them have. It is a new countdown, as
+                // in PixelGrid.UpdateList.
+                grid.JobSync = new System.Threading.CountdownEvent(grid.InMemoryChunks.Count);
 
                 // Update all the chunks.
                 foreach (var chunk in grid.InMemoryChunks.Values)
