@@ -67,7 +67,7 @@ namespace Mist.Tests
 
     Form Form { get { return (Form)Control.FromHandle(Window.Handle); } }
 
-    static void Raise(Control control, string method, EventArgs args)
+    static void Raise(Control control, string method, object args)
     {
       typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args });
     }
@@ -108,7 +108,7 @@ namespace Mist.Tests
     /// <summary>Hands the window a message as the window system delivers it, through its WndProc.</summary>
     public void Send(int message, int wParam, long lParam)
     {
-      typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { Message.Create(Form.Handle, message, (IntPtr)wParam, (IntPtr)lParam) });
+      Raise(Form, "WndProc", Message.Create(Form.Handle, message, (IntPtr)wParam, (IntPtr)lParam));
     }
 
     public void Hold(XnaKeys key, bool down)
