@@ -69,6 +69,8 @@ namespace Mist.Tests
       // The electrode drifts in its figure eight, so the player stands where it is now.
       player.WorldPosition = At(level, "Electrode") - new Vector2(100, 0);
       Assert.True(Game.Until(() => Count(level, "Lightning") > 0, 120), "lightning " + At(level, "Electrode"));
+      // Bodies that its lightning passes through, the crab's or its own, are not pushed by it.
+      Assert.DoesNotContain(Pixels(level, "Lightning"), p => p.CheckCollision() == TileCollision.Collidable);
       player.WorldPosition = new Vector2(850, 30);
       Assert.True(Game.Until(() => Count(level, "Mud") > 0, 600), "mud");
       Assert.True(Game.Until(() => Count(level, "Methane") > 0, 600), "methane");
@@ -116,7 +118,8 @@ namespace Mist.Tests
       Assert.True(Game.Until(() =>
       {
         var butt = sprite.GetAttachmentWorldPosition("AttackButt");
-        if (sprite.Source == Loaded.Game_Animations_OgreAttack && butt != null && Count(level, "Methane") > 0)
+        // The fart rises as a gas over the Ogre's head before the fire is put to its butt.
+        if (sprite.Source == Loaded.Game_Animations_OgreAttack && butt != null && Pixels(level, "Methane").Any(p => grid.PixelToRealWorldPosition(p.Location.WorldPosition).Y > 100))
           for (int i = 0; i < 40; ++i)
             grid.AttemptCreatePixelAtPosition(PixelAssets.Fire, grid.RealToPixelWorldPosition(butt.Value) + new IntVec2(i % 7 - 3, i / 7 - 3), PixelCreateMode.AlwaysOverwrite);
         return ogre.Get<Ogre>().Hits < 3;
