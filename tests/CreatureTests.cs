@@ -129,5 +129,49 @@ namespace Mist.Tests
       Assert.True(Game.Until(() => sprite.Source == Loaded.Game_Animations_OgrePunch, 600), "punch");
       Assert.True(Game.Until(() => player.Get<Health>().Value <= health - 30, 60), "health " + player.Get<Health>().Value);
     }
+
+    [Fact]
+    public void TheOgreWaitsOnItsUnloadedChunksAndSpraysMudAtThePlayer()
+    {
+      var level = Game.Load("Game\\Chapter2Section3.space");
+      var grid = level.Get<PixelGrid>();
+      var ogre = level.FindDoodadByName("Ogre").Get<Transform2D>();
+      var player = level.FindDoodadByName("Player").Get<Transform2D>();
+      Game.Frames(30);
+      float height = ogre.WorldPosition.Y;
+      // Frames in real time, as in play: the Ogre never drops below its height while its chunks go
+      // away with the player and come back.
+      Func<Func<bool>, int, bool> live = (condition, frames) =>
+      {
+        for (int i = 0; i < frames && !condition(); ++i)
+        {
+          Game.Frames(1, 1 / 60.0f, true);
+          Assert.True(ogre.WorldPosition.Y > height - 10, "ogre " + ogre.WorldPosition + " from " + height);
+        }
+        return condition();
+      };
+      var chunk = grid.RealToChunkWorldPosition(ogre.WorldPosition);
+      player.WorldPosition = new Vector2(-400, 30);
+      Assert.True(live(() => !grid.InMemoryChunks.ContainsKey(chunk), 600), "chunk stayed");
+      live(() => false, 60);
+      player.WorldPosition = new Vector2(400, 30);
+      Assert.True(live(() => grid.InMemoryChunks.ContainsKey(chunk), 300), "chunk not back");
+
+      // It chases the player on to the next chunk's edge, and its boogers fly from its nose on to
+      // the player's side.
+      player.WorldPosition = new Vector2(1420, 30);
+      Assert.True(Game.Until(() => Pixels(level, "Mud").Any(p => grid.PixelToRealWorldPosition(p.Location.WorldPosition).X > ogre.WorldPosition.X + 100), 900), "mud " + Count(level, "Mud"));
+      // Stopped on its ground while the chunk at its side is away, it is pushed on no more than
+      // when it goes on.
+      chunk = grid.RealToChunkWorldPosition(ogre.WorldPosition + new Vector2(45, 0));
+      Assert.NotEqual(grid.RealToChunkWorldPosition(ogre.WorldPosition - new Vector2(45, 0)), chunk);
+      player.WorldPosition = new Vector2(500, 30);
+      Game.Frames(2);
+      Assert.True(live(() => !grid.InMemoryChunks.ContainsKey(chunk), 600), "side chunk stayed");
+      Game.Frames(600);
+      player.WorldPosition = new Vector2(1200, 30);
+      Assert.True(live(() => grid.InMemoryChunks.ContainsKey(chunk), 300), "side chunk not back");
+      live(() => false, 120);
+    }
   }
 }

@@ -38,14 +38,22 @@ namespace Mist.Tests
       Application.DoEvents();
     }
 
-    public void Frames(int count, float seconds = 1 / 60.0f)
+    /// <summary>
+    /// Runs frames of the given length. A live frame takes that long in real time too and does not
+    /// wait for loading chunks, as play in real time does.
+    /// </summary>
+    public void Frames(int count, float seconds = 1 / 60.0f, bool live = false)
     {
       for (int i = 0; i < count; ++i)
       {
-        AwaitChunks();
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        if (!live)
+          AwaitChunks();
         Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds), false));
         KeyboardTick.Invoke(null, null);
         MouseTick.Invoke(null, null);
+        if (live)
+          System.Threading.Thread.Sleep(Math.Max(0, (int)(seconds * 1000 - watch.ElapsedMilliseconds)));
       }
     }
 

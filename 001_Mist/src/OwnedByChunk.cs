@@ -45,9 +45,10 @@ namespace Mist
             {
                 body.Active = false;
                 // The velocity is cleared so the body does not resume with stale momentum when its
-                // chunk loads again.
+                // chunk loads again, and so are the forces that pile up while the body is stopped.
                 body.LinearVelocity = Vector2.Zero;
                 body.AngularVelocity = 0;
+                body.ExternalForces = Vector2.Zero;
                 if (emitter != null)
                 {
                     emitter.PostVolumeTarget = 0;
