@@ -157,12 +157,12 @@ namespace Mist.Tests
       player.WorldPosition = new Vector2(400, 30);
       Assert.True(live(() => grid.InMemoryChunks.ContainsKey(chunk), 300), "chunk not back");
 
-      // It chases the player on to the next chunk's edge, and its boogers fly from its nose on to
-      // the player's side.
-      player.WorldPosition = new Vector2(1420, 30);
+      // It chases the player until it stands across the edge of the next chunk, and its boogers fly
+      // from its nose on to the player's side.
+      player.WorldPosition = new Vector2(1480, 30);
       Assert.True(Game.Until(() => Pixels(level, "Mud").Any(p => grid.PixelToRealWorldPosition(p.Location.WorldPosition).X > ogre.WorldPosition.X + 100), 900), "mud " + Count(level, "Mud"));
-      // Stopped on its ground while the chunk at its side is away, it is pushed on no more than
-      // when it goes on.
+      // While the chunk at its side is away it stands stopped on its ground, and the pushes of
+      // those frames are not kept for when it goes on.
       chunk = grid.RealToChunkWorldPosition(ogre.WorldPosition + new Vector2(45, 0));
       Assert.NotEqual(grid.RealToChunkWorldPosition(ogre.WorldPosition - new Vector2(45, 0)), chunk);
       player.WorldPosition = new Vector2(500, 30);
