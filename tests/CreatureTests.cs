@@ -139,23 +139,19 @@ namespace Mist.Tests
       var player = level.FindDoodadByName("Player").Get<Transform2D>();
       Game.Frames(30);
       float height = ogre.WorldPosition.Y;
-      // Frames in real time, as in play: the Ogre never drops below its height while its chunks go
-      // away with the player and come back.
-      Func<Func<bool>, int, bool> live = (condition, frames) =>
+      // Frames in real time, as in play: at each the Ogre has not dropped below its height while its
+      // chunks go away with the player and come back.
+      Func<bool, bool> standing = holds =>
       {
-        for (int i = 0; i < frames && !condition(); ++i)
-        {
-          Game.Frames(1, 1 / 60.0f, true);
-          Assert.True(ogre.WorldPosition.Y > height - 10, "ogre " + ogre.WorldPosition + " from " + height);
-        }
-        return condition();
+        Assert.True(ogre.WorldPosition.Y > height - 10, "ogre " + ogre.WorldPosition + " from " + height);
+        return holds;
       };
       var chunk = grid.RealToChunkWorldPosition(ogre.WorldPosition);
       player.WorldPosition = new Vector2(-400, 30);
-      Assert.True(live(() => !grid.InMemoryChunks.ContainsKey(chunk), 600), "chunk stayed");
-      live(() => false, 60);
+      Assert.True(Game.Until(() => standing(!grid.InMemoryChunks.ContainsKey(chunk)), 600, true), "chunk stayed");
+      Game.Until(() => standing(false), 60, true);
       player.WorldPosition = new Vector2(400, 30);
-      Assert.True(live(() => grid.InMemoryChunks.ContainsKey(chunk), 300), "chunk not back");
+      Assert.True(Game.Until(() => standing(grid.InMemoryChunks.ContainsKey(chunk)), 300, true), "chunk not back");
 
       // It chases the player until it stands across the edge of the next chunk, and its boogers fly
       // from its nose on to the player's side.
@@ -167,11 +163,11 @@ namespace Mist.Tests
       Assert.NotEqual(grid.RealToChunkWorldPosition(ogre.WorldPosition - new Vector2(45, 0)), chunk);
       player.WorldPosition = new Vector2(500, 30);
       Game.Frames(2);
-      Assert.True(live(() => !grid.InMemoryChunks.ContainsKey(chunk), 600), "side chunk stayed");
+      Assert.True(Game.Until(() => standing(!grid.InMemoryChunks.ContainsKey(chunk)), 600, true), "side chunk stayed");
       Game.Frames(600);
       player.WorldPosition = new Vector2(1200, 30);
-      Assert.True(live(() => grid.InMemoryChunks.ContainsKey(chunk), 300), "side chunk not back");
-      live(() => false, 120);
+      Assert.True(Game.Until(() => standing(grid.InMemoryChunks.ContainsKey(chunk)), 300, true), "side chunk not back");
+      Game.Until(() => standing(false), 120, true);
     }
   }
 }

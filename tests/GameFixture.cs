@@ -124,11 +124,11 @@ namespace Mist.Tests
       Raise(Form, down ? "OnKeyDown" : "OnKeyUp", new KeyEventArgs((System.Windows.Forms.Keys)key));
     }
 
-    /// <summary>Runs frames until the condition holds, at most the given count.</summary>
-    public bool Until(Func<bool> condition, int frames = 600)
+    /// <summary>Runs frames, live ones if asked, until the condition holds, at most the given count.</summary>
+    public bool Until(Func<bool> condition, int frames = 600, bool live = false)
     {
       for (int i = 0; i < frames && !condition(); ++i)
-        Frames(1);
+        Frames(1, 1 / 60.0f, live);
       return condition();
     }
 
