@@ -168,6 +168,8 @@ namespace Mist.Tests
       player.WorldPosition = new Vector2(1200, 30);
       Assert.True(Game.Until(() => standing(grid.InMemoryChunks.ContainsKey(chunk)), 300, true), "side chunk not back");
       Game.Until(() => standing(false), 120, true);
+      // The Bat and the Frog, written in the level itself, have waited as well while their chunks were away.
+      Assert.True(At(level, "Bat").Y > height - 10 && At(level, "Frog").Y > height - 10, "bat " + At(level, "Bat") + " frog " + At(level, "Frog"));
     }
   }
 }
