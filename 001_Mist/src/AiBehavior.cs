@@ -170,6 +170,7 @@ namespace Mist
 			serializer.Member("DistanceMode", ref DistanceMode, DistanceMode.Normal);
 			serializer.Member("DelayToStart", ref DelayToStart, 0.0f);
 			serializer.Member("PrePause", ref PrePause, 0.0f);
+			serializer.Member("PostPause", ref PostPause, 0.0f);
 			serializer.Member("MaxRunningTime", ref MaxRunningTime, float.MaxValue);
 			serializer.Member("TimeBetweenNextRun", ref TimeBetweenNextRun, 0.0f);
 			serializer.Member("RequiredRunningTime", ref RequiredRunningTime, 0.0f);
