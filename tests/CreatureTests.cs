@@ -74,6 +74,12 @@ namespace Mist.Tests
       player.WorldPosition = new Vector2(850, 30);
       Assert.True(Game.Until(() => Count(level, "Mud") > 0, 600), "mud");
       Assert.True(Game.Until(() => Count(level, "Methane") > 0, 600), "methane");
+
+      // A bat told to hover at no height, with no swing, falls instead of probing forever.
+      var flying = level.FindDoodadByName("Bat").Get<AiFlying>();
+      flying.Height = 0;
+      flying.HeightVariance = 0;
+      Game.Frames(2);
     }
 
     [Fact]

@@ -34,9 +34,9 @@ namespace Mist
 			
 			bool foundGround = false;
 			
-			// A HeightVariance larger than Height makes heightStep zero or negative, and the loop
-			// then never advances toward desiredHeight.
-			for (var testHeight = startHeight; testHeight >= desiredHeight; testHeight -= heightStep)
+			// A HeightVariance larger than Height can make heightStep zero or negative, and the
+			// probe is then skipped.
+			for (var testHeight = startHeight; heightStep > 0 && testHeight >= desiredHeight; testHeight -= heightStep)
 			{
 				checkPosition.Y = testHeight;
 				var pixelAt = grid.RealToPixelWorldPosition(checkPosition);
