@@ -51,6 +51,11 @@ namespace Mist
                     }
 
                     state.AnimationFrame = 0;
+
+                    if (TotalTime <= 0)
+                    {
+                        break;
+                    }
                 }
 
                 if (Frames[state.AnimationFrame].Advance(ref state, eventsOut) == FrameResult.Static)
