@@ -630,9 +630,12 @@ namespace Mist
             Thread.Sleep(0); // Required, doing yield I think or something, the above/below calls don't seem to work without this...
             try
             {
-                File.Move(oldFilePath, newFilePath);
-                // The old file is moved rather than copied, so after this the old name no longer
-                // exists at that location.
+                if (runMode != ActivityMode.Editor && !File.Exists(Path.Combine(CreateOrGetStreamedParentTempDirectory(parent), oldFileName)))
+                    File.Copy(oldFilePath, newFilePath); // a library file is copied so game runs never change library files
+                else
+                    File.Move(oldFilePath, newFilePath);
+                // Otherwise the old file is moved rather than copied, so after this the old name no
+                // longer exists at that location.
                 Thread.Sleep(0);
                 return true;
             }
@@ -835,7 +838,10 @@ namespace Mist
                             // When the file cannot be read, the last good data tree is kept; this
                             // throws only if there was never one.
                             if (result.DataTree == null) // previous data tree
+                            {
+                                identifier.LoadedValue = previous;
                                 throw new Exception("Unable to load resource: " + identifier.FullLibraryName);
+                            }
                             return previous;
                         }
                         result.DataTree = dataTree;
