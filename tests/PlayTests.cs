@@ -251,6 +251,14 @@ namespace Mist.Tests
         // One chunk in ten brings an element pickup; the seed is the chunk index.
         Assert.Contains(level.Doodads, d => d.Get<PixelPickup>() != null && new[] { "Sand", "Water", "Wood" }.Contains(d.Get<PixelPickup>().PixelType.Value.Identifier.FriendlyName));
 
+        // With no pickups and no solid layers to choose from, the chunks still generate.
+        level = Game.Load("Game\\Infinite.space", space =>
+        {
+          space.Get<BasicWorldGenerator>().GeneratedPickups.Clear();
+          space.Get<BasicWorldGenerator>().GeneratedLayerSolids.Clear();
+        });
+        Game.WaitForChunks(level.Get<PixelGrid>(), 9);
+
         // The stress test unloads every chunk or restarts the level at random; seeded before its
         // first frame, it only unloads in the frames here.
         level = Game.Load("Game\\StressTest.space", space =>

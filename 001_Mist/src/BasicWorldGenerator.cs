@@ -34,9 +34,8 @@ namespace Mist
 			// generation passes use the same seed, so their first Chance rolls match.
 			var random = new FastRandom(chunk.Index.X * 23485 + chunk.Index.Y * 1938245);
 
-			if(random.Chance(0.1f))
+			if(random.Chance(0.1f) && GeneratedPickups.Count > 0)
 			{
-				// With an empty GeneratedPickups list this range is empty.
 				var element = GeneratedPickups[random.RangeMaxExcluded(0, GeneratedPickups.Count)];
 				
 				var itemPickup = chunk.Space.Create(PixelAssets.ItemElement);
@@ -55,7 +54,7 @@ namespace Mist
 			var random = new FastRandom(chunk.Index.X * 23485 + chunk.Index.Y * 1938245);
 
 			int solidLayerIdx = -1;
-			if(random.Chance(0.1f))
+			if(random.Chance(0.1f) && GeneratedLayerSolids.Count > 0)
 			{
 				// About one chunk in ten gets a solid layer material; -1 means none.
 				solidLayerIdx = random.RangeMaxExcluded(0, GeneratedLayerSolids.Count);
