@@ -22,12 +22,11 @@ namespace Mist
       var resource = Resource.Value;
       var rectangleSize = Area.Handle.Dimensions;
       // When the area includes the border, the border widths are taken off so that the whole panel
-      // fits inside the area. Those widths are unscaled, while the drawn sides use BorderScale, so
-      // the two only match when BorderScale is 1.
+      // fits inside the area. Those widths are scaled by BorderScale, as the drawn sides are.
       if (!AreaIsClientArea)
       {
-        rectangleSize.X -= resource.Right.Width + resource.Left.Width;
-        rectangleSize.Y -= resource.Top.Height + resource.Bottom.Height;
+        rectangleSize.X -= (resource.Right.Width + resource.Left.Width) * BorderScale;
+        rectangleSize.Y -= (resource.Top.Height + resource.Bottom.Height) * BorderScale;
       }
       Vector2 halfDimensions = rectangleSize / 2;
       var snappedDimensions = MathEx.OptionalSnapToIntegers(rectangleSize, info.SnapToPixels);
