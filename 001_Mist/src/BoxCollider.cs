@@ -21,10 +21,10 @@ namespace Mist
     {
       get 
       {
-        // The box is centred on the world position, so Dimensions (4, 2) at (10, 10) spans (8, 9)
-        // to (12, 11). The box ignores Offset, rotation and scale, unlike DebugDraw.
+        // The box is centred on the world position of Offset, so Dimensions (4, 2) at (10, 10) with no
+        // Offset spans (8, 9) to (12, 11). The box ignores rotation and scale, unlike DebugDraw.
         var halfDimensions = Dimensions / 2.0f;
-        var position = Transform.WorldPosition;
+        var position = Microsoft.Xna.Framework.Vector2.Transform(Offset, Transform.ToWorld);
         return new Aabb2D(position.X - halfDimensions.X, position.Y - halfDimensions.Y,
           position.X + halfDimensions.X, position.Y + halfDimensions.Y);
       }

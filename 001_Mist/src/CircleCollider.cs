@@ -23,9 +23,9 @@ namespace Mist
     {
       get 
       {
-        // The circle is centred on the world position and ignores Offset and scale, unlike
-        // DebugDraw, so the bounds match the drawn circle only at unit scale with zero offset.
-        var position = Transform.WorldPosition;
+        // The circle is centred on the world position of Offset and ignores scale, unlike
+        // DebugDraw, so the bounds match the drawn circle only at unit scale.
+        var position = Microsoft.Xna.Framework.Vector2.Transform(Offset, Transform.ToWorld);
         var radius = Radius;
         return new Aabb2D(position.X - radius, position.Y - radius,
           position.X + radius, position.Y + radius);
