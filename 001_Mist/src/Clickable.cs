@@ -148,7 +148,7 @@ namespace Mist
     public override void RefreshHandles(RefreshInfo info)
     {
       base.RefreshHandles(info);
-      Updater.RefreshRemote(info, Space);
+      Updater.RefreshRemote(info, Engine);
     }
   }
 
