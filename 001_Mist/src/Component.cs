@@ -138,7 +138,7 @@ namespace Mist
             if (start == CoroutineStart.Immediately && !coroutine.MoveNext())
                 return new EventConnection();
 
-            CoroutineAction currentAction = null;
+            CoroutineAction currentAction = start == CoroutineStart.Immediately ? coroutine.Current : null;
 
             return ConnectTo(composition, eventType, (e) =>
             {
