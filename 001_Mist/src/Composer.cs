@@ -30,7 +30,7 @@ namespace Mist
             {
                 Type type = list[i].GetType();
                 hash ^= (ulong)type.Name.GetHashCode();
-                hash += (ulong)i * Multiplier;
+                hash = (hash + (ulong)i) * Multiplier;
             }
 
             // The lock covers both the lookup and the insert, so two threads cannot build and add
