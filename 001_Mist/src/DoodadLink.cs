@@ -28,8 +28,7 @@ namespace Mist
     }
 
     /// <summary>
-    /// A path whose last name finds nothing gives null and is looked up again on the next call; a
-    /// missing name before the last throws.
+    /// A path with a name that finds nothing gives null and is looked up again on the next call.
     /// </summary>
     public Doodad Doodad
     {

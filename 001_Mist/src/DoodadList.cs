@@ -164,8 +164,7 @@ namespace Mist
     }
     Doodad FindDoodadByNames(string[] names, int nameIndex)
     {
-      // Returns null for an empty path. A missing name partway along the path throws on the null
-      // child.
+      // Returns null for an empty path, or when a name along the path does not exist.
       if (names.Length == 0)
         return null;
 
@@ -174,7 +173,7 @@ namespace Mist
 
       Doodad child = FindChildByName(name);
 
-      if (nameIndex == names.Length)
+      if (child == null || nameIndex == names.Length)
       {
         return child;
       }
