@@ -17,6 +17,9 @@ namespace Mist.Tests
       Assert.True(read.Hidden);
       Assert.False(read.ServerShouldSaveChunks);
       Assert.Equal(text, SerialStream.SerializeString(read, SerialFlags.None, null));
+      // A backslash before a letter that names an escape comes back as written.
+      meta.Name = "Game\\new";
+      Assert.Equal("Game\\new", SerialStream.DeserializeString<LevelMeta>(SerialStream.SerializeString(meta, SerialFlags.None, null), null, null).Name);
     }
   }
 }

@@ -447,18 +447,24 @@ namespace Mist
 
         private static string StripSlashes(string input)
         {
-            // Replacements run one after another, so "\\n" in escaped text comes back as a newline
-            // rather than a backslash followed by n.
-            input = Regex.Replace(input, @"\\\\", @"\");
-            input = Regex.Replace(input, @"\\0", "\u0000");
-            input = Regex.Replace(input, @"\\a", "\a");
-            input = Regex.Replace(input, @"\\b", "\b");
-            input = Regex.Replace(input, @"\\t", "\t");
-            input = Regex.Replace(input, @"\\n", "\n");
-            input = Regex.Replace(input, @"\\v", "\v");
-            input = Regex.Replace(input, @"\\f", "\f");
-            input = Regex.Replace(input, @"\\r", "\r");
-            input = Regex.Replace(input, @"\\e", "]");
+            // Escapes are read in a single pass, so "\\n" in escaped text comes back as a backslash
+            // followed by n rather than a newline.
+            input = Regex.Replace(input, @"\\([\\0abtnvfre])", m =>
+            {
+                switch (m.Groups[1].Value[0])
+                {
+                    case '0': return "\u0000";
+                    case 'a': return "\a";
+                    case 'b': return "\b";
+                    case 't': return "\t";
+                    case 'n': return "\n";
+                    case 'v': return "\v";
+                    case 'f': return "\f";
+                    case 'r': return "\r";
+                    case 'e': return "]";
+                    default: return m.Groups[1].Value;
+                }
+            });
             return input;
         }
     }
