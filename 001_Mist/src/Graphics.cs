@@ -239,6 +239,7 @@ namespace Mist
       });
 
       Device.SetRenderTarget(renderTarget);
+      Device.Viewport = new Viewport(rect);
 
       if (graphics.EnableLighting
           && runMode == ActivityMode.Game)
