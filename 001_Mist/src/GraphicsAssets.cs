@@ -1,4 +1,5 @@
 using System.IO;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Mist
@@ -137,6 +138,7 @@ namespace Mist
     public IHandle<Resource> LoadFontResource(ResourceIdentifier identifier, Assets assets, IHandle<Resource> previous)
     {
       IHandle<FontResource> fontResource;
+      ContentManager content = assets.Content;
 
       var filename = identifier.File.Name;
       // DebugDraw.xnb is served from Default.xnb, so the debug font and the default font are
@@ -153,13 +155,13 @@ namespace Mist
       }
       else
       {
-        // Unloading empties the content manager's cache so the following Load reads the file
-        // again. It also unloads every other asset held by that manager.
-        assets.Content.Unload();
+        // A separate content manager has an empty cache, so the following Load reads the file
+        // again while the assets held by the shared manager stay loaded.
+        content = new ContentManager(assets.Content.ServiceProvider, assets.Content.RootDirectory);
         fontResource = (IHandle<FontResource>)previous;
       }
 
-      fontResource.Value.Font = assets.Content.Load<SpriteFont>(Path.GetFileNameWithoutExtension(filename));
+      fontResource.Value.Font = content.Load<SpriteFont>(Path.GetFileNameWithoutExtension(filename));
 
       return fontResource;
     }

@@ -1,4 +1,5 @@
 // Stands in for the XNA 4.0 API (FNA): content loading of fonts and effects from .xnb placeholders.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework.Graphics;
@@ -10,6 +11,14 @@ namespace Microsoft.Xna.Framework.Content
     readonly Dictionary<string, object> loaded = new Dictionary<string, object>();
 
     internal ContentManager() { }
+
+    public ContentManager(IServiceProvider serviceProvider, string rootDirectory)
+    {
+      ServiceProvider = serviceProvider;
+      RootDirectory = rootDirectory;
+    }
+
+    public IServiceProvider ServiceProvider { get; }
 
     public string RootDirectory { get; set; } = "";
 
