@@ -103,6 +103,7 @@ namespace Mist.Tests
       Assert.True(health.IsStatusEffectActive(Loaded.Game_StatusEffects_Frozen));
       Game.Frames(20);
       Assert.False(health.IsStatusEffectActive(Loaded.Game_StatusEffects_Frozen));
+      Assert.False(health.IsStatusAnyEffectActive);
     }
   }
 }

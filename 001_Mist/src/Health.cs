@@ -195,7 +195,16 @@ namespace Mist
     }
 
 
-    public bool IsStatusAnyEffectActive { get { return StatusEffectStates.Count >= 1; } }
+    public bool IsStatusAnyEffectActive
+    {
+      get
+      {
+        foreach (var state in StatusEffectStates.Values)
+          if (state.Active)
+            return true;
+        return false;
+      }
+    }
     public bool IsStatusEffectActive(IHandle<StatusEffectResource> statusEffect)
     {
       if (StatusEffectStates.ContainsKey(statusEffect))
@@ -205,8 +214,8 @@ namespace Mist
 
     public void ActivateStatusEffect(IHandle<StatusEffectResource> statusEffect)
     {
-      // A state is created on first use and kept in the dictionary afterwards, so
-      // IsStatusAnyEffectActive is true once any effect has ever been activated.
+      // A state is created on first use and kept in the dictionary afterwards, whether active
+      // or not.
       var state = StatusEffectStates.GetOrInsertNew(statusEffect);
       state.StatusEffect = statusEffect;
 
