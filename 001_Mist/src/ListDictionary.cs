@@ -26,7 +26,7 @@ namespace Mist
                 throw new Exception("Key not found");
             }
 
-            // Only replaces an existing key; a missing key throws instead of being added.
+            // Replaces an existing key; a missing key is added.
             set
             {
                 for(int i = 0; i < Count; ++i)
@@ -38,7 +38,7 @@ namespace Mist
                     }
                 }
 
-                throw new Exception("Key not found");
+                Add(key, value);
             }
         }
 
