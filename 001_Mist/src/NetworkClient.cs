@@ -177,7 +177,7 @@ namespace Mist
 		{
 			foreach (var space in this.Activity.Spaces)
 			{
-				if (space.Archetype.Value.ContentName == contentName)
+				if (space.Archetype != null && space.Archetype.Value.ContentName == contentName)
 					return space;
 			}
 
@@ -620,6 +620,15 @@ namespace Mist
 													if (directionPixel != null)
 														directionPixel.InitializeWithDirection(new Vector2((float)velocity, (float)velocity2));
 												}
+											}
+										}
+										else
+										{
+											for (int i = 0; i < count; ++i)
+											{
+												networkChunk.ReadWorldPosition(msg);
+												msg.ReadSByte();
+												msg.ReadSByte();
 											}
 										}
 									}
