@@ -176,7 +176,7 @@ namespace Mist
 
         /// <summary>
         /// Sends a type 2 message for every member whose value differs from the last one sent. The
-        /// first pass always sends, since LastValue starts unset.
+        /// first pass sends every non-null value, since LastValue starts unset.
         /// </summary>
         void OnSpaceUpdate(SpaceUpdateEvent e)
         {
@@ -215,8 +215,8 @@ namespace Mist
                 }
 
 
-                // Uses value equality on the boxed value. A null current value would throw here.
-                if (!currentValue.Equals(prop.LastValue))
+                // Uses value equality on the boxed value. A null current value is not sent.
+                if (currentValue != null && !currentValue.Equals(prop.LastValue))
                 {
                     NetOutgoingMessage outgoingMessage = Client.Peer.CreateMessage();
 
