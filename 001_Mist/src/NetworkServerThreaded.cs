@@ -225,7 +225,8 @@ namespace Mist
                             {
                                 if (doodad.LocalOwnerClient != senderClient)
                                 {
-                                    DebugEx.DoNotify("Network Server", "Warning (DestroyDoodad): Doodad '" + guid + "' deleted by client that wasnt its owner", NotifyMode.ShowToDevelopers);
+                                    DebugEx.DoNotify("Network Server", "Warning (DestroyDoodad): Doodad '" + guid + "' delete requested by client that wasnt its owner", NotifyMode.ShowToDevelopers);
+                                    break;
                                 }
 
                                 if (doodad.Ownership == NetworkCreationType.LocallyOwnedPlayer)
