@@ -129,7 +129,8 @@ namespace Mist {
         /// gives 0.25 s. A rate of zero gives infinity, so nothing is emitted.
         /// </summary>
         float ComputeTimePerParticle() {
-            return 1 / Rand.Variance(Rate, RateVariance);
+            var rate = Rand.Variance(Rate, RateVariance);
+            return rate > 0 ? 1 / rate : float.PositiveInfinity;
         }
 
         /// <summary>
