@@ -144,6 +144,7 @@ namespace Mist
 
       foreach (var stepOffset in IntegerLine.WalkPoints(dx, dy, offset.X, offset.Y))
       {
+        contacts.Clear();
         FullTestCollision(stepOffset, contacts);
 
         var nowIntersecting = contacts.Count != 0;
