@@ -478,6 +478,20 @@ namespace Mist
           var oldVolume = oldSoundRamp.Volume * amount;
           oldSoundInstance.Volume = MathHelper.Lerp(oldSoundInstance.Volume, oldVolume, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
         }
+        else if (oldSoundRamp != null && newSoundRamp != null)
+        {
+          // Two overlapping ramps: each plays according to its own range
+          var oldAmount = ((float)soundInfo.Count - oldSoundRamp.MinimumPixels) / (oldSoundRamp.MaximumPixels - oldSoundRamp.MinimumPixels);
+          oldAmount = MathHelper.Clamp(oldAmount, 0, 1);
+          var newAmount = ((float)soundInfo.Count - newSoundRamp.MinimumPixels) / (newSoundRamp.MaximumPixels - newSoundRamp.MinimumPixels);
+          newAmount = MathHelper.Clamp(newAmount, 0, 1);
+
+          oldSoundInstance.Pitch = oldSoundRamp.PitchAtMinimum + (oldSoundRamp.PitchAtMaximum - oldSoundRamp.PitchAtMinimum) * oldAmount;
+          newSoundInstance.Pitch = newSoundRamp.PitchAtMinimum + (newSoundRamp.PitchAtMaximum - newSoundRamp.PitchAtMinimum) * newAmount;
+
+          oldSoundInstance.Volume = MathHelper.Lerp(oldSoundInstance.Volume, oldSoundRamp.Volume * oldAmount, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
+          newSoundInstance.Volume = MathHelper.Lerp(newSoundInstance.Volume, newSoundRamp.Volume * newAmount, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
+        }
 
         // The counters are cleared after each cycle because UpdateSounds rebuilds them from
         // InnerPixels every third frame.
