@@ -149,6 +149,7 @@ namespace Mist
                                 }
                                 else
                                 {
+                                    canSearch = false;
                                     context.AddAnyInteractions(pixel, candidate, 0f);
                                 }
 
@@ -163,6 +164,7 @@ namespace Mist
                                     // the rest to gravity.
                                     if (grid.GetPixelAtPosition(searchPos + new IntVec2(0, -1)) != null)
                                     {
+                                        canSearch = true;
                                         continue;
                                     }
                                     else
