@@ -101,9 +101,9 @@ namespace Mist
                 {
                     if (SurfaceNormalForce != 0)
                     {
-                        // The surface normal force is also multiplied by mass, so it behaves the
-                        // same way as SurfaceNormalAcceleration.
-                        e.Body.ApplyForce(normal * SurfaceNormalForce * e.Body.Mass, e.WorldPoint);
+                        // The surface normal force is not multiplied by mass, unlike
+                        // SurfaceNormalAcceleration.
+                        e.Body.ApplyForce(normal * SurfaceNormalForce, e.WorldPoint);
                     }
                     if (SurfaceNormalAcceleration != 0)
                     {
