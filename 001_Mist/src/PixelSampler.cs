@@ -28,11 +28,11 @@ namespace Mist
         #region Methods
 
         /// <summary>
-        /// Position-only runs pass no pixels, and the given velocity is replaced by zero.
+        /// Position-only runs pass no pixels.
         /// </summary>
         public void Run(PixelGrid grid, IntVec2 position, Vector2 velocity = default, List<Pixel> pixelsOut = null)
         {
-            Run(grid, null, position, null, position, Vector2.Zero, pixelsOut);
+            Run(grid, null, position, null, position, velocity, pixelsOut);
         }
         public void Run(Pixel selfPixel, Pixel otherPixel = null, Vector2 velocity = default, List<Pixel> pixelsOut = null)
         {
@@ -48,19 +48,19 @@ namespace Mist
                 var selfPosition = selfPixel.Location.WorldPosition;
                 var otherPosition = otherPixel.Location.WorldPosition;
                 grid = selfPixel.ParentGrid;
-                Run(grid, selfPixel, selfPosition, otherPixel, otherPosition, Vector2.Zero);
+                Run(grid, selfPixel, selfPosition, otherPixel, otherPosition, velocity, pixelsOut);
             }
             else if (pixel)
             {
                 var position = selfPixel.Location.WorldPosition;
                 grid = selfPixel.ParentGrid;
-                Run(grid, selfPixel, position, otherPixel, position, Vector2.Zero);
+                Run(grid, selfPixel, position, otherPixel, position, velocity, pixelsOut);
             }
             else
             {
                 var position = otherPixel.Location.WorldPosition;
                 grid = otherPixel.ParentGrid;
-                Run(grid, selfPixel, position, otherPixel, position, Vector2.Zero);
+                Run(grid, selfPixel, position, otherPixel, position, velocity, pixelsOut);
             }
         }
 
