@@ -84,6 +84,7 @@ namespace Mist
         using (var writer = new StreamWriter(fileStream, encoding, 4096, true))
         {
           writer.Write(contents);
+          writer.Flush();
           fileStream.Success = true;
         }
       }
@@ -193,6 +194,8 @@ namespace Mist
         //If we're done with the file, copy it from temp to the path
         if(Success && WorkingFilePath != FilePath)
           FileOperations.Retry(() => File.Copy(WorkingFilePath, FilePath, true), true, 20, 20);
+        if (WorkingFilePath != FilePath)
+          FileOperations.Retry(() => File.Delete(WorkingFilePath), false, 20, 20);
       }
     }
 
