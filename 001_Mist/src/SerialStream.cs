@@ -74,7 +74,8 @@ namespace Mist
             var parameterArray = new object[3];
             foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                if (field.GetCustomAttributes(typeof(AutoSerializeAttribute), true).Length > 0)
+                if (field.GetCustomAttributes(typeof(AutoSerializeAttribute), true).Length > 0
+                    && (field.DeclaringType == type || !IsAutoSerializable(field.DeclaringType)))
                 {
                     var oldValue = field.GetValue(instance);
                     var genericMethod = propertyFunction.MakeGenericMethod(new Type[] { field.FieldType });
@@ -93,7 +94,8 @@ namespace Mist
             }
             foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                if (property.GetCustomAttributes(typeof(AutoSerializeAttribute), true).Length > 0)
+                if (property.GetCustomAttributes(typeof(AutoSerializeAttribute), true).Length > 0
+                    && (property.DeclaringType == type || !IsAutoSerializable(property.DeclaringType)))
                 {
                     var oldValue = property.GetValue(instance);
                     var genericMethod = propertyFunction.MakeGenericMethod(new Type[] { property.PropertyType });
