@@ -50,6 +50,12 @@ namespace Mist.Tests
       Assert.Equal(SpriteEffects.None, dug.Options);
       Game.Key(XnaKeys.Enter);
       Assert.False(window.Visible);
+
+      // A sign whose text holds only separators opens no dialog.
+      space.FindDoodadByName("Sign").Get<DialogTrigger>().Text = ";";
+      player.WorldPosition = new Vector2(200, 30);
+      Game.Frames(5);
+      Assert.False(window.Visible);
     }
 
     static Doodad Text(Space space, string text)

@@ -204,6 +204,10 @@ namespace Mist
             Memory.TryGetValue(source, out mem);
 
             var items = text.Split(Splitters, StringSplitOptions.RemoveEmptyEntries);
+            if (items.Length == 0)
+            {
+                return;
+            }
 
             // Saved progress is discarded when the text version changed or the line index no
             // longer fits.
