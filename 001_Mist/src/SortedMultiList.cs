@@ -290,7 +290,8 @@ namespace Mist
 
                 if (index == InvalidIndex)
                 {
-                    throw new KeyNotFoundException();
+                    Add(key, value);
+                    return;
                 }
 
                 Entries[index] = new KeyValuePair<TKey, TValue>(key, value);
