@@ -11,7 +11,7 @@ namespace Mist
     internal List<SoundInstance> Instances = new List<SoundInstance>();
 
     [Property]
-    public float Volume;
+    public float Volume = 1.0f;
     [Property]
     public float Pan = 0.0f;
     [Property]
