@@ -54,7 +54,7 @@ namespace Mist
     public float TimePerFrame
     {
       get { return TimePerFrameInternal; }
-      // Clamped to zero or above. A value of zero makes Advance divide by zero.
+      // Clamped to zero or above. A value of zero holds Advance on the first frame.
       set { TimePerFrameInternal = Math.Max(value, 0.0f); }
     }
 
@@ -118,7 +118,7 @@ namespace Mist
     {
       // The frame comes from the total elapsed time, not from a step count. A frame past the end
       // raises EndOfAnimation on every call until Time is reset.
-      state.SpriteSheetFrame = (int)(state.Time / TimePerFrameInternal);
+      state.SpriteSheetFrame = TimePerFrameInternal > 0 ? (int)(state.Time / TimePerFrameInternal) : 0;
 
       // Check to see if we wrap around the end of the sprite sheet.
       if (state.SpriteSheetFrame >= FrameCountInternal)
