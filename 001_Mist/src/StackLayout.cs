@@ -33,9 +33,9 @@ namespace Mist
         child.Dimensions = childDimension;
 
         var offset = position - child.Dimensions.Y / 2.0f;
-        // The x position is left minus right margin, so unequal margins shift the child off
-        // centre.
-        child.Transform.Handle.LocalPosition = new Vector2(leftMargin - rightMargin, offset);
+        // The x position is half of left minus right margin, centring the child in the inner
+        // area.
+        child.Transform.Handle.LocalPosition = new Vector2((leftMargin - rightMargin) / 2.0f, offset);
 
         // Each child's top edge is the previous one's bottom edge less VerticalSpacing; children
         // that overflow the bottom are not clipped or shrunk.
