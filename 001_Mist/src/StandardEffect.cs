@@ -78,6 +78,7 @@ namespace Mist
 			serializer.Member("IntensityVariance", ref IntensityVariance, 0);
 			serializer.Member("BlendMode", ref BlendMode, DefaultBlendMode);
 			serializer.Member("AlphaMode", ref AlphaMode, DefaultAlphaMode);
+			serializer.Member("InEditorOnly", ref InEditorOnly, false);
 		}
 	}
 }
