@@ -58,6 +58,9 @@ namespace Mist.Tests
       int vsync = options.VSync;
       Game.Click(menu.FindDoodadByName("VSync"));
       Assert.EndsWith(": " + options.VSyncOptions[1 - vsync], menu.FindDoodadByName("VSync").Get<TextArea>().Text);
+      // Each character of the unwrapped label stands right of the one before it.
+      var label = menu.FindDoodadByName("VSync").Get<TextArea>();
+      Assert.True(label.GetLocalPositionFromCharacter(new CharacterPosition { Character = 1 }).X < label.GetLocalPositionFromCharacter(new CharacterPosition { Character = 2 }).X);
       try
       {
         Game.Click(menu.FindDoodadByName("Apply"));

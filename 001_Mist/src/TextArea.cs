@@ -85,11 +85,16 @@ namespace Mist
         private void GenerateFromNewLines()
         {
             // The CRLF separator comes before the single characters so that CRLF gives one break,
-            // not two. Lines built here leave Start and End at zero.
+            // not two. Start and End are the line's character range in Text, separator excluded.
             var lines = Text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None).ToList();
 
+            int start = 0;
             foreach (var l in lines)
-                Lines.Add(new LineInfo { Text = l });
+            {
+                int end = start + l.Length;
+                Lines.Add(new LineInfo { Text = l, Start = start, End = end });
+                start = end + (end + 1 < Text.Length && Text[end] == '\r' && Text[end + 1] == '\n' ? 2 : 1);
+            }
         }
 
         /// <summary>
@@ -277,9 +282,9 @@ namespace Mist
             if (Lines.Count != 0)
             {
                 var l = Lines[Lines.Count - 1];
-                // Fallback for indices past every line. Here X uses the full width, unlike the
-                // half width used for the left edge above.
-                return new Vector2(l.Offset.X + l.Size.X, l.Offset.Y);
+                // Fallback for indices past every line. X is the line's right edge, the centre
+                // plus half the width.
+                return new Vector2(l.Offset.X + l.Size.X / 2.0f, l.Offset.Y);
             }
 
             return Vector2.Zero;
