@@ -169,7 +169,7 @@ namespace Mist
       {
         // Checked separately from Special, so an event carrying both flags applies both edits in
         // turn.
-        newText = currentText.Substring(0, LastPosition.Character) + e.Character.ToString() + currentText.Substring(LastPosition.Character, currentText.Length - LastPosition.Character);
+        newText = newText.Substring(0, LastPosition.Character) + e.Character.ToString() + newText.Substring(LastPosition.Character, newText.Length - LastPosition.Character);
         LastPosition.Character++;
       }
 
