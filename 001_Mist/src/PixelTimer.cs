@@ -26,8 +26,8 @@ namespace Mist
 
     public float PercentCompleted
     {
-      // A zero length divides by zero; Initialize clamps negative lengths to zero but allows zero.
-      get { return CurrentTime / ActualLength; }
+      // A zero length, which Initialize allows, counts as completed.
+      get { return ActualLength > 0.0f ? CurrentTime / ActualLength : 1.0f; }
     }
 
     public override string GetInfo(HashSet<Type> handledTypes)
@@ -111,7 +111,7 @@ namespace Mist
           else
           {
             // Looping keeps the overshoot, so a 1 s timer at 1.3 s restarts at 0.3 s.
-            timer.CurrentTime %= timer.ActualLength;
+            timer.CurrentTime = timer.ActualLength > 0.0f ? timer.CurrentTime % timer.ActualLength : 0.0f;
           }
         }
 

@@ -18,8 +18,8 @@ namespace Mist
 
     public float PercentCompleted
     {
-      // Divides by ActualLength, which Initialize can clamp to zero.
-      get { return CurrentTime / ActualLength; }
+      // A zero ActualLength, which Initialize can clamp to, counts as completed.
+      get { return ActualLength > 0.0f ? CurrentTime / ActualLength : 1.0f; }
     }
 
     public static class Events
@@ -47,7 +47,10 @@ namespace Mist
       {
         // Keeps the overshoot so the timer repeats without drift: length 2 with time 2.5 leaves
         // 0.5. It fires at most once per update, even if several lengths have passed.
-        CurrentTime %= ActualLength;
+        if (ActualLength > 0.0f)
+          CurrentTime %= ActualLength;
+        else
+          CurrentTime = 0.0f;
         SendEvent(this, Events.Finished, EmptyEvent.Null);
       }
     }
