@@ -104,6 +104,9 @@ namespace Mist.Tests
       player.WorldPosition = new Vector2(-200, 30);
       Game.Frames(5);
       Assert.False(pup.IsAlive);
+      // The bell holds its Triggered sprite (it has none) for HoldTime, then shows AfterTriggered.
+      Assert.Same(GraphicsAssets.NoneTexture2D, bell.Source);
+      Game.Frames(60);
       Assert.Same(Loaded.Game_Textures_Trigger, bell.Source);
       Assert.Contains(space.Doodads, d => d.Archetype == Loaded.Game_Archetypes_Hound && d.Get<Health>().Value == 50 && d.Get<Transform2D>().WorldPosition.X < -450);
 

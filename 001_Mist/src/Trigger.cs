@@ -66,7 +66,7 @@ namespace Mist
     public string SetupPython;
 
     /// <summary>
-    /// Counts triggers whose WaitTime has not yet elapsed; the sprite shows Triggered while it is
+    /// Counts triggers whose HoldTime has not yet elapsed; the sprite shows Triggered while it is
     /// above zero.
     /// </summary>
     public int CurrentlyTriggering;
@@ -731,13 +731,13 @@ namespace Mist
 
     public void ForceTrigger(Doodad triggeringDoodadOrNull)
     {
-      // This is decremented by a separate action after WaitTime; the clamp guards against going
+      // This is decremented by a separate action after HoldTime; the clamp guards against going
       // below zero.
       ++CurrentlyTriggering;
 
       {
         var beforeAction = new ActionSequence();
-        beforeAction.Add(new ActionDelay(WaitTime));
+        beforeAction.Add(new ActionDelay(HoldTime));
         beforeAction.Add(new ActionCall(delegate
         {
           --CurrentlyTriggering;
