@@ -60,7 +60,7 @@ namespace Mist
         {
             // Checks are ordered: an ISerialized type never becomes auto-serialized, and a
             // primitive is never treated as an enum.
-            foreach (Type type in assembly.GetTypes())
+            foreach (Type type in assembly.GetLoadableTypes())
             {
                 if (typeof(ISerialized).IsAssignableFrom(type))
                 {

@@ -65,7 +65,7 @@ namespace Mist
         {
             lock (Updaters)
             {
-                foreach (Type pixelUpdatableType in assembly.GetTypes())
+                foreach (Type pixelUpdatableType in assembly.GetLoadableTypes())
                 {
                     if (pixelUpdatableType.IsA(typeof(PixelComponent)))
                     {

@@ -43,6 +43,20 @@ namespace Mist
       // classes and implemented interfaces.
       return baseType.IsAssignableFrom(derivedType);
     }
+
+    // Returns the assembly's types; when some of them cannot be
+    // loaded, only the ones that did load.
+    public static Type[] GetLoadableTypes(this Assembly assembly)
+    {
+      try
+      {
+        return assembly.GetTypes();
+      }
+      catch (ReflectionTypeLoadException e)
+      {
+        return Array.FindAll(e.Types, type => type != null);
+      }
+    }
     
     // Returns an attribute on the given type. If the sub type has it, then
     // we return the subtype's attribute. Note that we do not consider interfaces

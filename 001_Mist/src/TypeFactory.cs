@@ -109,8 +109,8 @@ namespace Mist
       static void LoadTypesFromAssembly(Assembly assembly)
       {
          // GetTypes throws ReflectionTypeLoadException when any type in the assembly cannot be
-         // loaded, and that exception propagates out of the scan.
-         Type[] types = assembly.GetTypes();
+         // loaded; GetLoadableTypes then gives only the types that did load.
+         Type[] types = assembly.GetLoadableTypes();
          foreach (Type type in types)
          {
             // The inherit flag is passed as true, so the attribute may come from the type or from

@@ -30,7 +30,7 @@ namespace Mist
 			PluginsLoaded = true;
 			foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				foreach(var type in assembly.GetTypes())
+				foreach(var type in assembly.GetLoadableTypes())
 				{
 					if(type.IsA(typeof(ITypeEditor)))
 					{
