@@ -156,11 +156,13 @@ namespace Mist
                             break;
                     }
                     string newFileName = grid.GetChunkIndexFileName(index);
-                    // A failed rename is ignored and the remaining chunks still move.
-                    assets.RenameStreamed(library, chunkFile.FileName, newFileName, grid.Space, grid.Activity.RunMode);
+                    // A failed rename is reported and the remaining chunks still move.
+                    if (!assets.RenameStreamed(library, chunkFile.FileName, newFileName, grid.Space, grid.Activity.RunMode))
+                        DebugEx.DoNotify("ChunkMoveTool", "Failed to move chunk file " + chunkFile.FileName, NotifyMode.ShowToUsers);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    DebugEx.DoNotify("ChunkMoveTool", "Failed to move chunk file " + chunkFile.FileName + ": " + ex.Message, NotifyMode.ShowToUsers);
                 }
             }
         }
