@@ -59,7 +59,8 @@ namespace Mist
       // Names double as WPF element names and search keys, so they are validated before anything
       // is registered.
       ValidateKeyword(name, "Name");
-      ValidateKeyword(command.Category, "Category");
+      if(command.Category != string.Empty)
+        ValidateKeyword(command.Category, "Category");
       foreach(var keyword in command.Keywords)
         ValidateKeyword(keyword, "Keyword");
 
