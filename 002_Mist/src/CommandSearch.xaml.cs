@@ -85,13 +85,13 @@ namespace Mist
         }
       }
 
-      // Ascending sort by score then name, so substring matches (1) come before exact
-      // capital-letter matches (2).
+      // Descending sort by score, then ascending by name, so exact capital-letter matches (2)
+      // come before substring matches (1).
       matchedCommands.Sort(delegate(Tuple<int, Command> a, Tuple<int, Command> b)
       {
         if(a.Item1 == b.Item1)
           return a.Item2.Name.CompareTo(b.Item2.Name);
-        return a.Item1.CompareTo(b.Item1);
+        return b.Item1.CompareTo(a.Item1);
       });
 
       foreach(var commandTuple in matchedCommands)
@@ -132,7 +132,7 @@ namespace Mist
       {
         if(a.Item1 == b.Item1)
           return a.Item2.CompareTo(b.Item2);
-        return a.Item1.CompareTo(b.Item1);
+        return b.Item1.CompareTo(a.Item1);
       });
 
       foreach(var foundTag in matchedTags)
