@@ -64,6 +64,7 @@ namespace Mist
         // Clearing Dockable makes repeat calls do nothing.
         Dockable.IsCloseable = true;
         Dockable.IsEnabled = false;
+        Dockable.Closing -= OnDockClosing;
         Dockable.Close();
         Dockable = null;
       }
