@@ -193,6 +193,7 @@ namespace Mist
           graphics.DrawImage(bitmap, 0, 0);
         }
       }));
+      bitmap.Dispose();
     }
 
     /// <summary>
