@@ -54,7 +54,7 @@ namespace Mist
 
         private void OnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (!IgnoreValueChanges && OnPropertyEdited != null)
+            if (!IgnoreValueChanges && OnPropertyEdited != null && Box.Value != null)
             { 
                 // The edit is converted back to the property's own type, so a byte property
                 // receives a byte and not an int.
@@ -157,7 +157,7 @@ namespace Mist
 
         private void OnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (!IgnoreValueChanges && OnPropertyEdited != null)
+            if (!IgnoreValueChanges && OnPropertyEdited != null && Box.Value != null)
             { 
                 //Cast to a valid type
                 object castedVal = Convert.ChangeType(Box.Value, ForType);
