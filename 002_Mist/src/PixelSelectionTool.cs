@@ -106,9 +106,9 @@ namespace Mist
             }
             if (PastedGroup != null)
             {
-                // position also becomes relative here, so StartPosition below is set in
-                // group-local coordinates.
-                IntVec2 diff = position = position - PastedGroup.MinPosition;
+                // The offset into the group is measured here; position stays in grid
+                // coordinates for StartPosition below.
+                IntVec2 diff = position - PastedGroup.MinPosition;
                 if (diff.X >= 0 && diff.Y >= 0 && diff.X < PastedGroup.Dimensions.X && diff.Y < PastedGroup.Dimensions.Y)
                 {
                     // Clicked inside the pasted set, must drag it around
