@@ -193,7 +193,8 @@ namespace Mist
 			}
 			
 			object owner = parent.CurrentValue;
-			var undo = new PropertyUndo() { OldValue = node.CurrentValue, NewValue = value, Node = node, Target = owner };
+			object oldValue = node.Kind == NodeKind.Enumerable ? node.Getter(owner) : node.CurrentValue;
+			var undo = new PropertyUndo() { OldValue = oldValue, NewValue = value, Node = node, Target = owner };
 			// The undo entry is recorded before the setter runs, holding the old cached value and
 			// the owner object.
 			if (undo.RepresentsChange)
