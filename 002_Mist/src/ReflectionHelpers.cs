@@ -34,8 +34,8 @@ namespace Mist
         private static void ProcessAssemblyTypes(System.Reflection.Assembly assembly)
         {
             // GetTypes throws ReflectionTypeLoadException if any type in the assembly cannot be
-            // loaded.
-            foreach (var type in assembly.GetTypes())
+            // loaded; GetLoadableTypes then gives only the types that did load.
+            foreach (var type in assembly.GetLoadableTypes())
             {
                 if (type.IsPublic)
                 {
