@@ -115,7 +115,7 @@ namespace Mist
             int brushRadius = BrushSize - 1;
             PixelGrid grid = GetPixelGrid();
 
-            IntVec2 pixelPos = new IntVec2((int)(lastMousePos.X / grid.Scale), (int)(lastMousePos.Y / grid.Scale));
+            IntVec2 pixelPos = new IntVec2((int)Math.Floor(lastMousePos.X / grid.Scale), (int)Math.Floor(lastMousePos.Y / grid.Scale));
             
             if(StartPosition == IntVec2.Invalid)
             {

@@ -78,9 +78,9 @@ namespace Mist
         {
             Vector2 pos = e.ZeroPlaneMousePosition;
             PixelGrid grid = GetPixelGrid();
-            // Converts world units to pixel coordinates. The int cast truncates toward zero, so
-            // small negative positions land on pixel 0.
-            IntVec2 position = new IntVec2((int)(pos.X / grid.Scale), (int)(pos.Y / grid.Scale));
+            // Converts world units to pixel coordinates. Floor rounding, so negative positions land
+            // on negative pixels.
+            IntVec2 position = new IntVec2((int)Math.Floor(pos.X / grid.Scale), (int)Math.Floor(pos.Y / grid.Scale));
             return position;
         }
 

@@ -31,9 +31,8 @@ namespace Mist
             if (e.RightButton || e.LeftButton)
             {
                 PixelGrid grid = Editor.EditingSpace.Get<PixelGrid>();
-                // Integer cast truncates toward zero, so small negative world coordinates land on
-                // pixel 0 along with small positive ones.
-                IntVec2 pixelPos = new IntVec2((int)(lastMousePos.X / grid.Scale), (int)(lastMousePos.Y / grid.Scale));
+                // Floor rounding, so negative world coordinates land on negative pixels.
+                IntVec2 pixelPos = new IntVec2((int)System.Math.Floor(lastMousePos.X / grid.Scale), (int)System.Math.Floor(lastMousePos.Y / grid.Scale));
                 if (e.LeftButton)
                 {
                     PixelCreateMode createMode = Overwrite ? PixelCreateMode.AlwaysOverwrite : PixelCreateMode.DoNotOverwrite;
