@@ -47,7 +47,7 @@ namespace Mist
 
         private void OnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (!IgnoreValueChanges && OnPropertyEdited != null)
+            if (!IgnoreValueChanges && OnPropertyEdited != null && X.Value.HasValue && Y.Value.HasValue)
             {
                 // Both boxes must hold a value; an empty box makes .Value throw, for example after
                 // SetValue(null) followed by losing focus.
