@@ -38,8 +38,7 @@ namespace Mist
 
             if (value != null)
             {
-                bool val = (bool)value;
-                Box.IsChecked = val;
+                Box.IsChecked = (bool)value;
             }
             else
             { 

@@ -521,7 +521,7 @@ namespace Mist
 				var t = doodad.Get<Transform2D>();
 				if (t != null)
 				{
-					var distance = Vector2.Distance(t.WorldPosition, new Vector2(position.X, position.Y));
+					var distance = Vector2.Distance(t.WorldPosition, position);
 					if (distance < bestDistance)
 					{
 						bestDoodad = doodad;
@@ -843,8 +843,7 @@ namespace Mist
 				{
 					// Escaped double backslashes in file text are folded to single ones to match
 					// library names.
-					var v = match.Value.Replace("\\\\", @"\");
-					references.Add(v);
+					references.Add(match.Value.Replace("\\\\", @"\"));
 				}
 
 				// shortcut

@@ -96,8 +96,7 @@ namespace Mist
       IntVec2 delta = IntVec2.Zero;
       if (LastMousePosition.HasValue)
       {
-        IntVec2 last = LastMousePosition.Value;
-        delta = position - last;
+        delta = position - LastMousePosition.Value;
       }
       LastMousePosition = position;
       EditorMouseEvent evt = new EditorMouseEvent();
@@ -172,15 +171,15 @@ namespace Mist
       int numBytes = width * height * 4;
       for (int i = 0; i < numBytes; i += 4)
       {
-        byte bfChar0 = colorsPtr[i + 0];
-        byte bfChar1 = colorsPtr[i + 1];
-        byte bfChar2 = colorsPtr[i + 2];
-        byte bfChar3 = colorsPtr[i + 3];
+        byte red = colorsPtr[i + 0];
+        byte green = colorsPtr[i + 1];
+        byte blue = colorsPtr[i + 2];
+        byte alpha = colorsPtr[i + 3];
 
-        colorsPtr[i + 0] = bfChar2;
-        colorsPtr[i + 1] = bfChar1;
-        colorsPtr[i + 2] = bfChar0;
-        colorsPtr[i + 3] = bfChar3;
+        colorsPtr[i + 0] = blue;
+        colorsPtr[i + 1] = green;
+        colorsPtr[i + 2] = red;
+        colorsPtr[i + 3] = alpha;
       }
       // Stride is 4 bytes per pixel, so a row 640 pixels wide takes 2560 bytes.
       System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height, 4 * width, System.Drawing.Imaging.PixelFormat.Format32bppRgb, colors);

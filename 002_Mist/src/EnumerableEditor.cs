@@ -25,7 +25,7 @@ namespace Mist
         {
             if (!IgnoreValueChanges && OnPropertyEdited != null)
             { 
-                OnPropertyEdited((int)Combo.SelectedIndex);
+                OnPropertyEdited(Combo.SelectedIndex);
             }
         }
         public void SetValue(object value)

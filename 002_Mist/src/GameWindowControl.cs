@@ -24,13 +24,11 @@ namespace Mist
     {
       base.Initialize();
 
-      var engine = Engine;
-      var game = engine.Owner;
+      var game = Engine.Owner;
 
       ConnectTo<EngineUpdateEvent>(Engine, Engine.Events.Update, OnEngineUpdate);
 
       var window = WindowHelper.GetCrossPlatformWindowHandle(game.Window);
-      var ctrl = Control.FromHandle(window);
       GameForm = Control.FromHandle(window) as Form;
       if(GameForm == null)
         return;

@@ -24,8 +24,7 @@ namespace Mist
 			if (Cache.ContainsKey(icon))
 				return Cache[icon];
 
-			string n = Assembly.GetExecutingAssembly().GetName().Name;
-			BitmapImage image = new BitmapImage(new Uri("pack://application:,,,/" + n + ";component/Icons/" + icon.ToString() + ".png"));
+			BitmapImage image = new BitmapImage(new Uri("pack://application:,,,/" + Assembly.GetExecutingAssembly().GetName().Name + ";component/Icons/" + icon.ToString() + ".png"));
 			Cache[icon] = image;
 
 			return image;

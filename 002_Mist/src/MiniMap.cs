@@ -38,7 +38,7 @@ namespace Mist
       if (e.LeftButton == MouseButtonState.Pressed)
       {
         var pos = e.GetPosition(Form);
-        var uvm = (float)(pos.X / Form.ActualWidth);
+        var uvx = (float)(pos.X / Form.ActualWidth);
         var uvy = (float)(pos.Y / Form.ActualHeight);
         // Form Y grows downward and world Y upward, so V is flipped; this must match the flip in
         // ComputeMiniMapMarginPosition.
@@ -48,7 +48,7 @@ namespace Mist
         Vector2 spaceDims = spaceBounds.Max - spaceBounds.Min;
         
         var camTransform = Viewport.CameraTransform;
-        camTransform.WorldPosition = spaceBounds.Min + spaceDims * new Vector2(uvm, uvy);
+        camTransform.WorldPosition = spaceBounds.Min + spaceDims * new Vector2(uvx, uvy);
         // Redraws the icons right away instead of waiting for the next editor update.
         OnEditorUpdate(null);
       }

@@ -46,16 +46,15 @@ namespace Mist
                 var region = GetSelectionRegion();
                 foreach (var point in region)
                 {
-                    var p = point;
                     float alpha = 0.1f;
-                    if (p.IsBorder)
+                    if (point.IsBorder)
                         alpha = 0.6f;
                     Color color = new Color(1, 1, 1, alpha);
                     // A checkerboard of black and white keeps the selection visible on any
                     // background. Border pixels are drawn more opaque.
-                    if ((p.Position.X + p.Position.Y) % 2 == 0)
+                    if ((point.Position.X + point.Position.Y) % 2 == 0)
                         color = new Color(0, 0, 0, alpha);
-                    CustomDrawer.Add(p.Position, color);
+                    CustomDrawer.Add(point.Position, color);
                 }
             }
         }
@@ -80,8 +79,7 @@ namespace Mist
             PixelGrid grid = GetPixelGrid();
             // Converts world units to pixel coordinates. Floor rounding, so negative positions land
             // on negative pixels.
-            IntVec2 position = new IntVec2((int)Math.Floor(pos.X / grid.Scale), (int)Math.Floor(pos.Y / grid.Scale));
-            return position;
+            return new IntVec2((int)Math.Floor(pos.X / grid.Scale), (int)Math.Floor(pos.Y / grid.Scale));
         }
 
         public override void OnMouseDown(EditorMouseEvent e)
@@ -177,8 +175,7 @@ namespace Mist
             Pixel pixel = GetPixelGrid().GetPixelAtPosition(pos);
             if (pixel != null)
             {
-                var Infos = pixel.GetInfos();
-                PixelInfo = pixel.Archetype.Value.Identifier.FriendlyName + "\n" + String.Join("\n", Infos);
+                PixelInfo = pixel.Archetype.Value.Identifier.FriendlyName + "\n" + String.Join("\n", pixel.GetInfos());
             }
             else
             {

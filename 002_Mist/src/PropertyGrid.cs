@@ -136,8 +136,7 @@ namespace Mist
 				{
 					// Enumerable nodes hold the selected option index rather than the raw value,
 					// matching what the editor expects.
-					int selected = TypeFactory.GetInfoFromEnumerableType(n.Type).ToIndex(value);
-					n.CurrentValue = selected;
+					n.CurrentValue = TypeFactory.GetInfoFromEnumerableType(n.Type).ToIndex(value);
 				}
 				else if (n.Kind == NodeKind.Expandable)
 					UpdatePropertyValues(value, n);

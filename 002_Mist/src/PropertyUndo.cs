@@ -147,7 +147,7 @@ namespace Mist
       {
         // Serialize before destroying so the object can be brought back by the next toggle.
         SaveObject(ObjectToDelete);
-        (ObjectToDelete as Composition).Destroy();
+        ObjectToDelete.Destroy();
         ObjectToDelete = null;
       }
       else if (ObjectToRecall != null)

@@ -35,10 +35,9 @@ namespace Mist
       {
         var line = Form.InputText.Text;
 
-        var textBlock = Form.ConsoleText;
         // The line is echoed before OnInput runs, and the box is cleared only after the handlers
         // return.
-        textBlock.Text += line + "\n";
+        Form.ConsoleText.Text += line + "\n";
 
         if (OnInput != null)
           OnInput(this, new TerminalInput() { Text = line });

@@ -56,8 +56,8 @@ namespace Mist
         /// </summary>
         HashSet<string> DocumentWords = new HashSet<string>();
 
-        public TextEditorWindow(EditorDockManager project, string name)
-            :base(project, name)
+        public TextEditorWindow(EditorDockManager editorDock, string name)
+            :base(editorDock, name)
         {
             Form = new TextEditorForm();
             this.Content = Form;
@@ -72,8 +72,7 @@ namespace Mist
             {
                 using (XmlReader reader = new XmlTextReader(new StringReader(xml)))
                 {
-                    IHighlightingDefinition hl = HighlightingLoader.Load(reader, HighlightingManager.Instance);
-                    Form.Editor.SyntaxHighlighting = hl;
+                    Form.Editor.SyntaxHighlighting = HighlightingLoader.Load(reader, HighlightingManager.Instance);
                 }
             }
             catch(Exception e)

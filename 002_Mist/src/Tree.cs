@@ -72,8 +72,7 @@ namespace Mist
         {
             // Drag data is keyed by this window's Name, the same key TreeForm uses when the drag
             // starts.
-            var dataObject = (TreeNode)e.Data.GetData(Name);
-            return dataObject;
+            return (TreeNode)e.Data.GetData(Name);
         }
 
         List<TreeViewItem> FindTreeViewItems()
