@@ -92,7 +92,7 @@ namespace Mist
                 {
                     // Chunks are 128 pixels wide, so a one-chunk shift is 128 times the grid scale
                     // in world units.
-                    float MovementAmount = 128 * grid.Scale;
+                    float MovementAmount = PixelChunk.Size * grid.Scale;
                     switch (Direction)
                     {
                         case ShiftDirection.Right:
@@ -210,7 +210,7 @@ namespace Mist
             {
                 if (IsChunkAffected(chunk.Index))
                 {
-                    IntVec2 pixelIndex = chunk.Index * 128;
+                    IntVec2 pixelIndex = chunk.Index * PixelChunk.Size;
 
                     // Every fourth row (horizontal shift) or column (vertical shift) is drawn,
                     // which gives a striped preview.
@@ -221,9 +221,9 @@ namespace Mist
                     else
                         w = 4;
 
-                    for (int y = 0; y < 128; y += h)
+                    for (int y = 0; y < PixelChunk.Size; y += h)
                     {
-                        for (int x = 0; x < 128; x += w)
+                        for (int x = 0; x < PixelChunk.Size; x += w)
                         {
                             float alpha = 0;
                             switch (Direction)
@@ -231,16 +231,16 @@ namespace Mist
                                 case ShiftDirection.Right:
                                     // For example, x=64 gives alpha 0.5, with full strength at the
                                     // right edge.
-                                    alpha = (float)x / 128;
+                                    alpha = (float)x / PixelChunk.Size;
                                     break;
                                 case ShiftDirection.Left:
-                                    alpha = 1 - (float)x / 128;
+                                    alpha = 1 - (float)x / PixelChunk.Size;
                                     break;
                                 case ShiftDirection.Up:
-                                    alpha = (float)y / 128;
+                                    alpha = (float)y / PixelChunk.Size;
                                     break;
                                 case ShiftDirection.Down:
-                                    alpha = 1 - (float)y / 128;
+                                    alpha = 1 - (float)y / PixelChunk.Size;
                                     break;
                             }
 
