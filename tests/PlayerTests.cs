@@ -98,7 +98,6 @@ namespace Mist.Tests
       MoveTo(322, 30);
       var bottom = Body.WorldPosition.Y;
       Game.Key(XnaKeys.Up, 40);
-      Console.WriteLine("CLIMB " + bottom + " " + Body.WorldPosition + " " + Movement.FootStatus);
       Assert.Equal(FootMode.Climbing, Movement.FootStatus);
       Assert.True(Body.WorldPosition.Y > bottom + 80);
 

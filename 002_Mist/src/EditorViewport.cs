@@ -245,8 +245,7 @@ namespace Mist
     }
 
     /// <summary>
-    /// Points the space's editor camera at this viewport and keeps it running in every activity
-    /// mode.
+    /// Points the space's editor camera at this viewport and runs it in editor mode.
     /// </summary>
     public void SetupSpace(Space space)
     {
