@@ -405,7 +405,7 @@ namespace Mist
 					// NextInt32 is assumed non-negative here, since the result indexes the pixel
 					// array directly. Each pass sends one random cell to the client: a live pixel
 					// is created remotely, and an empty cell is destroyed remotely.
-					var indexRandom = Rand.NextInt32() % ( PixelChunk.Size * PixelChunk.Size );
+					var indexRandom = Rand.NextInt32() % PixelChunk.PixelCount;
 					var pixel = chunk.PixelArray2D[ indexRandom ];
 					if ( pixel != null )
 					{

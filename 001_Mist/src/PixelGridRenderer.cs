@@ -109,7 +109,7 @@ namespace Mist
                     {
                         // Textures are created here on the draw thread before any job is queued;
                         // workers only write into chunk.Colors.
-                        chunk.Texture = new Texture2D(info.Graphics.Device, 128, 128, false, SurfaceFormat.Color);
+                        chunk.Texture = new Texture2D(info.Graphics.Device, PixelChunk.Size, PixelChunk.Size, false, SurfaceFormat.Color);
                     }
 
                     var context = new RenderChunkContext()
@@ -142,7 +142,7 @@ namespace Mist
                     {
                         // A chunk is flagged when its cost estimate passes the fixed limit or when
                         // more than half of its 16384 pixels (8192) are inner pixels.
-                        if (complexity > 120848.375f || chunk.InnerPixels.Count > 128 * 128 / 2)
+                        if (complexity > PixelChunk.MaxPerformanceCost || chunk.InnerPixels.Count > PixelChunk.PixelCount / 2)
                         {
                             debugColor = Color.Red;
                         }
@@ -159,7 +159,7 @@ namespace Mist
                 {
                     // The chunk index in chunks times 128 gives its pixel origin; multiplying by
                     // Scale places it in world units.
-                    info.Batch.Draw(chunk.Texture, kvp.Key * 128 * grid.Scale, null,
+                    info.Batch.Draw(chunk.Texture, kvp.Key * PixelChunk.Size * grid.Scale, null,
                         info.GetColor(debugColor), 0, Vector2.Zero, grid.Scale,
                         SpriteEffects.None, 0);
                 }
@@ -265,7 +265,7 @@ namespace Mist
 
                 // When we have custom drawers, we must iterate over every
                 // pixel even the NULL pixels.
-                for (int i = 0; i < 128 * 128; ++i)
+                for (int i = 0; i < PixelChunk.PixelCount; ++i)
                 {
                     var p = chunk.PixelArray2D[i];
 
@@ -283,18 +283,18 @@ namespace Mist
             {
                 var c = new Vector4(0, 0, 0, 0.2f);
 
-                for (int x = 0; x < 128; ++x)
+                for (int x = 0; x < PixelChunk.Size; ++x)
                 {
                     if ((x / 2) % 2 == 0)
                     {
                         BlendColors(chunk, c, x);
                     }
                 }
-                for (int y = 0; y < 128; ++y)
+                for (int y = 0; y < PixelChunk.Size; ++y)
                 {
                     if ((y / 2) % 2 == 0)
                     {
-                        BlendColors(chunk, c, y * 128 + 127);
+                        BlendColors(chunk, c, y * PixelChunk.Size + PixelChunk.Size - 1);
                     }
                 }
 
@@ -302,14 +302,14 @@ namespace Mist
                 {
                     var overlay = CustomDrawers[i];
 
-                    for (int y = 0, c2 = 128 * 128; y < c2; ++y)
+                    for (int y = 0, c2 = PixelChunk.PixelCount; y < c2; ++y)
                     {
                         // This turns the flat index y into a world pixel position: chunk index
                         // times 128 plus (y % 128, y / 128). For example, chunk (1,0) at y=130
                         // gives (130,1).
-                        var index = chunk.Index * 128;
-                        index.X += (y % 128);
-                        index.Y += (y / 128);
+                        var index = chunk.Index * PixelChunk.Size;
+                        index.X += (y % PixelChunk.Size);
+                        index.Y += (y / PixelChunk.Size);
 
                         Color drawColor;
 

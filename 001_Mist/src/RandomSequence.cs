@@ -23,7 +23,7 @@ namespace Mist
     static RandomSequence()
     {
       //Build lookup table
-      var primes = new ushort[65535];
+      var primes = new ushort[MaxIndex];
       for (ushort i = 0; i < MaxIndex; ++i)
         if (i % 4 == 3 && IsPrime(i))
           primes[i] = i;
