@@ -55,8 +55,7 @@ namespace Mist
                     // Samples pointing along the light direction add positive light and samples
                     // facing away subtract it. A zero offset adds nothing because NormalizedOrZero
                     // returns zero for it.
-                    float mydot = Vector2.Dot(sample.NormalizedOrZero(), LightDirection.NormalizedOrZero());
-                    dot += mydot;
+                    dot += Vector2.Dot(sample.NormalizedOrZero(), LightDirection.NormalizedOrZero());
                 }
             }
 

@@ -96,12 +96,11 @@ namespace Mist
                                 var other = grid.GetPixelAtPosition(test);
                                 if (other == null)
                                 {
-                                    // A local copy, so the closure captures this iteration's
-                                    // target.
-                                    var position = test;
+                                    // test is declared inside the loop, so the closure captures
+                                    // this iteration's target.
                                     context.SafeMainThreadActions.Add(() =>
                                         {
-                                            grid.AttemptMovePixelOrGetCollidingPixel(p, position);
+                                            grid.AttemptMovePixelOrGetCollidingPixel(p, test);
                                         });
                                 }
                                 else

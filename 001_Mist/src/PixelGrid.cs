@@ -323,8 +323,7 @@ namespace Mist
 					var chunksToUpdate = InMemoryChunks.Values.ToList();
 					while ( chunksToUpdate.Count != 0 )
 					{
-						var count2 = chunksToUpdate.Count;
-						var index = Rand.RangeMaxExcluded( 0, count2 );
+						var index = Rand.RangeMaxExcluded( 0, chunksToUpdate.Count );
 						var chunk = chunksToUpdate[ index ];
 						chunksToUpdate.SwapErase( index );
 
@@ -442,7 +441,7 @@ namespace Mist
 			}
 
 			var combinedCount = sourcePixel.Registry.Count + targetPixel.Registry.Count;
-			var scratch = new List<uint>( ( int )combinedCount );
+			var scratch = new List<uint>( combinedCount );
 
 			// mark handler for source and target interactions by
 			// whether the first bit of each uint in the scratch pad is set or not

@@ -186,14 +186,8 @@ namespace Mist
                         motion.AccumulatedMovement.Y -= moveInfo.TotalMotionY;
 
                         bool xFirst = true;
-                        int motionX = moveInfo.TotalMotionX;
-                        int motionY = moveInfo.TotalMotionY;
 
                         Pixel pixel = moveInfo.Pixel;
-                        var startPos = pixel.Location;
-                        var worldPos = pixel.Location.WorldPosition + new IntVec2(moveInfo.TotalMotionX, moveInfo.TotalMotionY);
-                        moveInfo.TotalMotionX = motionX;
-                        moveInfo.TotalMotionY = motionY;
 
                         if (moveInfo.TotalMotionX != 0 || moveInfo.TotalMotionY != 0)
                         {

@@ -85,8 +85,7 @@ namespace Mist
 
             if (intersectionDistance != null)
             {
-                float intersectionDistanceValue = (float)intersectionDistance.Value;
-                Vector3 intersection = ray.Position + (ray.Direction * intersectionDistanceValue);
+                Vector3 intersection = ray.Position + (ray.Direction * intersectionDistance.Value);
 
                 Doodad coinDisplay = CurrentHudSpace.Create(PixelAssets.HudCoin);
                 Transform2D transform = coinDisplay.Get<Transform2D>();

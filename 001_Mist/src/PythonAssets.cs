@@ -16,7 +16,6 @@ namespace Mist
     public override void OnAllComponentsInitialized()
     {
       base.OnAllComponentsInitialized();
-      var assets = Assets.Handle;
     }
 
     public override void RefreshHandles(RefreshInfo info)

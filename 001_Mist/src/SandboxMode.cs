@@ -59,10 +59,7 @@ namespace Mist
         {
             Cursors.ActiveCursor = SprayCursor;
 
-            var mouse = Engine.Get<InputMouse>().State;
-
-            Vector2 pos = Owner.Get<CameraViewport>().GetMouseDepthPosition( 0 );
-            Cursors.InputWorldPosition = pos;
+            Cursors.InputWorldPosition = Owner.Get<CameraViewport>().GetMouseDepthPosition( 0 );
         }
 
         private void OnKeyTriggered( RawKeyboardEvent e )

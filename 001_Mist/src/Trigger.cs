@@ -799,17 +799,16 @@ namespace Mist
 
         if (currentDistance > radius) continue;
 
-        var testPixelPosition = currentPosition;
         {
           // Any cell in the circle that falls in an unloaded chunk fails the whole test.
-          if (pixelGrid.GetChunkAt(testPixelPosition) == null)
+          if (pixelGrid.GetChunkAt(currentPosition) == null)
           {
             // If the target pixel chunk doesn't exist, we don't want to trigger anything.
 
             return false;
           }
 
-          var pixel = pixelGrid.GetPixelAtPosition(testPixelPosition);
+          var pixel = pixelGrid.GetPixelAtPosition(currentPosition);
           var pixelArchetype = (pixel != null) ? pixel.Archetype : null;
           // Invalid slots still compare equal to None or null here; their flags are masked by the
           // valid checks afterwards.
@@ -1060,9 +1059,7 @@ namespace Mist
       if (!TriggerOnEnter) return;
       if (!CanDoodadTrigger(e)) return;
 
-      var otherDoodad = e.OtherDoodad;
-
-      AttemptTrigger(otherDoodad);
+      AttemptTrigger(e.OtherDoodad);
     }
 
     void OnCollisionEnded(CollisionEvent e)
@@ -1070,9 +1067,7 @@ namespace Mist
       if (!TriggerOnExit) return;
       if (!CanDoodadTrigger(e)) return;
 
-      var otherDoodad = e.OtherDoodad;
-
-      AttemptTrigger(otherDoodad);
+      AttemptTrigger(e.OtherDoodad);
     }
   }
 }
