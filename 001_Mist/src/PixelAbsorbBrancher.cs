@@ -83,14 +83,14 @@ namespace Mist
             if(!rand.Chance(probability)) return null;
 
             // Rounding a value in [-1, 1] gives -1, 0 or 1 for each axis.
-            int Leaf1Adder = (int)Math.Round(rand.Range(-1, 1));
-            int Leaf2Adder = (int)Math.Round(rand.Range(-1, 1));
+            int xOffset = (int)Math.Round(rand.Range(-1, 1));
+            int yOffset = (int)Math.Round(rand.Range(-1, 1));
 
-            IntVec2 TestLeafPos = pos + new IntVec2(Leaf1Adder, Leaf2Adder);
+            IntVec2 leafPos = pos + new IntVec2(xOffset, yOffset);
 
-            if (grid.GetPixelAtPosition(TestLeafPos) == null)
+            if (grid.GetPixelAtPosition(leafPos) == null)
             {
-                return TestLeafPos;
+                return leafPos;
             }
             return null;
         }

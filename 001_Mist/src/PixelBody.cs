@@ -312,16 +312,16 @@ namespace Mist
     /// The collision centre is rounded to a whole pixel before the offset is added, so tests always
     /// land on grid cells.
     /// </summary>
-    public void FullTestCollision(IntVec2 offset, List<PixelBodyContact> conctacts)
+    public void FullTestCollision(IntVec2 offset, List<PixelBodyContact> contacts)
     {
       var worldCollisionStart = Vector2.Transform(CollisionOffset, Transform.ToWorld);
       var startPixelPosition = Grid.RealToPixelWorldPosition(worldCollisionStart);
       worldCollisionStart = Grid.PixelToRealWorldPosition(startPixelPosition);
       
-      TestCollision(startPixelPosition + offset, conctacts);
+      TestCollision(startPixelPosition + offset, contacts);
     }
 
-    void TestCollision(IntVec2 circleCenterPixels, List<PixelBodyContact> conctacts)
+    void TestCollision(IntVec2 circleCenterPixels, List<PixelBodyContact> contacts)
     {
       var shape = Shape;
       var width = shape.Width;
@@ -360,7 +360,7 @@ namespace Mist
             // Empty cells produce no contact; only occupied pixels are reported.
             if (pixel != null)
             {
-              conctacts.Add(new PixelBodyContact
+              contacts.Add(new PixelBodyContact
               {
                 Offset = new IntVec2(x, y),
                 ShapeIndex = index,

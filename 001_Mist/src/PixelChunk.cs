@@ -315,7 +315,7 @@ namespace Mist
         }
 
         // event is one-shot
-        var ellapsed = (Math.Abs(e.TrueTimeAlive - soundInfo.StartTime) > soundEvent.TimeBetweenPlays);
+        var elapsed = (Math.Abs(e.TrueTimeAlive - soundInfo.StartTime) > soundEvent.TimeBetweenPlays);
         var volume = 1.0f;
         if (soundEvent.MinPixels < soundEvent.MaxPixels)
         {
@@ -328,7 +328,7 @@ namespace Mist
 
         // Once the wait has passed, the old instance is dropped and the accumulated count resets,
         // so the next burst is measured fresh.
-        if (ellapsed && soundInfo.Instance != null)
+        if (elapsed && soundInfo.Instance != null)
         {
           soundInfo.Instance = null;
           soundInfo.Count = 0;
@@ -404,12 +404,12 @@ namespace Mist
           }
 
           // Apply the range as the final sound if no match is found:
-          bool lastRampIndex = (x == behavior.SoundRamps.Count - 1);
+          bool isLastRamp = (x == behavior.SoundRamps.Count - 1);
 
 
           // At most two ramps are chosen: the first match becomes "old" and the second becomes
           // "new". The last ramp ignores its maximum, so counts above every range still play it.
-          if (newSoundRamp == null && soundInfo.Count >= ramp.MinimumPixels && (soundInfo.Count <= ramp.MaximumPixels || lastRampIndex))
+          if (newSoundRamp == null && soundInfo.Count >= ramp.MinimumPixels && (soundInfo.Count <= ramp.MaximumPixels || isLastRamp))
           {
             if (oldSoundRamp == null)
             {

@@ -84,10 +84,10 @@ namespace Mist
             while (context.HasPixels)
             {
                
-                var update = chunk.EdgeWalkerList[context.GetNextIndex()];
+                var walker = chunk.EdgeWalkerList[context.GetNextIndex()];
                 
-                var pixel = update.Pixel;
-                var meta = pixel.PixelMeta.GetSameIndex<PixelEdgeWalkerMeta>(update);
+                var pixel = walker.Pixel;
+                var meta = pixel.PixelMeta.GetSameIndex<PixelEdgeWalkerMeta>(walker);
                 IntAabb2 range = meta.SearchArea;
 
                 // Moves only every FramesPerMove frames; for example, with 3 it moves on frames 0,
@@ -107,20 +107,20 @@ namespace Mist
                         
                         // A zero last move means no step is pending, so a new random offset is
                         // drawn from inside the search area, both bounds included.
-                        if(update.LastXMove == 0 && update.LastYMove == 0)
+                        if(walker.LastXMove == 0 && walker.LastYMove == 0)
                         {
                             randomMoveX = context.Rand.RangeMaxIncluded(range.Min.X, range.Max.X);
                             randomMoveY = context.Rand.RangeMaxIncluded(range.Min.Y, range.Max.Y);
                         }
                         else
                         {
-                            randomMoveX = update.LastXMove;
-                            randomMoveY = update.LastYMove;
+                            randomMoveX = walker.LastXMove;
+                            randomMoveY = walker.LastYMove;
 
                             // The repeated step is used once; it is stored again below only if it
                             // succeeds a second time.
-                            update.LastXMove = 0;
-                            update.LastYMove = 0;
+                            walker.LastXMove = 0;
+                            walker.LastYMove = 0;
 
                         }
                         newPos.X += randomMoveX;
@@ -128,13 +128,13 @@ namespace Mist
                     }
                     else
                     {
-                        newPos = newPos + Directions[update.Direction];
+                        newPos = newPos + Directions[walker.Direction];
                     }
                     
-                    bool isBlocked = false;
+                    bool foundEdge = false;
                     Pixel targetPixel = grid.GetPixelAtPosition(newPos);
 
-                    // "Blocked" here means an edge pixel is next to the target, which is the
+                    // foundEdge means an edge pixel is next to the target, which is the
                     // condition for a move. With no neighbour matching EdgeTagCondition the walker
                     // would leave the edge, so that counts as a failure.
                     if (targetPixel == null || meta.AllowWalkingIntoTagCondition.Evaluate(targetPixel))
@@ -155,21 +155,21 @@ namespace Mist
 
                                 if (foundPixel != null && meta.EdgeTagCondition.Evaluate(foundPixel))
                                 {
-                                    isBlocked = true;
+                                    foundEdge = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (isBlocked)
+                    if (foundEdge)
                     {
                         // A move counts as a success, so the streak of failures starts again at
                         // zero.
-                        update.FailsInARow = 0;
+                        walker.FailsInARow = 0;
                         if (meta.RandomizedWalking)
                         {
-                            update.LastXMove = randomMoveX;
-                            update.LastYMove = randomMoveY;
+                            walker.LastXMove = randomMoveX;
+                            walker.LastYMove = randomMoveY;
                         }
                         //main thread has to do the move because moving could collide with another pixel
                         context.CheckedMainThreadActions.Add(() =>
@@ -181,16 +181,16 @@ namespace Mist
                     }
                     else
                     {
-                        update.FailsInARow += 1;
+                        walker.FailsInARow += 1;
                         // Flips only when the count is exactly 2. Later failures keep turning the
                         // same way until a move succeeds.
-                        if(update.FailsInARow == 2)
+                        if(walker.FailsInARow == 2)
                         {
-                            update.DirectionAdder = -update.DirectionAdder;
+                            walker.DirectionAdder = -walker.DirectionAdder;
                         }
                         // Adding Directions.Length keeps the sum non-negative before the modulo;
                         // for example, (0 - 1 + 8) % 8 = 7.
-                        update.Direction = (update.Direction + update.DirectionAdder + Directions.Length) % (Directions.Length);
+                        walker.Direction = (walker.Direction + walker.DirectionAdder + Directions.Length) % (Directions.Length);
                     }
                 }
             }

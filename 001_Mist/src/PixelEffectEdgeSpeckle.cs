@@ -22,26 +22,26 @@ namespace Mist
 			{
 				// The span excludes Max. The default area of -1,0 to 1,3 gives X offsets of -1 or
 				// 0 and Y offsets of 0 to 2.
-				int mulX = SampleArea.Max.X - SampleArea.Min.X;
-				int mulY = SampleArea.Max.Y - SampleArea.Min.Y;
+				int spanX = SampleArea.Max.X - SampleArea.Min.X;
+				int spanY = SampleArea.Max.Y - SampleArea.Min.Y;
 				randOffset.X = SampleArea.Min.X;
 				randOffset.Y = SampleArea.Min.Y;
-				if (mulX != 0)
+				if (spanX != 0)
 				{
 					// Math.Abs throws if the product reaches int.MinValue.
 					int x = Math.Abs(pos.X * 34534 ^ pos.Y * 9235);
-					randOffset.X += x % mulX;
+					randOffset.X += x % spanX;
 				}
-				if (mulY != 0)
+				if (spanY != 0)
 				{
 					int y = Math.Abs(pos.X * 78345 ^ pos.Y * 234);
-					randOffset.Y += y % mulY;
+					randOffset.Y += y % spanY;
 				}
 			}
 			
 			// Check the sampled neighbouring pixel
-			var up = grid.GetPixelAtPosition(pos + randOffset);
-			if (up == null || up.Archetype != pixel.Archetype)
+			var sampled = grid.GetPixelAtPosition(pos + randOffset);
+			if (sampled == null || sampled.Archetype != pixel.Archetype)
 			{
 				ApplyColorEffect(e, 1);
 			}

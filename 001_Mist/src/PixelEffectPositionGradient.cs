@@ -28,16 +28,16 @@ namespace Mist
             IntVec2 pos = e.WorldPosition;
             // This is a linear ramp through world space. With the default scale of (0.03, 0.05)
             // and no offset, position (10, 10) gives 0.8.
-            float neg = ((pos.X + Offset.X) * Scale.X) + ((pos.Y + Offset.Y) * Scale.Y);
+            float gradientPosition = ((pos.X + Offset.X) * Scale.X) + ((pos.Y + Offset.Y) * Scale.Y);
             // A negative value is mirrored before wrapping, so the bands on the negative side run
             // the other way and do not repeat seamlessly; for example, -0.25 becomes 1.25 and then
             // 0.25.
-            if (neg < 0) neg = 1 - neg;
-            neg = neg % 1f;
+            if (gradientPosition < 0) gradientPosition = 1 - gradientPosition;
+            gradientPosition = gradientPosition % 1f;
 
-            neg = MathHelper.Clamp(neg, 0, 1);
+            gradientPosition = MathHelper.Clamp(gradientPosition, 0, 1);
 
-            Color newColor = Gradient.Value.Sampler.SampleColor(neg);
+            Color newColor = Gradient.Value.Sampler.SampleColor(gradientPosition);
             
             ApplyColorEffect(e, newColor, 1f);
 

@@ -268,7 +268,7 @@ namespace Mist
 			while ( currentTrackedPixels > maxTrackedPixels )
 			{
 				--currentTrackedPixels;
-				var oldestTicks = Int32.MaxValue;
+				var oldestId = Int32.MaxValue;
 				PixelChunk oldestChunk = null;
 				Pixel oldestPixel = null;
 				foreach ( var chunk in InMemoryChunks.Values )
@@ -277,10 +277,10 @@ namespace Mist
 						continue;
 
 					var pixel = chunk.Trackers.Peek();
-					var pixelCreationTicks = pixel.Id;
-					if ( pixelCreationTicks < oldestTicks )
+					var pixelId = pixel.Id;
+					if ( pixelId < oldestId )
 					{
-						oldestTicks = pixelCreationTicks;
+						oldestId = pixelId;
 						oldestPixel = pixel;
 						oldestChunk = chunk;
 					}
@@ -676,8 +676,8 @@ namespace Mist
 
 		public IntVec2 RealToPixelWorldPosition( Vector2 realWorldPosition )
 		{
-			var pixelsPerWorldUnit = Scale;
-			return new IntVec2( ( int )Math.Round( realWorldPosition.X / pixelsPerWorldUnit ), ( int )Math.Round( realWorldPosition.Y / pixelsPerWorldUnit ) );
+			var worldUnitsPerPixel = Scale;
+			return new IntVec2( ( int )Math.Round( realWorldPosition.X / worldUnitsPerPixel ), ( int )Math.Round( realWorldPosition.Y / worldUnitsPerPixel ) );
 		}
 
 		public IntVec2 RealToChunkWorldPosition( Vector2 realWorldPosition )
@@ -1156,13 +1156,13 @@ namespace Mist
 
 		private void ChangePixelLocation( Pixel pixel, ref PixelLocation toLocation )
 		{
-			var pixels = pixel.Location.Chunk.Colors;
+			var colors = pixel.Location.Chunk.Colors;
 			var pixelIndex = pixel.Location.InnerIndex;
 			// The colour is saved before the old cell is cleared, and written to the destination
-			// afterwards. Within a chunk, the colour array is the same one, so the pixels local
+			// afterwards. Within a chunk, the colour array is the same one, so the colors local
 			// serves both cells.
-			var oldColor = pixels[ pixelIndex ];
-			pixels[ pixelIndex ] = Color.Transparent;
+			var oldColor = colors[ pixelIndex ];
+			colors[ pixelIndex ] = Color.Transparent;
 			if ( toLocation.Chunk != pixel.Location.Chunk )
 			{
 				RemovePixelThreaded( pixel, 1 );
@@ -1175,7 +1175,7 @@ namespace Mist
 			toLocation.Chunk.PixelArray2D[ toLocation.InnerIndex ] = pixel;
 			pixel.Location.Chunk.PixelArray2D[ pixel.Location.InnerIndex ] = null;
 			pixel.Location = toLocation;
-			pixels[ toLocation.InnerIndex ] = oldColor;
+			colors[ toLocation.InnerIndex ] = oldColor;
 		}
 		
 		public void SwapPixels( Pixel pixelA, Pixel pixelB )

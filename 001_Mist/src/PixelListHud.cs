@@ -130,14 +130,14 @@ namespace Mist
                     itemProxy.Get<Sprite>().Source = meta.Icon;
                     ConnectTo(slot, Clickable.Events.MouseTriggered, OnItemClicked, null);
 
-                    var itemManual = slot.CreateAsChild(Text);
+                    var itemName = slot.CreateAsChild(Text);
                     var slotDimensions = slot.Get<GraphicsArea>().Dimensions;
-                    itemManual.Get<Transform2D>().LocalPosition = new Vector2(0, slotDimensions.Y);
-                    TextArea l = itemManual.Get<TextArea>();
-                    l.Text = meta.CustomName;
+                    itemName.Get<Transform2D>().LocalPosition = new Vector2(0, slotDimensions.Y);
+                    TextArea nameText = itemName.Get<TextArea>();
+                    nameText.Text = meta.CustomName;
                     // Names start fully transparent and fade in only when their icon is nearest
                     // the mouse.
-                    l.Color = new Color(1, 1, 1, 0);
+                    nameText.Color = new Color(1, 1, 1, 0);
 
                     Slots.Add(new PixelIcon()
                     {
@@ -145,7 +145,7 @@ namespace Mist
                         PixelType = pixelType,
                         ItemSlot = slot,
                         ItemProxy = itemProxy,
-                        ItemName = itemManual
+                        ItemName = itemName
                     });
 
                     x++;
@@ -229,7 +229,7 @@ namespace Mist
             foreach (var it in Slots)
             {
                 var localPosition = it.LocalAssignedPosition;
-                var zoomOutAnimation = it.ItemSlot.Get<Transform2D>();
+                var slotTransform = it.ItemSlot.Get<Transform2D>();
                 var offset = it.LocalAssignedPosition - mouseLocalPosition;
                 var localDirection = MathEx.NormalizedOrZero(offset);
                 var localDist = offset.Length();
@@ -247,7 +247,7 @@ namespace Mist
 
                 // Eases 20% of the way toward the target each frame, so icons settle smoothly and
                 // do not jump.
-                zoomOutAnimation.LocalPosition = Vector2.Lerp(zoomOutAnimation.LocalPosition, localPosition, 0.2f);
+                slotTransform.LocalPosition = Vector2.Lerp(slotTransform.LocalPosition, localPosition, 0.2f);
             }
 
             if (selectedIcon == null) return;

@@ -263,36 +263,36 @@ namespace Mist
             // Blocked by another pixel - exchange an impulse with it, or bounce off it if it can't move
             Vector2 normal = (new Vector2(motionX, motionY)).NormalizedOrZero();
 
-            PixelMotion motion2 = other.Get<PixelMotion>();
-            float restitutionFactor = 0;
-            if (motion2 != null)
+            PixelMotion otherMotion = other.Get<PixelMotion>();
+            float impulse = 0;
+            if (otherMotion != null)
             {
-                Vector2 relativeVelocity = info.Motion.Velocity - motion2.Velocity;
-                float frictionLevel = (info.Motion.Restitution + motion2.Restitution) / 2f;
+                Vector2 relativeVelocity = info.Motion.Velocity - otherMotion.Velocity;
+                float restitution = (info.Motion.Restitution + otherMotion.Restitution) / 2f;
 
-                restitutionFactor = -(1 + frictionLevel) * Vector2.Dot(relativeVelocity, normal);
+                impulse = -(1 + restitution) * Vector2.Dot(relativeVelocity, normal);
                 // Standard impulse formula j = -(1+e)(v·n)/(1/m1+1/m2), with e the average
                 // restitution. Example: at equal mass 1, e 0.5, approaching at 2 along n, j = 1.5.
-                restitutionFactor /= (1.0f / info.Motion.Mass + 1.0f / motion2.Mass);
+                impulse /= (1.0f / info.Motion.Mass + 1.0f / otherMotion.Mass);
 
-                motion2.Velocity += (-restitutionFactor / motion2.Mass) * normal;
-                info.Motion.Velocity += (restitutionFactor / info.Motion.Mass) * normal;
+                otherMotion.Velocity += (-impulse / otherMotion.Mass) * normal;
+                info.Motion.Velocity += (impulse / info.Motion.Mass) * normal;
             }
             else
             {
                 Vector2 relativeVelocity = info.Motion.Velocity;
-                float frictionLevel = info.Motion.Restitution;
+                float restitution = info.Motion.Restitution;
 
-                restitutionFactor = -(1 + frictionLevel) * Vector2.Dot(relativeVelocity, normal);
+                impulse = -(1 + restitution) * Vector2.Dot(relativeVelocity, normal);
                 // Against an immovable pixel, the other mass is effectively infinite, so only this
                 // pixel's inverse mass remains.
-                restitutionFactor /= (1.0f / info.Motion.Mass);
+                impulse /= (1.0f / info.Motion.Mass);
 
-                info.Motion.Velocity += (restitutionFactor / info.Motion.Mass) * normal;
+                info.Motion.Velocity += (impulse / info.Motion.Mass) * normal;
             }
 
             // Passes the impulse magnitude as the collision strength.
-            info.Context.AddAnyInteractions(info.Pixel, other, Math.Abs(restitutionFactor));
+            info.Context.AddAnyInteractions(info.Pixel, other, Math.Abs(impulse));
         }
 
         public override void Serialize(SerialStream serializer)

@@ -82,10 +82,10 @@ namespace Mist
                 if (!motion.Frozen)
                 {
                     // Check if it has solid ground beneath it
-                    var abovePixel = grid.GetPixelAtPosition(pixel.Location.WorldPosition + new IntVec2(0, -1));
+                    var belowPixel = grid.GetPixelAtPosition(pixel.Location.WorldPosition + new IntVec2(0, -1));
                     // Sliding only happens with a pixel in the cell at y - 1, so rubble with
                     // nothing there never slides sideways here.
-                    if (abovePixel != null)
+                    if (belowPixel != null)
                     {
                         int xDir;
                         if (trueContext.Rand.CoinFlip())

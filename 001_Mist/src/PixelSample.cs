@@ -341,7 +341,7 @@ namespace Mist
    else if (Shape == PixelShape.Circle)
    {
     int extent = (int)System.Math.Ceiling(Radius);
-    float distanceLimitSquared = Radius;
+    float distanceLimit = Radius;
     for (int y = -extent; y <= extent; ++y)
     {
      for (int x = -extent; x <= extent; ++x)
@@ -350,7 +350,7 @@ namespace Mist
       // Keeps cells strictly closer than Radius to the centre, with a small margin so cells
       // exactly on the edge are dropped. With Radius 2, (1,1) at about 1.41 is kept and (2,0) at
       // 2.0 is not.
-      if (dirVect.Length() < distanceLimitSquared - 0.0001f)
+      if (dirVect.Length() < distanceLimit - 0.0001f)
       {
        newContext.ShapeVelocity = GetCircularVelocity(x, y);
        newContext.Position = context.Position + new IntVec2(x, y);
@@ -598,10 +598,10 @@ namespace Mist
     {
      if (TagCondition.Evaluate(pixel, DefaultTemperature))
      {
-      var motion = pixel.Get<PixelTemperature>();
-      if (motion != null)
+      var temperature = pixel.Get<PixelTemperature>();
+      if (temperature != null)
       {
-       motion.CurrentTemperature += Temperature;
+       temperature.CurrentTemperature += Temperature;
        if (context.PixelsOut != null)
        {
         context.PixelsOut.Add(pixel);

@@ -36,21 +36,21 @@ namespace Mist
         }
         public void Run(Pixel selfPixel, Pixel otherPixel = null, Vector2 velocity = default, List<Pixel> pixelsOut = null)
         {
-            bool pixel = ObjectLife.IsAlive(selfPixel);
+            bool hasSelfPixel = ObjectLife.IsAlive(selfPixel);
             bool hasOtherPixel = ObjectLife.IsAlive(otherPixel);
             // Does nothing when neither pixel is alive. With one alive pixel, its position stands
             // in for both positions.
-            if (!pixel && !hasOtherPixel) return;
+            if (!hasSelfPixel && !hasOtherPixel) return;
 
             PixelGrid grid = null;
-            if (pixel && hasOtherPixel)
+            if (hasSelfPixel && hasOtherPixel)
             {
                 var selfPosition = selfPixel.Location.WorldPosition;
                 var otherPosition = otherPixel.Location.WorldPosition;
                 grid = selfPixel.ParentGrid;
                 Run(grid, selfPixel, selfPosition, otherPixel, otherPosition, velocity, pixelsOut);
             }
-            else if (pixel)
+            else if (hasSelfPixel)
             {
                 var position = selfPixel.Location.WorldPosition;
                 grid = selfPixel.ParentGrid;

@@ -167,12 +167,12 @@ namespace Mist
         {
             var meta = pixelArchetype.Value.Meta.Get<PixelMeta>();
 
-            IHandle<CloneableResource<Pixel>> overrideApply = pixelArchetype;
+            IHandle<CloneableResource<Pixel>> displayedArchetype = pixelArchetype;
             Pixel pixel = originalPixel;
 
             if (meta.AppearAsOtherPixel != null)
             {
-                overrideApply = meta.AppearAsOtherPixel;
+                displayedArchetype = meta.AppearAsOtherPixel;
                 pixel = null;
             }
             
@@ -186,7 +186,7 @@ namespace Mist
                 context.Grid = grid;
                 context.Chunk = chunk;
 
-                pixel = overrideApply.Value.CreateInstance(context);
+                pixel = displayedArchetype.Value.CreateInstance(context);
             }
 
             // Opening the panel pauses the game space.
@@ -203,7 +203,7 @@ namespace Mist
             List<string> infos = pixel.GetInfos();
             StringBuilder builder = new StringBuilder();
 
-            builder.AppendLine( overrideApply.Value.Identifier.FriendlyNameWithSpaces );
+            builder.AppendLine( displayedArchetype.Value.Identifier.FriendlyNameWithSpaces );
             foreach( string info in infos )
             {
                 builder.Append( " - " );

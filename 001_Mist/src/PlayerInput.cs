@@ -329,7 +329,7 @@ namespace Mist
             PixelBody    body = this.Owner.Get< PixelBody  >();
             Transform2D  transform = this.Owner.Get< Transform2D>();
             Sprite       sprite = this.Owner.Get< Sprite   >();
-            CircleCollider owerCollider = this.Owner.Get< CircleCollider >();
+            CircleCollider ownerCollider = this.Owner.Get< CircleCollider >();
 
             // While riding, the player takes the vehicle's collider, hides, follows its position
             // and forwards movement to it.
@@ -339,8 +339,8 @@ namespace Mist
 
                 if ( collider != null )
                 {
-                    owerCollider.Radius = collider.Radius;
-                    owerCollider.Offset = collider.Offset;
+                    ownerCollider.Radius = collider.Radius;
+                    ownerCollider.Offset = collider.Offset;
                 }
                 sprite.Visible = false;
                 var          vehicle = vehicleDoodad.Get< Vehicle   >();
@@ -365,8 +365,8 @@ namespace Mist
             {
                 sprite.Visible = true;
                 // Resets the collider every frame without a vehicle, undoing any borrowed shape.
-                owerCollider.Radius = this.InitialColliderRadius;
-                owerCollider.Offset = this.InitialColliderOffset;
+                ownerCollider.Radius = this.InitialColliderRadius;
+                ownerCollider.Offset = this.InitialColliderOffset;
                 ProcessInputs();
             }
         }

@@ -29,15 +29,15 @@ namespace Mist
           primes[i] = i;
 
       // Carries the last prime found upward, so each gap between primes is filled with it.
-      ushort done = 0;
+      ushort lastPrime = 0;
 
       //Walk down it
       for (int i = 0; i < MaxIndex; ++i)
       {
         var x = primes[i];
         if (x != 0)
-          done = x;
-        primes[i] = done;
+          lastPrime = x;
+        primes[i] = lastPrime;
       }
 
       LowerPrimeNumbers = primes;
@@ -90,11 +90,11 @@ namespace Mist
         return x;
 
       // Cast to ulong first, since x * x can reach 65534 squared, which is past int range.
-      var out6 = (ushort)((ulong)x * x % prime);
+      var square = (ushort)((ulong)x * x % prime);
 
       if (x > prime / 2)
-        return (ushort)(prime - out6);
-      return out6;
+        return (ushort)(prime - square);
+      return square;
     }
   }
 

@@ -101,7 +101,7 @@ namespace Mist
             {
                 for( int x = -rad; x <= rad; x++ )
                 {
-                    IntVec2 offset = pos + new IntVec2( x, y );
+                    IntVec2 cellPosition = pos + new IntVec2( x, y );
 
                     float dist = (float)Math.Sqrt( x * x + y * y );
 
@@ -113,13 +113,13 @@ namespace Mist
                     if (e.RightButtonDown)
                         typeToSpawn = SecondaryPixelType;
 
-                    Pixel update = Grid.GetPixelAtPosition(offset);
+                    Pixel existing = Grid.GetPixelAtPosition(cellPosition);
                     // Cells that already hold the chosen type are skipped, so holding the button
                     // does not keep recreating the same pixels.
-                    if (update != null && ReferenceEquals(update.Archetype, typeToSpawn))
+                    if (existing != null && ReferenceEquals(existing.Archetype, typeToSpawn))
                         continue;
 
-                    Pixel p = Grid.AttemptCreatePixelAtPositionUsingTags( typeToSpawn, offset, PixelSample.NotInvisiBlock );
+                    Pixel p = Grid.AttemptCreatePixelAtPositionUsingTags( typeToSpawn, cellPosition, PixelSample.NotInvisiBlock );
 
                     if (p != null)
                     {

@@ -167,18 +167,18 @@ namespace Mist
             var rootNode = new ObjectNode();
 
             rootNode.Type = Factory.GetAlias(typeof(T));
-            var treeNode = new TreeToObject() { Root = rootNode };
-            treeNode.Begin(context);
-            var result = treeNode.ReadValueRaw(default(T));
-            treeNode.End();
+            var reader = new TreeToObject() { Root = rootNode };
+            reader.Begin(context);
+            var result = reader.ReadValueRaw(default(T));
+            reader.End();
             return result;
         }
         public static T Deserialize<T>(SerialNode treeRoot, T defaultValue, object context)
         {
-            var treeNode = new TreeToObject() { Root = treeRoot };
-            treeNode.Begin(context);
-            var result = treeNode.ReadValueRaw(defaultValue);
-            treeNode.End();
+            var reader = new TreeToObject() { Root = treeRoot };
+            reader.Begin(context);
+            var result = reader.ReadValueRaw(defaultValue);
+            reader.End();
             return result;
         }
         public static T Deserialize<T>(StreamReader input, T defaultValue = default(T), object context = null)

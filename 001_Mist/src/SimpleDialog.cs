@@ -86,13 +86,13 @@ namespace Mist
             DialogSource currentSource = null;
             if (Sources.Count > 0 && VisibleCharacters != -1)
             {
-                var check = Sources[0];
-                var text = check.Lines[check.CurrentLine];
+                var source = Sources[0];
+                var text = source.Lines[source.CurrentLine];
                 // The voice plays only while characters are still being revealed, and stops once
                 // the whole line is visible.
                 if (VisibleCharacters <= text.Length)
                 {
-                    currentSource = check;
+                    currentSource = source;
                 }
             }
             // The voice restarts only when the speaking source changes, not every frame.
@@ -129,8 +129,8 @@ namespace Mist
             // Reveals text at CharactersPerSecond scaled by frame time. For example, 60 characters
             // per second at 0.5 seconds adds 30 characters, clamped to the line length.
             VisibleCharacters += CharactersPerSecond * e.ScaledFrameTime;
-            var check = Sources[0];
-            var text = check.Lines[check.CurrentLine];
+            var source = Sources[0];
+            var text = source.Lines[source.CurrentLine];
             int visibleNow = (int)VisibleCharacters;
             int totalBlocks = text.Length;
             int clamped = Math.Min(visibleNow, totalBlocks);

@@ -131,7 +131,7 @@ namespace Mist
       if (resource == null)
         return null;
 
-      bool hasMoved = (LastPosition != MathEx.InvalidVector3);
+      bool hasLastPosition = (LastPosition != MathEx.InvalidVector3);
 
       SoundSpace soundSpace = Space.Get<SoundSpace>();
       SoundActivity soundActivity = Activity.Get<SoundActivity>();
@@ -141,7 +141,7 @@ namespace Mist
       // Pan is set before Play so the sound does not start centred.
       instance.Apply3DFixed(soundSpace.GetListeners(), Emitter);
 
-      if (hasMoved)
+      if (hasLastPosition)
         instance.Play();
       
       return instance;

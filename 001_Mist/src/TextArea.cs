@@ -391,9 +391,9 @@ namespace Mist
             Vector2 dimensions = Area.Handle.Dimensions;
             Vector2 offset = Vector2.Zero;
 
-            // lineHeight is the height of the whole block. For example, with 3 lines at spacing 20
+            // blockHeight is the height of the whole block. For example, with 3 lines at spacing 20
             // it is 60.
-            float lineHeight = Lines.Count * GetLineSpacing();
+            float blockHeight = Lines.Count * GetLineSpacing();
             float halfLineSpacing = GetLineSpacing() * 0.5f;
 
             switch (Vertical)
@@ -404,12 +404,12 @@ namespace Mist
                     offset.Y += dimensions.Y / 2.0f - halfLineSpacing;
                     break;
                 case VerticalAlignment.Bottom:
-                    offset.Y += -dimensions.Y / 2.0f + lineHeight - halfLineSpacing;
+                    offset.Y += -dimensions.Y / 2.0f + blockHeight - halfLineSpacing;
                     break;
                 // A case not listed, such as Center, keeps the first line at the area's centre,
                 // and the lines below it fall downward.
                 case VerticalAlignment.TrueCenter:
-                    offset.Y += lineHeight * 0.5f - halfLineSpacing;
+                    offset.Y += blockHeight * 0.5f - halfLineSpacing;
                     break;
             }
 

@@ -591,8 +591,8 @@ namespace Mist
       var pixelGrid = Space.Get<PixelGrid>();
       if (pixelGrid != null)
       {
-        IntVec2 Position = pixelGrid.RealToPixelWorldPosition(createPosition);
-        Sampler.Run(pixelGrid, Position, CreateVelocity);
+        IntVec2 pixelPosition = pixelGrid.RealToPixelWorldPosition(createPosition);
+        Sampler.Run(pixelGrid, pixelPosition, CreateVelocity);
       }
 
       // The created doodad is passed in so that SetDoodad can address it through the CreatedDoodad
@@ -736,14 +736,14 @@ namespace Mist
       ++CurrentlyTriggering;
 
       {
-        var beforeAction = new ActionSequence();
-        beforeAction.Add(new ActionDelay(HoldTime));
-        beforeAction.Add(new ActionCall(delegate
+        var releaseHoldAction = new ActionSequence();
+        releaseHoldAction.Add(new ActionDelay(HoldTime));
+        releaseHoldAction.Add(new ActionCall(delegate
         {
           --CurrentlyTriggering;
           if (CurrentlyTriggering < 0) CurrentlyTriggering = 0;
         }));
-        Doodad.Actions.Add(beforeAction);
+        Doodad.Actions.Add(releaseHoldAction);
       }
 
       HasRun = true;
@@ -788,13 +788,13 @@ namespace Mist
       var hasA = false;
       var hasB = false;
       var hasC = false;
-      var chunkPosition = pixelGrid.RealToPixelWorldPosition(targetPosition);
+      var centerPixelPosition = pixelGrid.RealToPixelWorldPosition(targetPosition);
       var circleBoundingBoxLength = (int)System.Math.Ceiling(radius);
 
       for (var y = -circleBoundingBoxLength; y <= +circleBoundingBoxLength; y++)
       for (var x = -circleBoundingBoxLength; x <= +circleBoundingBoxLength; x++)
       {
-        var currentPosition = chunkPosition + new IntVec2(x, y);
+        var currentPosition = centerPixelPosition + new IntVec2(x, y);
         var currentDistance = (float)System.Math.Sqrt(x * x + y * y);
 
         if (currentDistance > radius) continue;
