@@ -25,10 +25,10 @@ namespace Mist
         public float TeatherLength;
 
         /// <summary>
-        /// float.MaxValue marks a start position that has not been captured yet; it is set on the
+        /// MathEx.InvalidVector2 marks a start position that has not been captured yet; it is set on the
         /// first behaviour update.
         /// </summary>
-        Vector2 StartPosition = new Vector2(float.MaxValue);
+        Vector2 StartPosition = MathEx.InvalidVector2;
 
         public override bool FaceTargetDefault
         {
@@ -45,7 +45,7 @@ namespace Mist
         public override void UpdateBehavior(BehaviorEvent e)
         {
             base.UpdateBehavior(e);
-            if (StartPosition == new Vector2(float.MaxValue))
+            if (StartPosition == MathEx.InvalidVector2)
             {
                 StartPosition = Owner.Get<Transform2D>().WorldPosition;
             }

@@ -44,7 +44,7 @@ namespace Mist
 		private int StuckCount;
 
 		// Where the behavior was first run
-		private Vector2 StartPosition = new Vector2(float.MaxValue, float.MaxValue);
+		private Vector2 StartPosition = MathEx.InvalidVector2;
 		
 		// How long we have run the current move
 		private float MoveTimer;
@@ -100,7 +100,7 @@ namespace Mist
 			base.UpdateBehavior(e);
 			
 			// Set our start position
-			if (StartPosition == new Vector2(float.MaxValue, float.MaxValue))
+			if (StartPosition == MathEx.InvalidVector2)
 			{
 				StartPosition = Owner.Get<Transform2D>().WorldPosition;
 			}

@@ -49,7 +49,7 @@ namespace Mist
 		{
 			var chunk = context.Chunk;
 			// Chunks are 128 pixels square; chunk (2, -1) starts at pixel (256, -128).
-			var offset = chunk.Index * 128;
+			var offset = chunk.Index * PixelChunk.Size;
 
 			var random = new FastRandom(chunk.Index.X * 23485 + chunk.Index.Y * 1938245);
 
@@ -61,9 +61,9 @@ namespace Mist
 			}
 
 			// Generate the tiles for this chunk
-			for (int yIdx = 0; yIdx < 128; ++yIdx)
+			for (int yIdx = 0; yIdx < PixelChunk.Size; ++yIdx)
 			{
-				for (int xIdx = 0; xIdx < 128; ++xIdx)
+				for (int xIdx = 0; xIdx < PixelChunk.Size; ++xIdx)
 				{
 					var pos = offset + new IntVec2(xIdx, yIdx);
 
@@ -109,8 +109,8 @@ namespace Mist
 					{
 						double noiseValue = Noise.PerlinNoise2D0To1(xIdx * 0.1, yIdx * 0.1, 10, 0.5);
 						int borderSize = 20;
-						int xDistanceToBorder = System.Math.Min(System.Math.Min(xIdx, 128 - xIdx - 1), borderSize);
-						int yDistanceToBorder = System.Math.Min(System.Math.Min(yIdx, 128 - yIdx - 1), borderSize);
+						int xDistanceToBorder = System.Math.Min(System.Math.Min(xIdx, PixelChunk.Size - xIdx - 1), borderSize);
+						int yDistanceToBorder = System.Math.Min(System.Math.Min(yIdx, PixelChunk.Size - yIdx - 1), borderSize);
 						// Layer strength fades to zero at the chunk edge over 20 pixels, so layers
 						// never touch neighboring chunks.
 						double borderMult = System.Math.Min(xDistanceToBorder, yDistanceToBorder) / (double)borderSize;

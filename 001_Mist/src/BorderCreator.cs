@@ -22,10 +22,10 @@ namespace Mist
         /// </summary>
         private void OnThreadedGenerate( PixelContext context )
         {
-            IntVec2 offset = context.Chunk.Index * 128;
-            for( int y = 0; y < 128; y++ )
+            IntVec2 offset = context.Chunk.Index * PixelChunk.Size;
+            for( int y = 0; y < PixelChunk.Size; y++ )
             {
-                for( int x = 0; x < 128; x++ )
+                for( int x = 0; x < PixelChunk.Size; x++ )
                 {
                     IntVec2 current = offset + new IntVec2( x, y );
 

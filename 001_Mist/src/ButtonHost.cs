@@ -32,8 +32,8 @@ namespace Mist
 			}
 			else
 			{
-				server.Start(54321, MistGame.Name, 64);
-				client.Connect("localhost", 54321);
+				server.Start(NetworkClient.DefaultPort, MistGame.Name, 64);
+				client.Connect("localhost", NetworkClient.DefaultPort);
 			}
 		}
 	}

@@ -38,7 +38,7 @@ namespace Mist
     private EffectParameter TransformParameter;
     private GraphicsDevice Device;
     private VertexDeclaration VertexDeclaration;
-    DebugDrawer.DebugVertex[] Vertices = new DebugDrawer.DebugVertex[65536];
+    DebugDrawer.DebugVertex[] Vertices = new DebugDrawer.DebugVertex[MaxVertexCount];
     public DebugDrawer(GraphicsDevice device, Assets assets)
     {
       Device = device;
@@ -47,7 +47,7 @@ namespace Mist
       new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
       new VertexElement(12, VertexElementFormat.Color, VertexElementUsage.Color, 0)
     });
-      DebugVertexBuffer = new DynamicVertexBuffer(device, VertexDeclaration, 65536, BufferUsage.WriteOnly);
+      DebugVertexBuffer = new DynamicVertexBuffer(device, VertexDeclaration, MaxVertexCount, BufferUsage.WriteOnly);
       DebugDrawEffect = assets.Content.Load<Effect>("DebugDraw");
       TransformParameter = DebugDrawEffect.Parameters["Transform"];
     }

@@ -17,8 +17,8 @@ namespace Mist
 		public IntVec2 ReadWorldPosition(NetIncomingMessage msg)
 		{
 			var innerIndex = (int)msg.ReadUInt32(PixelChunk.BitsPerIndex);
-			var x = this.ChunkIndex.X * 128 + innerIndex % 128;
-			var y = this.ChunkIndex.Y * 128 + innerIndex / 128;
+			var x = this.ChunkIndex.X * PixelChunk.Size + innerIndex % PixelChunk.Size;
+			var y = this.ChunkIndex.Y * PixelChunk.Size + innerIndex / PixelChunk.Size;
 			return new IntVec2(x, y);
 		}
 	}
