@@ -127,11 +127,10 @@ namespace Mist
       // value the property has when the tween begins.
       if (CurrentTime == 0)
         InitialValue = Getter();
-      PropertyType nowInitial = InitialValue;
       // The first frame applies t=0, and time is added only after the value is set.
       float rawT = CurrentTime / TotalTime;
       float easedT = EaseFunction(rawT);
-      Setter(Lerp(nowInitial, TargetValue, easedT));
+      Setter(Lerp(InitialValue, TargetValue, easedT));
       CurrentTime += frameTime;
       if(CurrentTime >= TotalTime)
       {

@@ -115,9 +115,8 @@ namespace Mist
 
 		private void CreateSprayPixel(PixelGrid grid, IntVec2 pos, Vector2 normalizedDirection, IHandle<CloneableResource<Pixel>> element)
 		{
-			var pixelType = element;
 			// DoNotOverwrite leaves occupied cells untouched and returns null, which skips them.
-			var newPixel = grid.AttemptCreatePixelAtPosition(pixelType, pos, PixelCreateMode.DoNotOverwrite);
+			var newPixel = grid.AttemptCreatePixelAtPosition(element, pos, PixelCreateMode.DoNotOverwrite);
 			if (newPixel != null)
 			{
 				newPixel.Team = Health.GetTeam(Doodad);

@@ -33,9 +33,8 @@ namespace Mist
     public override void Initialize()
     {
       base.Initialize();
-      var transform = Owner.Get<Transform2D>();
       // This is cached once; Aabb and DebugDraw assume Initialize has already run.
-      Transform = transform;
+      Transform = Owner.Get<Transform2D>();
     }
     
     public override void DebugDraw()

@@ -35,8 +35,7 @@ namespace Mist
     public override void Initialize()
     {
       base.Initialize();
-      var transform = Owner.Get<Transform2D>();
-      Transform = transform;
+      Transform = Owner.Get<Transform2D>();
     }
 
     public override void DebugDraw()

@@ -28,8 +28,8 @@ namespace Mist
         /// <param name="y2">Point 2 y-coordinate.</param>
         public static IEnumerable<IntVec2> WalkPoints(int x1, int y1, int x2, int y2)
         {   int
-                dx = (int)(x2 - x1),
-                dy = (int)(y2 - y1);
+                dx = x2 - x1,
+                dy = y2 - y1;
 
             int
                 ix1 = Math.Sign(dx),

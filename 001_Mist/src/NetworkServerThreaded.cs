@@ -511,7 +511,7 @@ namespace Mist
                 if ((doodad.Ownership != NetworkCreationType.LocallyOwned && doodad.Ownership != NetworkCreationType.LocallyOwnedPlayer) ||
                     doodad.LocalOwnerClient != player.LocalOwnerClient)
                 {
-                    if (doodad.IsWithinRange(space, pos, (float)radius))
+                    if (doodad.IsWithinRange(space, pos, radius))
                     {
                         closeDoodads.Add(doodad);
                     }
@@ -527,7 +527,7 @@ namespace Mist
 
             foreach (var client in this.Clients)
             {
-                if (client != except && client.IsWithinRange(space, position, (float)radius))
+                if (client != except && client.IsWithinRange(space, position, radius))
                 {
                     clients.Add(client);
                 }

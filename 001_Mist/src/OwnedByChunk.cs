@@ -29,15 +29,13 @@ namespace Mist
         /// </summary>
         void OnSpacePostUpdate(SpaceUpdateEvent e)
         {
-            bool notActive = false;
             PixelGrid grid = Space.Get<PixelGrid>();
             PixelBody body = Owner.Get<PixelBody>();
             Transform2D transform = Owner.Get<Transform2D>();
             SoundEmitter2D emitter = Owner.Get<SoundEmitter2D>();
             // Checks the center and the midpoints of the four edges of Dimensions; the corners are
             // not checked.
-            if (notActive ||
-                IsChunkUnloaded(grid, transform.WorldPosition) ||
+            if (IsChunkUnloaded(grid, transform.WorldPosition) ||
                 IsChunkUnloaded(grid, transform.WorldPosition - new Vector2(Dimensions.X / 2, 0)) ||
                 IsChunkUnloaded(grid, transform.WorldPosition - new Vector2(-Dimensions.X / 2, 0)) ||
                 IsChunkUnloaded(grid, transform.WorldPosition - new Vector2(0, Dimensions.Y / 2)) ||
