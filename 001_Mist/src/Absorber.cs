@@ -418,7 +418,7 @@ namespace Mist
     /// <param name="threadContext">The thread context.</param>
     private static void UpdateAborbSourceWorker(object threadContext)
     {
-      var iterate = (AbsorbSourceContext)threadContext;
+      var sourceContext = (AbsorbSourceContext)threadContext;
 
       // Get initialized.
       var traversed = new HashSet<IntVec2>();
@@ -427,11 +427,11 @@ namespace Mist
       // absorber.
       var info =
         new AbsorberGraphInfo
-        { Absorber = iterate.Source,
-          WorldPosition = iterate.Source.Pixel.Location.WorldPosition,
+        { Absorber = sourceContext.Source,
+          WorldPosition = sourceContext.Source.Pixel.Location.WorldPosition,
           Distance = 0,
-          MaxDistance = iterate.Source.DistributionDistance,
-          DistribtuionScale = iterate.Source.DistributionScale };
+          MaxDistance = sourceContext.Source.DistributionDistance,
+          DistribtuionScale = sourceContext.Source.DistributionScale };
 
       toCheck.Push(info);
 
@@ -473,7 +473,7 @@ namespace Mist
           var changed = absorber.Update(true);
           absorber.Pixel.SoundEventOccurred(absorber.Sound);
 
-          iterate.CheckedMainThreadActions.Add(
+          sourceContext.CheckedMainThreadActions.Add(
             () =>
             {
               if (!ObjectLife.IsAlive(absorber))
@@ -486,7 +486,7 @@ namespace Mist
 
           if (changed != null)
           {
-            iterate.CheckedMainThreadActions.AddRange(changed);
+            sourceContext.CheckedMainThreadActions.AddRange(changed);
           }
         }
 
@@ -495,12 +495,12 @@ namespace Mist
           return;
 
         // Step 2: Find other things that use this absorber.
-        var startingPoint = iterate.Rand.NextInt32();
+        var startingPoint = sourceContext.Rand.NextInt32();
         for (var i = 0; i < offsets.Length; i++)
         {
           // For example, a start value of 6 visits the directions in the order 2, 3, 0, 1.
           var dir = (startingPoint + i) % offsets.Length;
-          AttemptVisitAbsorber(iterate.Rand, ref check, traversed, toCheck, ref offsets[dir]);
+          AttemptVisitAbsorber(sourceContext.Rand, ref check, traversed, toCheck, ref offsets[dir]);
         }
       }
     }

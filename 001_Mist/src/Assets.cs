@@ -169,14 +169,14 @@ namespace Mist
 
         public IEnumerable<ResourceIdentifier> EnumerateResourcesOfType(Type type)
         {
-            foreach (ResourceIdentifier resourceType in AllAssets.Values)
+            foreach (ResourceIdentifier identifier in AllAssets.Values)
             {
-                Type dataType = resourceType.ResourceType.ActualType;
+                Type dataType = identifier.ResourceType.ActualType;
                 Type handleType = dataType.GetInterfaceHandleType();
                 // A resource matches when the requested type fits either its handle interface or
                 // its concrete data type.
                 if (type.IsAssignableFrom(handleType) || type.IsAssignableFrom(dataType))
-                    yield return resourceType;
+                    yield return identifier;
             }
         }
 
@@ -763,8 +763,7 @@ namespace Mist
             // The same converter is registered for the interface and for the concrete handle type,
             // so both serialize identically.
             Factory.AddPrimitiveTypeInterface(interfacePrimitive, typeof(StandardHandle<T>));
-            Type t = typeof(T);
-            ResourceInterfaces.Add(t);
+            ResourceInterfaces.Add(typeof(T));
         }
 
         public void AddResourceType<T>(String extension, String friendlyName, ResourceLoadFn load, ReloadFn reload, bool isClonable)

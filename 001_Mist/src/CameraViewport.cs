@@ -233,7 +233,7 @@ namespace Mist
         return;
 
       // Start from the current viewport area
-      Viewport oldViewport = LetterboxedRenderArea;
+      Viewport renderArea = LetterboxedRenderArea;
 
       Rectangle windowClientArea = TargetWindowInternal.TargetRectangle;
       WindowArea = new Viewport(windowClientArea);
@@ -282,11 +282,11 @@ namespace Mist
         int width = (int)Size.X;
         int height = (int)Size.Y;
 
-        oldViewport.Width = width;
-        oldViewport.Height = height;
-        oldViewport.X = x + letterboxX;
-        oldViewport.Y = y + letterboxY;
-        LetterboxedRenderArea = oldViewport;
+        renderArea.Width = width;
+        renderArea.Height = height;
+        renderArea.X = x + letterboxX;
+        renderArea.Y = y + letterboxY;
+        LetterboxedRenderArea = renderArea;
       }
       else
       {
@@ -297,17 +297,17 @@ namespace Mist
         int width = (int)(windowClientArea.Width * Size.X);
         int height = (int)(windowClientArea.Height * Size.Y);
 
-        oldViewport.Width = width;
-        oldViewport.Height = height;
-        oldViewport.X = x + letterboxX;
-        oldViewport.Y = y + letterboxY;
-        LetterboxedRenderArea = oldViewport;
+        renderArea.Width = width;
+        renderArea.Height = height;
+        renderArea.X = x + letterboxX;
+        renderArea.Y = y + letterboxY;
+        LetterboxedRenderArea = renderArea;
       }
 
       // Trigger the Size Change Event
       SendEvent(this, Events.ViewportSizeChanged, new ViewportEvent()
       {
-        PixelSize = new IntVec2(oldViewport.Width, oldViewport.Height),
+        PixelSize = new IntVec2(renderArea.Width, renderArea.Height),
         Viewport = this,
       });
     }

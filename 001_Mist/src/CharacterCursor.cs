@@ -84,14 +84,14 @@ namespace Mist
 
                     Transform2D snapCursorTransform = active.SnapCursor.Get<Transform2D>();
                     IntVec2 dimensions = active.PixelDimensions;
-                    Vector2 pixelSize = new Vector2((float)Math.Floor(worldPos.X / grid.Scale), (float)Math.Floor(worldPos.Y / grid.Scale));
+                    Vector2 snappedPosition = new Vector2((float)Math.Floor(worldPos.X / grid.Scale), (float)Math.Floor(worldPos.Y / grid.Scale));
                     // Snaps to blocks the size of the brush, then offsets by half the brush; with
                     // a width of 3 and pixel 7, floor(7/3) = 2, then 2 * 3 + 1 = 7.
-                    pixelSize = new Vector2((float)Math.Floor(pixelSize.X / dimensions.X), (float)Math.Floor(pixelSize.Y / dimensions.Y));
-                    pixelSize *= dimensions.ToVector2();
-                    pixelSize += (dimensions / 2).ToVector2();
-                    pixelSize *= grid.Scale;
-                    snapCursorTransform.WorldPosition = pixelSize;
+                    snappedPosition = new Vector2((float)Math.Floor(snappedPosition.X / dimensions.X), (float)Math.Floor(snappedPosition.Y / dimensions.Y));
+                    snappedPosition *= dimensions.ToVector2();
+                    snappedPosition += (dimensions / 2).ToVector2();
+                    snappedPosition *= grid.Scale;
+                    snapCursorTransform.WorldPosition = snappedPosition;
                 }
                 else
                 {

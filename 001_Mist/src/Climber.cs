@@ -17,9 +17,9 @@ namespace Mist
 			{
 				// The count is accepted if it was set this frame or the frame before, so a
 				// one-frame delay in updating it does not drop climbing.
-				var recent = LastFrameId == Space.Frame;
-				var forward = LastFrameId == Space.Frame - 1;
-				var timely = recent || forward;
+				var thisFrame = LastFrameId == Space.Frame;
+				var lastFrame = LastFrameId == Space.Frame - 1;
+				var timely = thisFrame || lastFrame;
 				
 				// Strictly greater: with the default threshold of 30, a count of exactly 30 still
 				// cannot climb.

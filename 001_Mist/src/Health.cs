@@ -240,11 +240,11 @@ namespace Mist
         return; // don't activate this one -- it would cancel itself out
 
       // create the doodad effect
-      var doodad = statusEffect.Value.AttachArchetype;
+      var attachArchetype = statusEffect.Value.AttachArchetype;
       if (statusEffect.Value.AttachArchetype != null)
       {
         // The visual effect doodad is a child, so it is removed along with its owner.
-        state.DoodadEffect = Doodad.CreateAsChild(doodad);
+        state.DoodadEffect = Doodad.CreateAsChild(attachArchetype);
       }
       else
       {
@@ -317,7 +317,7 @@ namespace Mist
         if (IsDead && info.Options != HealthOptions.AllowRevival)
           return false;
 
-      bool something = false;
+      bool affected = false;
       var statusEffectRes = info.StatusEffect.Value;
 
       // apply status effect if applicable
@@ -348,7 +348,7 @@ namespace Mist
                 ActivateStatusEffect(info.StatusEffect);
             }
           }
-          something = true;
+          affected = true;
         }
       }
 
@@ -378,7 +378,7 @@ namespace Mist
           body.LinearVelocity += knockback;
 
 
-        something = true;
+        affected = true;
 
         // sound
         var sound = info.StatusEffect.Value.Sound;
@@ -401,7 +401,7 @@ namespace Mist
         Value += info.Amount;
       }
 
-      return something;
+      return affected;
     }
 
       public override void Serialize(SerialStream serializer)

@@ -197,14 +197,14 @@ namespace Mist
             if (e.Key == Keys.Escape)
                 return;
 
-            bool playingSound = true;
+            bool spawnShape = true;
 
             // A mapped key runs its action and still plays a sound, but spawns no pixel shape.
             if (this.KeyToAction.ContainsKey(e.Key))
             {
                 var action = this.KeyToAction[e.Key];
                 action.Run(action);
-                playingSound = false;
+                spawnShape = false;
             }
 
             // Each held modifier adds 254 so the same key picks a different sound and pixel type;
@@ -222,7 +222,7 @@ namespace Mist
             var soundResource = this.Sounds[key % this.Sounds.Count]; 
             this.Space.Get<SoundSpace>().PlayNon3D(soundResource);
 
-            if (playingSound)
+            if (spawnShape)
             {
                 var pixelType = PixelTypes[key % PixelTypes.Count];
                 this.SpawnPixelShape(pixelType);

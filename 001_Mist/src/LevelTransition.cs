@@ -96,11 +96,11 @@ namespace Mist
 
                 Sprite playerSprite = Space.FindDoodadByName("Player").Get<Sprite>();
                 Sprite blackSprite = Space.FindDoodadByName("Black").Get<Sprite>();
-                Doodad t1 = Space.FindDoodadByName("Text");
-                Doodad t2 = Space.FindDoodadByName("Dialog");
-                TextArea text = t1.Get<TextArea>();
-                TextArea dialogText = t2.Get<TextArea>();
-                Transform2D tx = t1.Get<Transform2D>();
+                Doodad textDoodad = Space.FindDoodadByName("Text");
+                Doodad dialogDoodad = Space.FindDoodadByName("Dialog");
+                TextArea text = textDoodad.Get<TextArea>();
+                TextArea dialogText = dialogDoodad.Get<TextArea>();
+                Transform2D tx = textDoodad.Get<Transform2D>();
 
                 // Times scale with dialog length; with the defaults a 100-character text types out
                 // in 3 seconds and is held for 8.
@@ -155,12 +155,12 @@ namespace Mist
                 blackFade.Add(new ActionCall(() =>
                 {
                     Space.SendEvent(this, LevelTransition.Events.FullyBlack, new EmptyEvent());
-                    var loadDone = CallUserAction();
+                    var loadedSpace = CallUserAction();
                     // Without a returned space, waitForChunks has no space and completes on its
                     // first run.
-                    if (loadDone != null)
+                    if (loadedSpace != null)
                     {
-                        waitForChunks.Space = loadDone;
+                        waitForChunks.Space = loadedSpace;
                     }
                 }));
 

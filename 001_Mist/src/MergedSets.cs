@@ -11,11 +11,11 @@ namespace Mist
         {
             List<T> removed = new List<T>();
 
-            foreach (var oldDoodad in oldValues)
+            foreach (var value in oldValues)
             {
-                if (!newValues.Contains(oldDoodad))
+                if (!newValues.Contains(value))
                 {
-                    removed.Add(oldDoodad);
+                    removed.Add(value);
                 }
             }
 
@@ -26,11 +26,11 @@ namespace Mist
         {
             List<T> added = new List<T>();
 
-            foreach (var oldDoodad in newValues)
+            foreach (var value in newValues)
             {
-                if (!oldValues.Contains(oldDoodad))
+                if (!oldValues.Contains(value))
                 {
-                    added.Add(oldDoodad);
+                    added.Add(value);
                 }
             }
 

@@ -310,19 +310,19 @@ namespace Mist
 
       Sprites                      = new SpriteBatch(GraphicsDevice);
       
-      Stream menuSettingStream;
+      Stream engineSettingsStream;
       if (IsEditor == true)
-        menuSettingStream = Assets.RawOpen(AssetDirectories.CoreLibraryDirectory, "Editor.engine", FileMode.Open, FileAccess.Read, FileShare.Read, false, false);
+        engineSettingsStream = Assets.RawOpen(AssetDirectories.CoreLibraryDirectory, "Editor.engine", FileMode.Open, FileAccess.Read, FileShare.Read, false, false);
       else
-        menuSettingStream = Assets.RawOpen(AssetDirectories.CoreLibraryDirectory, "Default.engine", FileMode.Open, FileAccess.Read, FileShare.Read, false, false);
+        engineSettingsStream = Assets.RawOpen(AssetDirectories.CoreLibraryDirectory, "Default.engine", FileMode.Open, FileAccess.Read, FileShare.Read, false, false);
 
       var context = new EngineContext();
       context.Owner = this;
-      StreamReader reader = new StreamReader(menuSettingStream);
+      StreamReader reader = new StreamReader(engineSettingsStream);
       // The engine file is read from the core library folder; the editor loads Editor.engine, the
       // game Default.engine.
       Engine = SerialStream.Deserialize<Engine>(reader, null, context);
-      menuSettingStream.Close();
+      engineSettingsStream.Close();
 
       DefaultFont = Content.Load<SpriteFont>("Default");
     }
@@ -352,9 +352,9 @@ namespace Mist
         // Faster updating for the game while editing (we don't want the game to update too slow while we're in an intense area in the editor)
         while (Engine.IsRunning && IsTestingGame == false)
         {
-          var biggerGame = new GameTime(TimeSpan.FromSeconds(1.0 / 60.0f), TimeSpan.FromSeconds(1.0 / 60.0f), false);
-          MainUpdate(biggerGame);
-          MainDraw(biggerGame);
+          var fixedStepTime = new GameTime(TimeSpan.FromSeconds(1.0 / 60.0f), TimeSpan.FromSeconds(1.0 / 60.0f), false);
+          MainUpdate(fixedStepTime);
+          MainDraw(fixedStepTime);
         }
       }
       else
@@ -509,16 +509,16 @@ namespace Mist
               color = Color.Pink;
 
             var textSize = DefaultFont.MeasureString(text);
-            var xOffset = GraphicsDevice.PresentationParameters.BackBufferWidth;
-            var yOffset = GraphicsDevice.PresentationParameters.BackBufferHeight;
+            var backBufferWidth = GraphicsDevice.PresentationParameters.BackBufferWidth;
+            var backBufferHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
             // Match our world viewport
-            GraphicsDevice.Viewport = new Viewport(0, 0, xOffset, yOffset);
+            GraphicsDevice.Viewport = new Viewport(0, 0, backBufferWidth, backBufferHeight);
 
             Sprites.Begin();
 
             // Lines are stacked up from the bottom, so the last line sits one line height above
             // the bottom edge.
-            var position = new Vector2(xOffset / 2 - textSize.X / 2.0f, (float)(yOffset - DefaultFont.LineSpacing * (BadStateLines.Count - i)));
+            var position = new Vector2(backBufferWidth / 2 - textSize.X / 2.0f, (float)(backBufferHeight - DefaultFont.LineSpacing * (BadStateLines.Count - i)));
 
             // Nine black copies offset by one pixel form an outline so the text reads on any
             // background.

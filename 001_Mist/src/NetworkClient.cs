@@ -160,10 +160,10 @@ namespace Mist
 
 		public void ClearRequests()
 		{
-			foreach (var network in this.RequestedChunks.Values)
+			foreach (var requestedChunk in this.RequestedChunks.Values)
 			{
-				network.ChunkData = null;
-				network.Event.Set();
+				requestedChunk.ChunkData = null;
+				requestedChunk.Event.Set();
 			}
 			this.RequestedChunks.Clear();
 		}
@@ -463,7 +463,7 @@ namespace Mist
 					{
 						var spaceName = this.StringPool.ReadString(msg);
 						var doodadName = this.StringPool.ReadString(msg);
-						var magicNumber = msg.ReadInt32();
+						var guid = msg.ReadInt32();
 
 						var space = this.GetSpace(spaceName);
 						if (space != null && space.IsAlive)
@@ -474,7 +474,7 @@ namespace Mist
 							{
 								var handle = assets.LoadRequiredResource<CloneableResource<Doodad>>(doodadName);
 								var proxyDoodad = space.Create(handle);
-								this.ProxyDoodads[magicNumber] = proxyDoodad;
+								this.ProxyDoodads[guid] = proxyDoodad;
 							}
 							catch (Exception e)
 							{
@@ -489,30 +489,30 @@ namespace Mist
 
 				case NetworkMessageType.DestroyDoodad:
 					{
-						var magicNumber = msg.ReadInt32();
+						var guid = msg.ReadInt32();
 
 						Doodad proxyDoodad;
-						if (this.ProxyDoodads.TryGetValue(magicNumber, out proxyDoodad))
+						if (this.ProxyDoodads.TryGetValue(guid, out proxyDoodad))
 						{
-							this.ProxyDoodads.Remove(magicNumber);
+							this.ProxyDoodads.Remove(guid);
 
 							if (proxyDoodad.IsAlive)
 								proxyDoodad.Destroy();
 						}
 						else
-							DebugEx.DoNotify("Network Client", "Warning (DestroyDoodad): Could not find the doodad '" + magicNumber + "' to destroy", NotifyMode.ShowToDevelopers);
+							DebugEx.DoNotify("Network Client", "Warning (DestroyDoodad): Could not find the doodad '" + guid + "' to destroy", NotifyMode.ShowToDevelopers);
 
 						break;
 					}
 
 				case NetworkMessageType.SyncProperty:
 					{
-						var magicNumber = msg.ReadInt32();
+						var guid = msg.ReadInt32();
 						var componentName = this.StringPool.ReadString(msg);
 						var propertyName = this.StringPool.ReadString(msg);
 
 						Doodad proxyDoodad;
-						if (this.ProxyDoodads.TryGetValue(magicNumber, out proxyDoodad))
+						if (this.ProxyDoodads.TryGetValue(guid, out proxyDoodad))
 						{
 							var componentType = Factory.GetTypeFromAlias(componentName);
 							if (componentType != null)
@@ -540,20 +540,20 @@ namespace Mist
 										}
 										catch (Exception e)
 										{
-											DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + magicNumber + "' error with syncing property '" + componentName + "." + propertyName + "' - " + e.Message, NotifyMode.ShowToDevelopers);
+											DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + guid + "' error with syncing property '" + componentName + "." + propertyName + "' - " + e.Message, NotifyMode.ShowToDevelopers);
 										}
 									}
 									else
-										DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + magicNumber + "' could not find property to sync '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
+										DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + guid + "' could not find property to sync '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
 								}
 								else
-									DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + magicNumber + "' could not find component instance to sync '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
+									DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + guid + "' could not find component instance to sync '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
 							}
 							else
-								DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + magicNumber + "' could not find component type to sync '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
+								DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Doodad '" + guid + "' could not find component type to sync '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
 						}
 						else
-							DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Could not find the doodad '" + magicNumber + "' to sync property '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
+							DebugEx.DoNotify("Network Client", "Warning (SyncProperty): Could not find the doodad '" + guid + "' to sync property '" + componentName + "." + propertyName + "'", NotifyMode.ShowToDevelopers);
 
 						break;
 					}
@@ -722,19 +722,19 @@ namespace Mist
 			if (this.RequestedChunks.ContainsKey(name) == true)
 				return this.RequestedChunks[name];
 
-			var networkServerLogic = new NetworkRequestedChunk();
-			networkServerLogic.SpaceContentName = data.SpaceContentName;
-			networkServerLogic.ChunkNameEnding = data.FileNameEnding;
-			networkServerLogic.ChunkIndex = data.Context.Index;
+			var requestedChunk = new NetworkRequestedChunk();
+			requestedChunk.SpaceContentName = data.SpaceContentName;
+			requestedChunk.ChunkNameEnding = data.FileNameEnding;
+			requestedChunk.ChunkIndex = data.Context.Index;
 
 			var msg = this.Peer.CreateMessage();
 			msg.Write((byte)NetworkMessageType.RequestChunk);
-			msg.WriteNetworkChunk(this.StringPool, networkServerLogic.SpaceContentName, networkServerLogic.ChunkIndex);
+			msg.WriteNetworkChunk(this.StringPool, requestedChunk.SpaceContentName, requestedChunk.ChunkIndex);
 			// It's important we use ReliableOrdered for RequestChunk, so we process the events in order
 			this.SendSafeMessage(msg, Peer.Connections, NetDeliveryMethod.ReliableOrdered, 0);
 
-			this.RequestedChunks.Add(name, networkServerLogic);
-			return networkServerLogic;
+			this.RequestedChunks.Add(name, requestedChunk);
+			return requestedChunk;
 		}
 
 		public void CreateRemotePixel(Pixel pixel, Vector2 velocity)

@@ -12,8 +12,8 @@ namespace Mist
       if (obj == null)
         return false;
 
-      var destructed = obj as ILifespan;
-      return destructed == null || destructed.IsAlive;
+      var lifespan = obj as ILifespan;
+      return lifespan == null || lifespan.IsAlive;
     }
 
     public static bool IsAlive(ILifespan lifespan)

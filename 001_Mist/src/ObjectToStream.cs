@@ -118,8 +118,8 @@ namespace Mist
             if (!SerializedObjects.ContainsKey(currentValue))
             {
                 // Non-primitives have a type def and a serialization routine
-                var serializableText = Factory.GetSerializerForObject(currentValue);
-                if (serializableText != null)
+                var serializableObject = Factory.GetSerializerForObject(currentValue);
+                if (serializableObject != null)
                 {
                     ++UniqueIDCounter;
                     // The id is recorded before members are written, so cycles back to this object
@@ -134,9 +134,9 @@ namespace Mist
                     States.Push(SerialState.None);
                     
                     // Custom Serializer Method
-                    serializableText.Serialize(this);
+                    serializableObject.Serialize(this);
                         
-                    AutoSerializeProperties(serializableText);
+                    AutoSerializeProperties(serializableObject);
                         
                     States.Pop();
 
