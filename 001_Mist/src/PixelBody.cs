@@ -299,9 +299,8 @@ namespace Mist
     public void SnapToPixels()
     {
       var transform = Transform;
-      var worldToLocal = transform.ToWorld;
-      Matrix.Invert(worldToLocal);
-      var startCenter = Vector2.Transform(CollisionOffset, worldToLocal);
+      var toWorld = transform.ToWorld;
+      var startCenter = Vector2.Transform(CollisionOffset, toWorld);
 
       var iPosition = Grid.RealToPixelWorldPosition(startCenter);
       var round = Grid.PixelToRealWorldPosition(iPosition) - startCenter;
