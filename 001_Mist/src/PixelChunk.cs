@@ -467,30 +467,14 @@ namespace Mist
           }
         }
 
-        if (oldSoundRamp != null && newSoundRamp == null)
+        if (oldSoundRamp != null)
         {
-          // Just one ramp available
-          var amount = ((float)soundInfo.Count - oldSoundRamp.MinimumPixels) / (oldSoundRamp.MaximumPixels - oldSoundRamp.MinimumPixels);
-          amount = MathHelper.Clamp(amount, 0, 1);
-
-          oldSoundInstance.Pitch = oldSoundRamp.PitchAtMinimum + (oldSoundRamp.PitchAtMaximum - oldSoundRamp.PitchAtMinimum) * amount;
-
-          var oldVolume = oldSoundRamp.Volume * amount;
-          oldSoundInstance.Volume = MathHelper.Lerp(oldSoundInstance.Volume, oldVolume, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
-        }
-        else if (oldSoundRamp != null && newSoundRamp != null)
-        {
-          // Two overlapping ramps: each plays according to its own range
-          var oldAmount = ((float)soundInfo.Count - oldSoundRamp.MinimumPixels) / (oldSoundRamp.MaximumPixels - oldSoundRamp.MinimumPixels);
-          oldAmount = MathHelper.Clamp(oldAmount, 0, 1);
-          var newAmount = ((float)soundInfo.Count - newSoundRamp.MinimumPixels) / (newSoundRamp.MaximumPixels - newSoundRamp.MinimumPixels);
-          newAmount = MathHelper.Clamp(newAmount, 0, 1);
-
-          oldSoundInstance.Pitch = oldSoundRamp.PitchAtMinimum + (oldSoundRamp.PitchAtMaximum - oldSoundRamp.PitchAtMinimum) * oldAmount;
-          newSoundInstance.Pitch = newSoundRamp.PitchAtMinimum + (newSoundRamp.PitchAtMaximum - newSoundRamp.PitchAtMinimum) * newAmount;
-
-          oldSoundInstance.Volume = MathHelper.Lerp(oldSoundInstance.Volume, oldSoundRamp.Volume * oldAmount, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
-          newSoundInstance.Volume = MathHelper.Lerp(newSoundInstance.Volume, newSoundRamp.Volume * newAmount, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
+          // One ramp, or two overlapping ones: each plays according to its own range
+          ApplySoundRamp(oldSoundInstance, oldSoundRamp, soundInfo.Count, behavior, grid);
+          if (newSoundRamp != null)
+          {
+            ApplySoundRamp(newSoundInstance, newSoundRamp, soundInfo.Count, behavior, grid);
+          }
         }
 
         // The counters are cleared after each cycle because UpdateSounds rebuilds them from
@@ -498,6 +482,20 @@ namespace Mist
         soundInfo.WorldPositionSum = Vector2.Zero;
         soundInfo.Count = 0;
       }
+    }
+
+    /// <summary>
+    /// Sets the instance's pitch and volume from where the pixel count falls in the ramp's range.
+    /// </summary>
+    static void ApplySoundRamp(SoundInstance instance, PixelSoundRamp ramp, int count, PixelMeta behavior, PixelGrid grid)
+    {
+      var amount = ((float)count - ramp.MinimumPixels) / (ramp.MaximumPixels - ramp.MinimumPixels);
+      amount = MathHelper.Clamp(amount, 0, 1);
+
+      instance.Pitch = ramp.PitchAtMinimum + (ramp.PitchAtMaximum - ramp.PitchAtMinimum) * amount;
+
+      var volume = ramp.Volume * amount;
+      instance.Volume = MathHelper.Lerp(instance.Volume, volume, behavior.SoundVolumeSmoothing) * grid.ContinuousSoundVolume;
     }
 
     internal void SetPixelOnChunkUsingLocationThreaded(Pixel pixel)
