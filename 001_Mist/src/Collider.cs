@@ -21,6 +21,14 @@ namespace Mist
     /// </summary>
     public HashSet<Collider> Contacts = new HashSet<Collider>();
 
+    /// <summary>
+    /// The world position of Offset, where Physics centres the shape.
+    /// </summary>
+    public Vector2 WorldCenter
+    {
+      get { return Vector2.Transform(Offset, Doodad.Get<Transform2D>().ToWorld); }
+    }
+
     public static class Events
     {
       public static readonly Event<CollisionEvent> CollisionStarted = new Event<CollisionEvent>();

@@ -206,8 +206,8 @@ namespace Mist
     /// </summary>
     public static bool Collide(BoxCollider a, BoxCollider b)
     {
-      Vector2 position1 = Vector2.Transform(a.Offset, a.Doodad.Get<Transform2D>().ToWorld);
-      Vector2 position2 = Vector2.Transform(b.Offset, b.Doodad.Get<Transform2D>().ToWorld);
+      Vector2 position1 = a.WorldCenter;
+      Vector2 position2 = b.WorldCenter;
 
       Vector2 radius1 = a.Dimensions / 2.0f;
       Vector2 radius2 = b.Dimensions / 2.0f;
@@ -240,8 +240,8 @@ namespace Mist
 
     public static bool Collide(CircleCollider a, CircleCollider b)
     {
-      Vector2 position1 = Vector2.Transform(a.Offset, a.Doodad.Get<Transform2D>().ToWorld);
-      Vector2 position2 = Vector2.Transform(b.Offset, b.Doodad.Get<Transform2D>().ToWorld);
+      Vector2 position1 = a.WorldCenter;
+      Vector2 position2 = b.WorldCenter;
 
       float radiusSum = a.Radius + b.Radius;
       // Squared distance avoids a square root. Radii 1 and 2 with centers 3 apart give 9 <= 9, so
@@ -252,8 +252,8 @@ namespace Mist
 
     public static bool Collide(BoxCollider box, CircleCollider circle)
     {
-      Vector2 circlePosition = Vector2.Transform(circle.Offset, circle.Doodad.Get<Transform2D>().ToWorld);
-      Vector2 boxPosition = Vector2.Transform(box.Offset, box.Doodad.Get<Transform2D>().ToWorld);
+      Vector2 circlePosition = circle.WorldCenter;
+      Vector2 boxPosition = box.WorldCenter;
 
       //find dis from circle's center to the rectangles center
       Vector2 circleDistance;
