@@ -877,27 +877,34 @@ namespace Mist
 					
 					System.Action job = () =>
 					{
-						if ( client != null )
+						// A failed upload or save still ends the unload, so Destroy does not wait
+						// on it forever and the index leaves the unload queue.
+						try
 						{
-							client.UploadChunk( spaceContentName, chunk.Index, chunk.SaveToString(), serverShouldSaveChunks, true );
-						}
+							if ( client != null )
+							{
+								client.UploadChunk( spaceContentName, chunk.Index, chunk.SaveToString(), serverShouldSaveChunks, true );
+							}
 
-						// In the editor, generated levels are not saved. In Game mode every chunk
-						// is written, an empty one too; elsewhere an empty chunk deletes its file.
-						if ( !( runMode == ActivityMode.Editor && isLevelGenerated ) )
-						{
-							if ( runMode == ActivityMode.Game || chunk.CheckHasPixels() )
-								assets.SaveStreamed( library, name, chunk, space, null, runMode );
-							else
-								assets.DeleteStreamed( library, name, space, runMode );
+							// In the editor, generated levels are not saved. In Game mode every chunk
+							// is written, an empty one too; elsewhere an empty chunk deletes its file.
+							if ( !( runMode == ActivityMode.Editor && isLevelGenerated ) )
+							{
+								if ( runMode == ActivityMode.Game || chunk.CheckHasPixels() )
+									assets.SaveStreamed( library, name, chunk, space, null, runMode );
+								else
+									assets.DeleteStreamed( library, name, space, runMode );
+							}
 						}
-
-						if ( chunk.UnloadCountdownEvent != null )
-							chunk.UnloadCountdownEvent.Signal();
-						
-						if( space.IsAlive )
+						finally
 						{
-							space.SendThreadedEvent( Engine.ThreadedEvents, this, Events.ChunkUnloaded, new PixelChunkLoadedEvent { ChunkIndex = chunk.Index } );
+							if ( chunk.UnloadCountdownEvent != null )
+								chunk.UnloadCountdownEvent.Signal();
+							
+							if( space.IsAlive )
+							{
+								space.SendThreadedEvent( Engine.ThreadedEvents, this, Events.ChunkUnloaded, new PixelChunkLoadedEvent { ChunkIndex = chunk.Index } );
+							}
 						}
 					};
 
