@@ -191,6 +191,19 @@ namespace Mist.Tests
       camera.WorldPosition = Vector2.Zero;
       Game.WaitForChunks(Grid, 9);
       Assert.Equal("Gold", At(3, 3).Archetype.Value.Identifier.FriendlyName);
+
+      // A chunk asked for while its unload is still saving is read once the save is done, and a
+      // grain falling into it meanwhile waits at its edge.
+      var grain = Put("Sand", 3, PixelChunk.Size, 3, PixelChunk.Size);
+      camera.WorldPosition = new Vector2(10000, 0);
+      Grid.QueueUnloadInMemoryChunk(Grid.InMemoryChunks[new IntVec2(0, 0)]);
+      PixelChunk back = null;
+      Grid.SafeQueueLoadInMemoryChunk(new IntVec2(0, 0), chunk => back = chunk);
+      Assert.DoesNotContain(new IntVec2(0, 0), Grid.QueuedToLoadChunkIndices);
+      Assert.Null(Grid.AttemptMovePixelOrGetCollidingPixel(grain, new IntVec2(3, PixelChunk.Size - 1)));
+      Assert.Equal(new IntVec2(3, PixelChunk.Size), grain.Location.WorldPosition);
+      Assert.True(Game.Until(() => back != null), "chunk not back");
+      Assert.Same(PixelAssets.Get("Gold"), back.PixelArray2D[3 * PixelChunk.Size + 3].Archetype);
       Assert.Empty(Directory.GetFiles(Grid.Space.Archetype.Value.Identifier.File.DirectoryName, "Sandbox.space*.pixelChunk"));
     }
 

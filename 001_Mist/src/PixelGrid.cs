@@ -224,6 +224,10 @@ namespace Mist
 		private void OnChunkUnloaded( PixelChunkLoadedEvent e )
 		{
 			QueuedToUnloadChunkIndices.Remove( e.ChunkIndex );
+
+			List<Action<PixelChunk>> callbacks;
+			if ( ChunkLoadedCallbacks.TryGetValue( e.ChunkIndex, out callbacks ) && callbacks.Count != 0 )
+				QueueLoadInMemoryChunk( e.ChunkIndex );
 		}
 
 		private void OnChunkFailedToLoad( PixelChunkLoadedEvent e )
@@ -961,7 +965,9 @@ namespace Mist
 
 		private void QueueLoadInMemoryChunk( IntVec2 chunkIndex )
 		{
-			if ( QueuedToLoadChunkIndices.Contains( chunkIndex ) )
+			// A chunk still being saved by its unload is not read until that save is done; the
+			// next frame, or OnChunkUnloaded for a waiting callback, queues it then.
+			if ( QueuedToLoadChunkIndices.Contains( chunkIndex ) || QueuedToUnloadChunkIndices.Contains( chunkIndex ) )
 				return;
 
 			// LoadCount rises before queuing and falls after the job, but only when no exception
@@ -1252,10 +1258,12 @@ namespace Mist
 		private Pixel GetPixelAtOrCreatePosition( IntVec2 positionWorld, out PixelLocation location, out LocationResult result )
 		{
 			result = GetLocation( positionWorld, out location );
+			// A nearby index that is neither loaded nor queued (its load failed, or its unload is
+			// still saving) yields Exists with a null chunk, and is treated as not loaded yet.
+			if ( location.Chunk == null )
+				result = LocationResult.OutsideNearbyIndicesOrInQueuedLoadChunk;
 			if ( result == LocationResult.OutsideNearbyIndicesOrInQueuedLoadChunk )
 				return null;
-			// This reads location.Chunk unchecked. A nearby index that is neither loaded nor
-			// queued yields Exists with a null chunk.
 			return location.Chunk.PixelArray2D[ location.InnerIndex ];
 		}
 
