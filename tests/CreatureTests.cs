@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -109,6 +110,13 @@ namespace Mist.Tests
       while (sprite.Source != Loaded.Game_Animations_WolfWalk && rest < 200) { Game.Frames(1); ++rest; }
       Assert.InRange(run, 29, 32);
       Assert.InRange(rest, 59, 62);
+
+      // A full copy, as the editor pastes one or a respawn makes one, keeps the random mover's leash.
+      crab.Get<AiRandomMover>().TeatherLength = 50;
+      var stream = new MemoryStream();
+      SerialStream.Serialize((object)crab, stream);
+      var copy = SerialStream.Deserialize<Doodad>(new StreamReader(new MemoryStream(stream.ToArray())), null, new DoodadContext { Space = level, Parent = null, Doodads = level.Doodads });
+      Assert.Equal(50, copy.Get<AiRandomMover>().TeatherLength);
     }
 
     [Fact]

@@ -152,6 +152,7 @@ namespace Mist
 			serializer.Member("CardinalDirectionsOnly", ref CardinalDirectionsOnly, true);
 			serializer.Member("StuckMoveDistance", ref StuckMoveDistance, 0.1f);
 			serializer.Member("StuckFrames", ref StuckFrames, 4);
+			serializer.Member("TeatherLength", ref TeatherLength, 0f);
 		}
 
 		// Look up tables for direction generation
