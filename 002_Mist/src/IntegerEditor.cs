@@ -82,7 +82,8 @@ namespace Mist
 
             if (value != null)
             {
-                int val = Convert.ToInt32(value);
+                // The box holds an int, so a wider value is clamped to its range as the limits are.
+                int val = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, Convert.ToDecimal(value)));
                 // Writing only when the value differs avoids rewriting the box, for example while
                 // the user is typing.
                 if (Box.Value != val)
