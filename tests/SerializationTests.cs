@@ -20,6 +20,8 @@ namespace Mist.Tests
       // A backslash before a letter that names an escape comes back as written.
       meta.Name = "Game\\new";
       Assert.Equal("Game\\new", SerialStream.DeserializeString<LevelMeta>(SerialStream.SerializeString(meta, SerialFlags.None, null), null, null).Name);
+      // Unreadable text gives back the caller's default, as empty text does.
+      Assert.Same(meta, SerialStream.DeserializeString("LevelMeta{Name = [Cave", meta, null));
     }
   }
 }

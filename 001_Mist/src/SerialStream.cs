@@ -184,9 +184,9 @@ namespace Mist
         public static T Deserialize<T>(StreamReader input, T defaultValue = default(T), object context = null)
         {
             var tree = ToTreeOrNull(input);
-            // Unreadable input yields default(T), not the caller's defaultValue.
+            // Unreadable input yields the caller's defaultValue, as empty input does.
             if (tree == null)
-                return default(T);
+                return defaultValue;
             return Deserialize(tree, defaultValue, context);
         }
 
