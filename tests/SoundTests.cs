@@ -63,6 +63,12 @@ namespace Mist.Tests
 
         var wav = Assets.LoadRequiredResource<SoundEffectResource>("Bells\\Bell.wav");
         Assert.IsType<WaveSoundEffectResource>(wav.Value);
+        // The editor's Test action plays the effect at its base volume.
+        wav.Value.Test();
+        var testing = (SoundInstance)typeof(SoundEffectResource).GetField("TestingInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wav.Value);
+        Assert.Equal(SoundState.Playing, testing.State);
+        Assert.Equal(1, testing.Effect.Volume);
+        wav.Value.Stop();
         var bell = Game.Load("Game\\Menu.space").Get<SoundSpace>().PlayAt((IHandle<ISoundResource>)wav, Vector3.Zero);
         Game.Frames(1);
         Assert.Equal(SoundState.Playing, bell.State);

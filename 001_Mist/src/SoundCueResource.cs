@@ -63,7 +63,10 @@ namespace Mist
       public void Test()
       {
          // Each test evaluates a new roll, so repeated tests can pick different variations.
-         Evaluate().CreateInstance(null, null, null).Play();
+         var instance = Evaluate().CreateInstance(null, null, null);
+         // No activity updates a test instance, so its effect gets the rolled volume here.
+         instance.Effect.Volume = instance.Volume;
+         instance.Play();
       }
 
       /// <summary>

@@ -32,6 +32,9 @@ namespace Mist
       public void Test()
       {
          TestingInstance = CreateInstance(null, null, null);
+         // No activity updates a test instance, so its effect gets the volume here.
+         TestingInstance.Effect.Volume = BaseVolume;
+         TestingInstance.Play();
       }
 
       /// <summary>
