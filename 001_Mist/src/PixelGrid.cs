@@ -789,17 +789,6 @@ namespace Mist
 			return space + GetChunkIndexEndFileName( chunkIndex );
 		}
 
-		private bool IsChunkRuntimeCreatableOrAvailable( IntVec2 chunkIndex )
-		{
-			if ( !NearbyChunkIndices.ContainsKey( chunkIndex ) )
-				return false;
-
-			if ( QueuedToLoadChunkIndices.Contains( chunkIndex ) )
-				return false;
-
-			return true;
-		}
-
 		enum LocationResult
 		{
 			OutsideNearbyIndicesOrInQueuedLoadChunk,
@@ -809,9 +798,9 @@ namespace Mist
 		private LocationResult GetLocation( IntVec2 positionWorld, out PixelLocation location )
 		{
 			AttemptGetLocation( positionWorld, out location );
-			// A missing chunk only counts as a failure outside the nearby set or while its load is
-			// queued. Otherwise the result is Exists even with a null Chunk.
-			if ( location.Chunk == null && !IsChunkRuntimeCreatableOrAvailable( location.ChunkIndex ) )
+			// A missing chunk is a failure: outside the nearby set, while its load is queued, after
+			// a failed load until the next frame queues it again, or while its unload is saving.
+			if ( location.Chunk == null )
 			{
 				return LocationResult.OutsideNearbyIndicesOrInQueuedLoadChunk;
 			}
@@ -1258,10 +1247,6 @@ namespace Mist
 		private Pixel GetPixelAtOrCreatePosition( IntVec2 positionWorld, out PixelLocation location, out LocationResult result )
 		{
 			result = GetLocation( positionWorld, out location );
-			// A nearby index that is neither loaded nor queued (its load failed, or its unload is
-			// still saving) yields Exists with a null chunk, and is treated as not loaded yet.
-			if ( location.Chunk == null )
-				result = LocationResult.OutsideNearbyIndicesOrInQueuedLoadChunk;
 			if ( result == LocationResult.OutsideNearbyIndicesOrInQueuedLoadChunk )
 				return null;
 			return location.Chunk.PixelArray2D[ location.InnerIndex ];
